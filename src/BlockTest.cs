@@ -3,8 +3,6 @@ using SollaRio.Container;
 using Discovery;
 using Discovery.SpecialBlocks;
 using SollaRio;
-using SollaRio.Entities;
-using SollaRio.Graphics.Assets.Effects;
 
 
 using UnityEngine;

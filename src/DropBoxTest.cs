@@ -1,5 +1,4 @@
 using SollaRio;
-using SollaRio.Entities;
 
 using UnityEngine;
 

@@ -1,12 +1,6 @@
-using Discovery.Base;
 using Discovery.Screens;
-using Discovery.Content;
 using Discovery;
 using SollaRio;
-using SollaRio.Noise;
-using SollaRio.Graphics.Assets.Particles;
-using SollaRio.Entities;
-using SollaRio.Items;
 
 using UnityEngine;
 

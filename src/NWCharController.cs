@@ -1,5 +1,4 @@
 using Discovery;
-using SollaRio.Entities;
 
 using UnityEngine;
 

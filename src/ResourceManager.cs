@@ -13,7 +13,7 @@ public class ResourceManager : MonoBehaviour {
             if (mInstance == null)
             {
                 // Falls back to a scene search when the getter runs before Awake.
-                mInstance = (ResourceManager)GameObject.FindObjectOfType(typeof(ResourceManager)).GetComponent<ResourceManager>();
+                mInstance = GameObject.FindObjectOfType<ResourceManager>();
             }
 
             return mInstance;

@@ -1898,6 +1898,19 @@ namespace Discovery
     public static int compressedBytes = 0;
 
     public static int compressedCount = 0;
+
+    /// <summary>
+    /// Rebuilds the mesh after a display reset. A chunk still missing neighbours is only flagged;
+    /// it is built when its last neighbour arrives (Terrain.InformWaitingChunks).
+    /// </summary>
+    public void ResetBuffers()
+    {
+      mNeedsRebuild = true;
+      if (IsFullConnected)
+      {
+        Rebuild(true);
+      }
+    }
   }
 
 }

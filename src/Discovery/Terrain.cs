@@ -9,30 +9,18 @@ using SollaRio.Container;
 using Discovery;
 using Discovery.SollaRio;
 using Discovery.DebugCode;
-using Discovery.InputEngine.GestureDevice;
 using Discovery.TerrainGenerators;
-using Discovery.Entities;
-using Discovery.BlockCreations;
 using Discovery.Objects;
-using Discovery.ScreenSystemEngine.MenuSystem;
-using Discovery.ScreenSystemEngine.Screens;
-using Discovery.ScreenSystemEngine.Animations;
 using Discovery.SpecialBlocks;
-using Discovery.InventorySystem;
-using Discovery.CameraEngine;
 
 using Color = UnityEngine.Color;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
 using Ray = Microsoft.Xna.Framework.Ray;
-using Discovery.GameEngine;
-using Metrics = Discovery.BlockCreations.Metrics;
 
 using SystemMath = System.Math;
 using NWVar = System.Double;
 using TemplatesDatabase;
-using global::Utilities;
-using global::Player;
 
 
 namespace Discovery

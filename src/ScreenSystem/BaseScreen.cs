@@ -23,7 +23,7 @@ namespace ScreenSystem
 
         protected float mSafeOffsetX;
         protected float mSafeOffsetY;
-
+        public enum TextAllign { Left, Center, Right }
         public BaseScreen()
         {
             mScreenObjects = new List<ScreenObject2D>();
@@ -96,7 +96,7 @@ namespace ScreenSystem
             }
         }
 
-        protected Vector3 GetTitleSafePosition(Vector3 normPos, bool addOffset)
+        protected Vector3 GetTitleSafePosition(Vector3 normPos, bool addOffset = true)
         {
             Vector3 res = new Vector3(normPos.x * mSafeRatioX, normPos.y * mSafeRatioY, normPos.z);
             if (addOffset)

@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 namespace SollaRio
 {
@@ -36,5 +37,89 @@ namespace SollaRio
         }
 
         #endregion
+    }
+
+    public class InputLocationStateChangedEventArgs : EventArgs
+    {
+        public InputLocationStateChangedEventArgs(InputState newState, InputState oldState)
+        {
+            NewState = newState;
+            OldState = oldState;
+        }
+
+        public InputState NewState { get; private set; }
+
+        public InputState OldState { get; private set; }
+    }
+
+    /// <summary>
+    /// Phases of the screen fade: FadeToBlack, then BeforeBlack for at least one frame, Black,
+    /// FadeToTransparent and back to Transparent.
+    /// </summary>
+    public enum TransitionState
+    {
+        Transparent,
+        FadeToBlack,
+        BeforeBlack,
+        Black,
+        FadeToTransparent
+    }
+
+    public class TransitionStateChangedEventArgs : EventArgs
+    {
+        public TransitionStateChangedEventArgs(TransitionState newState, TransitionState oldState)
+        {
+            NewState = newState;
+            OldState = oldState;
+        }
+
+        public TransitionState NewState { get; private set; }
+
+        public TransitionState OldState { get; private set; }
+    }
+
+    public class MouseClickedEventArgs : EventArgs
+    {
+        /// <summary>
+        /// mousePos is in normalised screen coordinates.
+        /// </summary>
+        public MouseClickedEventArgs(KeyCode button, Vector3 mousePos)
+        {
+            Button = button;
+            MousePos = mousePos;
+        }
+
+        public KeyCode Button { get; private set; }
+
+        public Vector3 MousePos { get; private set; }
+    }
+
+    public class MouseChangedEventArgs : EventArgs
+    {
+        public MouseChangedEventArgs(KeyCode button, bool down)
+        {
+            Button = button;
+            Down = down;
+        }
+
+        public KeyCode Button { get; private set; }
+
+        public bool Down { get; private set; }
+    }
+
+    public class KeyboardEventArgs : EventArgs
+    {
+        public KeyboardEventArgs(KeyCode key, bool down)
+        {
+            Key = key;
+            Down = down;
+        }
+
+        public KeyCode Key { get; private set; }
+
+        /// <summary>
+        /// True for the press, false for the release.
+        /// </summary>
+        public bool Down { get; private set; }
     }
 }

@@ -17,9 +17,9 @@ namespace SollaRio
         {
             Mouse = 0,
             Touch = 1,
-            Gamepad = 2
+            Gamepad = 2,
+            KEYPAD = 3
         }
-
         public enum InputMode
         {
             Gui = 0,
@@ -934,5 +934,13 @@ namespace SollaRio
         public KeyCode mouseButtonLeftMap = KeyCode.A;
         public KeyCode mouseButtonMiddleMap = KeyCode.LeftControl;
         public KeyCode mouseButtonRightMap = KeyCode.X;
+
+        /// <summary>
+        /// The six-argument form with white text.
+        /// </summary>
+        public static void DrawStringInternal(string text, Vector3 pos, int align, float scale, GUIStyle style)
+        {
+            DrawStringInternal(text, pos, align, scale, style, Color.white);
+        }
     }
 }

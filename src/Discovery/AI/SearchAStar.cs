@@ -16,7 +16,7 @@ namespace Discovery.AI
     public class AStarSearch
     {
         private PriorityQueue<float, PathNode> mOpenNodes; 
-        private HashSet<PathNode> mClosedNodes; 
+        private global::SollaRio.Container.HashSet<PathNode> mClosedNodes; 
  
         public Vector3 Start { get; private set; }
         public Vector3 End { get; private set; }
@@ -64,7 +64,7 @@ namespace Discovery.AI
         public AStarSearch(Terrain terrain, Vector3 start, Vector3 end, float heuristicFactor, SearchConnection sc, INodeComparer finishTest) {
             mStaticExpandParams = sc.mStaticExpandParams;
 			mOpenNodes = new PriorityQueue<float, PathNode>();
-			mClosedNodes = new HashSet<PathNode>();
+			mClosedNodes = new global::SollaRio.Container.HashSet<PathNode>();
             mNodeAccessCache = new Dictionary<PathNode, KeyValuePair<float, PathNode>>(
 				new PathNodeEqualityComparer()
 			);

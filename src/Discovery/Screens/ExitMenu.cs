@@ -48,7 +48,7 @@ namespace Discovery.Screens
 
                 #region construction
             // The background is created and sized, but Draw never renders it.
-            mBackground = new SollaRio.Object2D(0.4f, 0.1f, 0.0f, Game1.Instance.TitleTexture);
+            mBackground = new global::SollaRio.Object2D(0.4f, 0.1f, 0.0f, Game1.Instance.TitleTexture);
                 mBackground.Position = new Vector3(0.5f, 0.5f, 0.0f);
                 mBackground.Width  = 0.6f;
                 mBackground.Height = mBackground.Width * 0.35f;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SollaRio;
 using ScreenSystem;
 using UnityEngine;
-using PassEssentialsLibrary;
 using SamplerState = Microsoft.Xna.Framework.SamplerState;
 
 namespace Discovery.Screens {

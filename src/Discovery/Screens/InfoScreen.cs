@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SollaRio;
-using PassEssentialsLibrary;
 using ScreenSystem;
 using UnityEngine;
 

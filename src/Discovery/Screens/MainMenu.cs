@@ -31,17 +31,17 @@ namespace Discovery.Screens
 		public string MOTD = string.Empty;
 		float mMOTDModifier = 0f;
 
-		private Discovery.OptionsMenu mOptionsMenu;
+		private Discovery.Screens.OptionsMenu mOptionsMenu;
 		float mCheckOnlineTime;
 		float mTextSize = 1.5f;
 
-		public MainMenu(Discovery.OptionsMenu optionsMenu, UnityEngine.Texture guitex, UnityEngine.Texture titletex)
+		public MainMenu(Discovery.Screens.OptionsMenu optionsMenu, UnityEngine.Texture guitex, UnityEngine.Texture titletex)
 		{
 			this.mOptionsMenu = optionsMenu;
 			this.mTextSize = 1.25f * this.mSafeRatioY;
             mScreenObjects = new List<ScreenSystem.ScreenObject2D>();
 
-            mTitle = new SollaRio.Object2D(0.4f, 0.1f, 0, titletex);
+            mTitle = new global::SollaRio.Object2D(0.4f, 0.1f, 0, titletex);
             mTitle.Position = new Vector3(0.5f, 0.5f, 0.0f);
             mTitle.Start = 2.0f;
             mTitle.End = 50000000f;

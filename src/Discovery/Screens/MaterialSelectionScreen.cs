@@ -1,10 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
 using SollaRio;
-using Discovery.ScreenSystem;
-using Microsoft.Xna.Framework.Input;
+using ScreenSystem;
 using System.Collections.Generic;
-using Discovery.GamePlay;
 using UnityEngine;
 using Object2D = SollaRio.Object2D;
 using Screen = UnityEngine.Screen;
@@ -22,24 +20,24 @@ namespace Discovery.Screens
 
         private float mButtonSize = 0.04f;
 
-        private Discovery.Screens.MaterialButton2D mMaterialSelected;
+        private Discovery.MaterialButton2D mMaterialSelected;
 
-        private List<Discovery.Screens.MaterialButton2D> mButtons;
-        private List<Discovery.Screens.MaterialButton2D> mDropPositions;
+        private List<Discovery.MaterialButton2D> mButtons;
+        private List<Discovery.MaterialButton2D> mDropPositions;
 
         private List<int> mMaterialsAvailInLite;
 
 
-        private List<SollaRio.Object2D> mGamePadObjects;
+        private List<global::SollaRio.Object2D> mGamePadObjects;
 
-        private List<Discovery.Screens.MaterialButton2D> mLiteRestrictObjects;
+        private List<Discovery.MaterialButton2D> mLiteRestrictObjects;
 
         private Vector3 mAnchor = Vector3.zero;
 
-        private Discovery.Screens.MaterialButton2D mTargetSelected;
+        private Discovery.MaterialButton2D mTargetSelected;
 
-        private Discovery.Screens.TextButton2D mPrevButton;
-        private Discovery.Screens.TextButton2D mNextButton;
+        private Discovery.TextButton2D mPrevButton;
+        private Discovery.TextButton2D mNextButton;
 
         private bool mInChooseMaterialMode = false;
         private int mMaterialIDStart = 0;
@@ -48,7 +46,7 @@ namespace Discovery.Screens
         private Texture mMaterialTexture;
         private Texture mItemTexture;
 
-        private SollaRio.Object2D mMaterialApply_GamePadHelp;
+        private global::SollaRio.Object2D mMaterialApply_GamePadHelp;
 
         private float mTextSize = 1.25f;
 
@@ -146,11 +144,11 @@ namespace Discovery.Screens
 
 
             CreateMaterialButtons(6, 2, mButtonSize, mDropPositions, new Vector3(0.5f, 0.0f + mButtonSize * 3.5f, 0));
-            foreach (Discovery.Screens.MaterialButton2D b in mDropPositions)
+            foreach (Discovery.MaterialButton2D b in mDropPositions)
             {
                 b.Clicked += mMaterialButton_Clicked;
             }
-            Discovery.Screens.MaterialButton2D mLast = mDropPositions[mDropPositions.Count - 1];
+            Discovery.MaterialButton2D mLast = mDropPositions[mDropPositions.Count - 1];
             mLast.Left.Right = mLast.Right;
             mLast.Right.Left = mLast.Left;
             mLast.Top.Bottom = mLast.Bottom;
@@ -174,7 +172,7 @@ namespace Discovery.Screens
             base.RepositionScreenObjectsSafe(resize);
             RepositionScreenObjectSafe(mBackground, true);
             if (mGamePadObjects == null) return;
-            foreach (SollaRio.Object2D ob in mGamePadObjects)
+            foreach (global::SollaRio.Object2D ob in mGamePadObjects)
             {
                 Vector3 t = ob.Position;
                 ob.Position = new Vector3(t.x * mSafeRatioX + mSafeOffsetX, t.y * mSafeRatioY + mSafeOffsetY, t.z);
@@ -307,10 +305,10 @@ namespace Discovery.Screens
             
         }
 
-        void CreateMaterialButtons(int xCount, int yCount, float materialButtonsSize, List<Discovery.Screens.MaterialButton2D> buttonList, Vector3 anchor)
+        void CreateMaterialButtons(int xCount, int yCount, float materialButtonsSize, List<Discovery.MaterialButton2D> buttonList, Vector3 anchor)
         {
 
-            foreach (Discovery.Screens.MaterialButton2D mb in buttonList)
+            foreach (Discovery.MaterialButton2D mb in buttonList)
             {
                 mScreenObjects.Remove(mb);
                 mb.Dispose();
@@ -321,13 +319,13 @@ namespace Discovery.Screens
             int j = mMaterialIDStart;
             BlockTypeDefinitions driver = Game1.Instance.mBlockDefinitions;
             int matLength = driver.mDefinedIDs.Length;
-            Discovery.Screens.MaterialButton2D last = null;
+            Discovery.MaterialButton2D last = null;
             for (int y = 0; y < yCount; y++)
             {
 
                 for (int i = 0; i < xCount; i++)
                 {
-                    last = new Discovery.Screens.MaterialButton2D(materialButtonsSize, materialButtonsSize, 0, mMaterialTexture, mItemTexture, mGuiTexture, driver);
+                    last = new Discovery.MaterialButton2D(materialButtonsSize, materialButtonsSize, 0, mMaterialTexture, mItemTexture, mGuiTexture, driver);
                     last.Alpha = 1;
                     last.Height = last.Width * mRatio;
                     last.MaterialType = driver.mDefinedIDs[j];
@@ -340,28 +338,28 @@ namespace Discovery.Screens
                     mScreenObjects.Add(last);
                     if (y > 0)
                     {
-                        Discovery.Screens.MaterialButton2D tmp = buttonList[count - xCount];
+                        Discovery.MaterialButton2D tmp = buttonList[count - xCount];
                         last.Top = tmp;
                         tmp.Bottom = last;
                     }
 
                     if (i > 0)
                     {
-                        Discovery.Screens.MaterialButton2D tmp = buttonList[count - 1];
+                        Discovery.MaterialButton2D tmp = buttonList[count - 1];
                         last.Left = tmp;
                         tmp.Right = last;
                     }
 
                     if (i == xCount - 1)
                     {
-                        Discovery.Screens.MaterialButton2D tmp = buttonList[count - i];
+                        Discovery.MaterialButton2D tmp = buttonList[count - i];
                         last.Right = tmp;
                         tmp.Left = last;
                     }
 
                     if (y == yCount - 1)
                     {
-                        Discovery.Screens.MaterialButton2D tmp = buttonList[count - y * xCount];
+                        Discovery.MaterialButton2D tmp = buttonList[count - y * xCount];
                         last.Bottom = tmp;
                         tmp.Top = last;
                     }
@@ -391,7 +389,7 @@ namespace Discovery.Screens
 
                     }
                     // Lite restriction object
-                    Discovery.Screens.MaterialButton2D lite = new Discovery.Screens.MaterialButton2D(materialButtonsSize * 0.75f, materialButtonsSize * 0.75f, 0, mMaterialTexture, mItemTexture, mGuiTexture, driver);
+                    Discovery.MaterialButton2D lite = new Discovery.MaterialButton2D(materialButtonsSize * 0.75f, materialButtonsSize * 0.75f, 0, mMaterialTexture, mItemTexture, mGuiTexture, driver);
                     lite.Alpha = 0.5f;
                     lite.Height = lite.Width * mRatio;
                     lite.MaterialType = 511;
@@ -412,9 +410,9 @@ namespace Discovery.Screens
 
         void matBut_EndDragging(object sender, EventArgs<Vector3> e)
         {
-            Discovery.Screens.MaterialButton2D mb = (Discovery.Screens.MaterialButton2D)sender;
+            Discovery.MaterialButton2D mb = (Discovery.MaterialButton2D)sender;
             Vector3 p = e.Value;
-            foreach (Discovery.Screens.MaterialButton2D mb2 in mDropPositions)
+            foreach (Discovery.MaterialButton2D mb2 in mDropPositions)
             {
                 if (mb2.ContainsPoint(p) == ContainmentType.Contains)
                 {
@@ -426,10 +424,10 @@ namespace Discovery.Screens
 
         void mMaterialButton_Clicked(object sender, EventArgs e)
         {
-            Discovery.Screens.MaterialButton2D mb = (Discovery.Screens.MaterialButton2D)sender;
+            Discovery.MaterialButton2D mb = (Discovery.MaterialButton2D)sender;
             SyncMaterialsToHUD();
             Back();
-            foreach (Discovery.Screens.MaterialButton2D b2 in Game1.Instance.MainHUD.MaterialButtons)
+            foreach (Discovery.MaterialButton2D b2 in Game1.Instance.MainHUD.MaterialButtons)
             {
                 if (b2.ContainsPoint(mb.Position) == ContainmentType.Contains)
                 {
@@ -488,7 +486,7 @@ namespace Discovery.Screens
 
 
             CreateMaterialButtons(8, 3, mButtonSize * 1.2f, mButtons, mAnchor);
-            foreach (Discovery.Screens.MaterialButton2D m in mButtons)
+            foreach (Discovery.MaterialButton2D m in mButtons)
             {
                 RepositionScreenObjectSafe(m, true);
             }

@@ -1,5 +1,4 @@
-using Discovery.ScreenSystem;
-using Microsoft.Xna.Framework.Input;
+using ScreenSystem;
 using UnityEngine;
 
 namespace Discovery.Screens

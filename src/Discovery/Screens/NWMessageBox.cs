@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using UnityEngine;
 using SollaRio;
-using Discovery.ScreenSystem;
-using Microsoft.Xna.Framework.Input;
+using ScreenSystem;
 using Screen = UnityEngine.Screen;
 
 namespace Discovery.Screens

@@ -12,7 +12,6 @@ using UnityEngine;
 using NWWorldSerialisation;
 
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 using System.IO;
 
 namespace Discovery.Screens

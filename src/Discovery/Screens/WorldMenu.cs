@@ -6,7 +6,6 @@ using Discovery;
 using SollaRio;
 using Ionic.Zip;
 using System.Xml.Serialization;
-using Discovery.Network;
 using Discovery.SpecialBlocks;
 using StreamHelpers = Discovery.SollaRio.StreamHelpers;
 

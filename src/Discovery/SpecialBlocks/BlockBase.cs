@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Discovery;
-using Discovery.Sound;
 using Discovery.DebugCode;
 using SollaRio;
 

@@ -240,7 +240,7 @@ namespace Discovery.SpecialBlocks
 		/// </summary>
 		private float mCollWidth = 0.5f;
 		private float mCollHeight = 0.5f;
-		private List<SollaRio.Triangle> mCrossTriangles;
+		private List<global::SollaRio.Triangle> mCrossTriangles;
 
 		protected Vector3 p0 = Vector3.zero;
 		protected Vector3 p1 = Vector3.zero;
@@ -262,7 +262,7 @@ namespace Discovery.SpecialBlocks
 		{
 			// Init sets the alpha to 0.5 whatever value was passed to the constructor.
 			mAlphaValue = 0.5f;
-			mCrossTriangles = new List<SollaRio.Triangle>();
+			mCrossTriangles = new List<global::SollaRio.Triangle>();
 			Vector3 tt1 = Vector3.zero, tt2 = Vector3.zero, tt3 = Vector3.zero, tt4 = Vector3.zero, tt5 = Vector3.zero, tt6 = Vector3.zero, tt7 = Vector3.zero, tt8 = Vector3.zero;
 
 			// Eight corners of a box of half-width mCollWidth around the origin; the two diagonal
@@ -278,19 +278,19 @@ namespace Discovery.SpecialBlocks
 			tt8.x = mCollWidth; tt8.y = 0; tt8.z = -mCollWidth;
 
 			//First diagonal plane
-			mCrossTriangles.Add(new SollaRio.Triangle(tt5, tt2, tt7));
-			mCrossTriangles.Add(new SollaRio.Triangle(tt2, tt4, tt7));
+			mCrossTriangles.Add(new global::SollaRio.Triangle(tt5, tt2, tt7));
+			mCrossTriangles.Add(new global::SollaRio.Triangle(tt2, tt4, tt7));
 
 			//Second diagonal plane
-			mCrossTriangles.Add(new SollaRio.Triangle(tt1, tt6, tt3));
-			mCrossTriangles.Add(new SollaRio.Triangle(tt6, tt8, tt3));
+			mCrossTriangles.Add(new global::SollaRio.Triangle(tt1, tt6, tt3));
+			mCrossTriangles.Add(new global::SollaRio.Triangle(tt6, tt8, tt3));
 
 			//translate it to match its position in the world
 			Vector3 tr = new Vector3(0.5f, 0f, 0.5f);
 			Matrix4x4 transRotScale = Matrix4x4.TRS(tr, Quaternion.identity, Vector3.one);
 			// The list is copied first because the output list is cleared before the translated
 			// triangles are written into it.
-			List<SollaRio.Triangle> tcopy = new List<SollaRio.Triangle>(mCrossTriangles);
+			List<global::SollaRio.Triangle> tcopy = new List<global::SollaRio.Triangle>(mCrossTriangles);
 
 			mCrossTriangles.Clear();
 			GetTranslatedCopy(tcopy, transRotScale, mCrossTriangles);
@@ -399,7 +399,7 @@ namespace Discovery.SpecialBlocks
 			float shortestDist = maxDistance;
 			bool isHit = false;
 
-			foreach (SollaRio.Triangle tri in mCrossTriangles)
+			foreach (global::SollaRio.Triangle tri in mCrossTriangles)
 			{
 				float distance = 0f;
 				bool hit = RayIntersectTriangle(ref ray, tri, ref distance);
@@ -423,9 +423,9 @@ namespace Discovery.SpecialBlocks
 			return isHit;
 		}
 
-		private void PickLoop(List<SollaRio.Triangle> checkTriangles, Ray ray, ref float shortestDist, ref bool isHit, out Ray rs)
+		private void PickLoop(List<global::SollaRio.Triangle> checkTriangles, Ray ray, ref float shortestDist, ref bool isHit, out Ray rs)
 		{
-			foreach (SollaRio.Triangle tri in checkTriangles)
+			foreach (global::SollaRio.Triangle tri in checkTriangles)
 			{
 				float distance = 0f;
 				bool hit = RayIntersectTriangle(ref ray, tri, ref distance);
@@ -448,8 +448,8 @@ namespace Discovery.SpecialBlocks
 		/// </summary>
 		public void DrawCollTriangles(Vector3 offset)
 		{
-			List<SollaRio.Triangle> checkTriangles = mCrossTriangles;
-			foreach (SollaRio.Triangle t in checkTriangles)
+			List<global::SollaRio.Triangle> checkTriangles = mCrossTriangles;
+			foreach (global::SollaRio.Triangle t in checkTriangles)
 			{
 				DrawTriangle(t, offset, Color.yellow);
 			}

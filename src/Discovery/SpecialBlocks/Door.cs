@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Discovery.Cubes;
 using UnityEngine;
 using SollaRio;
 using SollaRio.Container;

@@ -50,18 +50,18 @@ namespace Discovery.SpecialBlocks
             mAlphaValue = 0.75f;
             // Type is used unmasked as the texture index, so it must hold only a block id here.
             int currType = type;
-            leftX = this.mBlockTypeDefinitions.mLeft[currType].x;
-            leftY = this.mBlockTypeDefinitions.mLeft[currType].y;
-            rightX = this.mBlockTypeDefinitions.mRight[currType].x;
-            rightY = this.mBlockTypeDefinitions.mRight[currType].y;
-            frontX = this.mBlockTypeDefinitions.mFront[currType].x;
-            frontY = this.mBlockTypeDefinitions.mFront[currType].y;
-            backX = this.mBlockTypeDefinitions.mBack[currType].x;
-            backY = this.mBlockTypeDefinitions.mBack[currType].y;
-            topX = this.mBlockTypeDefinitions.mTop[currType].x;
-            topY = this.mBlockTypeDefinitions.mTop[currType].y;
-            bottomX = this.mBlockTypeDefinitions.mBottom[currType].x;
-            bottomY = this.mBlockTypeDefinitions.mBottom[currType].y;
+            leftX = mBlockTypeDefinitions.mLeft[currType].x;
+            leftY = mBlockTypeDefinitions.mLeft[currType].y;
+            rightX = mBlockTypeDefinitions.mRight[currType].x;
+            rightY = mBlockTypeDefinitions.mRight[currType].y;
+            frontX = mBlockTypeDefinitions.mFront[currType].x;
+            frontY = mBlockTypeDefinitions.mFront[currType].y;
+            backX = mBlockTypeDefinitions.mBack[currType].x;
+            backY = mBlockTypeDefinitions.mBack[currType].y;
+            topX = mBlockTypeDefinitions.mTop[currType].x;
+            topY = mBlockTypeDefinitions.mTop[currType].y;
+            bottomX = mBlockTypeDefinitions.mBottom[currType].x;
+            bottomY = mBlockTypeDefinitions.mBottom[currType].y;
 
             // Corners 0 to 3 sit at z+1 and 4 to 7 at z; even numbers at x, odd at x+1; 0, 1, 4, 5
             // at y and the rest at y-1.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Discovery.BlockTypes.Models;
 using SollaRio;
 using SollaRio.Container;
 using UnityEngine;

@@ -30,7 +30,7 @@ namespace Discovery.SpecialBlocks
 			// get unity matrix of transformation
 			Matrix4x4 trans = Matrix4x4.TRS (Vector3.one * 0.5f, Quaternion.identity, Vector3.one);
 			// deep copy meshes and apply transformation:
-			this.mColliders [0] = Block.CreateColliders (mSourceMeshes, trans);
+			this.mColliders [0] = CreateColliders (mSourceMeshes, trans);
 			// Every orientation is built from mSourceMeshes with its own transform, so
 			// mSourceMeshes must be filled before these calls and must not be modified by them.
 			this.mTriangleData [0] = MeshBlock.PreTransformGeometry (this.mSourceMeshes, trans);
@@ -39,24 +39,24 @@ namespace Discovery.SpecialBlocks
 			// Rotation is about the y axis through the translated origin; the 0.5 offset moves the
 			// model into the unit cell.
 			trans = Matrix4x4.TRS (Vector3.one * 0.5f, Quaternion.AngleAxis (90, Vector3.up), Vector3.one);
-			this.mColliders [1] = Block.CreateColliders (this.mSourceMeshes, trans);
+			this.mColliders [1] = CreateColliders (this.mSourceMeshes, trans);
 			this.mTriangleData [1] = MeshBlock.PreTransformGeometry (this.mSourceMeshes, trans);
 			this.mLightData [1] = MeshBlock.UpdateDirectionalLight (mTriangleData [1], lightdir, ambientLight);
 			
 			trans = Matrix4x4.TRS (Vector3.one * 0.5f, Quaternion.AngleAxis (-90, Vector3.up), Vector3.one);
-			this.mColliders [2] = Block.CreateColliders (this.mSourceMeshes, trans);
+			this.mColliders [2] = CreateColliders (this.mSourceMeshes, trans);
 			this.mTriangleData [2] = MeshBlock.PreTransformGeometry (this.mSourceMeshes, trans);
 			this.mLightData [2] = MeshBlock.UpdateDirectionalLight (mTriangleData [2], lightdir, ambientLight);
 			
 			// Orientation 3 uses the same unrotated transform as orientation 0, so both get
 			// identical geometry, colliders and light; they differ only in the stored orientation
 			// bits.
-			this.mColliders [3] = Block.CreateColliders (this.mSourceMeshes, Matrix4x4.TRS (Vector3.one * 0.5f, Quaternion.identity, Vector3.one));
+			this.mColliders [3] = CreateColliders (this.mSourceMeshes, Matrix4x4.TRS (Vector3.one * 0.5f, Quaternion.identity, Vector3.one));
 			this.mTriangleData [3] = MeshBlock.PreTransformGeometry (this.mSourceMeshes, Matrix4x4.TRS (Vector3.one * 0.5f, Quaternion.identity, Vector3.one));
 			this.mLightData [3] = MeshBlock.UpdateDirectionalLight (mTriangleData [3], lightdir, ambientLight);
 			
 			trans = Matrix4x4.TRS (Vector3.one * 0.5f, Quaternion.AngleAxis (180, Vector3.up), Vector3.one);
-			this.mColliders [4] = Block.CreateColliders (this.mSourceMeshes, trans);
+			this.mColliders [4] = CreateColliders (this.mSourceMeshes, trans);
 			this.mTriangleData [4] = MeshBlock.PreTransformGeometry (this.mSourceMeshes, trans);
 			this.mLightData [4] = MeshBlock.UpdateDirectionalLight (mTriangleData [4], lightdir, ambientLight);
 			

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Common;
 using SollaRio;
 
 namespace Discovery.TerrainGenerators

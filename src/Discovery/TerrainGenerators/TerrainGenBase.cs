@@ -1,4 +1,3 @@
-using Common;
 using SollaRio;
 
 namespace Discovery.TerrainGenerators
