@@ -67,9 +67,11 @@ public class InputSimplifierTest : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
+		mGameInstance.Update(Time.deltaTime);
 	}
 
 	void OnGUI ()
 	{
+		mGameInstance.Draw();
 	}
 }
