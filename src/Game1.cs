@@ -113,7 +113,8 @@ public class Game1
         mAppStorage = new ApplicationStorage();
 
         Version version = new Version(AppSettings.Instance.AssemblyInfo);
-        mConnectionManager = new ConnectionManager(string.Empty, AppSettings.GetDeviceAnonymousID(), AppSettings.GetDeviceAnonymousID(), AppSettings.Platform, AppSettings.OSVersion, version.Major, version.Minor);
+        // The server's address (ending in "/") is the environment variable GAME_SERVER; without it the game stays offline.
+        mConnectionManager = new ConnectionManager(Environment.GetEnvironmentVariable("GAME_SERVER") ?? string.Empty, AppSettings.GetDeviceAnonymousID(), AppSettings.GetDeviceAnonymousID(), AppSettings.Platform, AppSettings.OSVersion, version.Major, version.Minor, DebugLog.Log);
 
         NativeResolution = Screen.currentResolution;
 
@@ -201,6 +202,8 @@ public class Game1
         mDebugLines.Clear();
         mDebugBBs.Clear();
 
+        // The server's answers arrive on other threads; the menu takes the message here.
+        mMainMenu.MOTD = mConnectionManager.ServerMOTD;
         InputSimplifier.Instance.Update(msec);
 
         Vector3 viewPos = mPlayer.transform.position;

@@ -17,6 +17,11 @@ namespace Host
 
         readonly TextWriter mOutput;
 
+        /// <summary>
+        /// Whether a gamepad is plugged in when the scene starts.
+        /// </summary>
+        public bool Pad;
+
         public HostSession(TextWriter output)
         {
             mOutput = output;
@@ -29,6 +34,8 @@ namespace Host
         public void Start()
         {
             EngineLoop.Reset();
+            if (Pad)
+                HostInput.SetJoysticks("Gamepad");
             HostScene.Build();
             Frames(1);
         }
@@ -73,6 +80,9 @@ namespace Host
                         break;
                     case "key":
                         Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words.Length > 2 ? Float(words, 2) : FrameTime);
+                        break;
+                    case "pad":
+                        PadControl(words[1], words.Length > 2 ? Float(words, 2) : FrameTime);
                         break;
                     case "press":
                         Press(words[1]);
@@ -137,6 +147,33 @@ namespace Host
             HostInput.SetKey(key, true);
             Frames(FramesFor(seconds));
             HostInput.SetKey(key, false);
+            Frames(1);
+        }
+
+        /// <summary>
+        /// The pad's digital directions (the DPadHorizontal and DPadVertical axes) and its first
+        /// two buttons, held for the given time.
+        /// </summary>
+        void PadControl(string control, float seconds)
+        {
+            if (!Pad)
+            {
+                mOutput.WriteLine("no pad: start the host with --pad");
+                return;
+            }
+            string axis = control == "left" || control == "right" ? "DPadHorizontal" : "DPadVertical";
+            KeyCode button = control == "b" ? KeyCode.JoystickButton1 : KeyCode.JoystickButton0;
+            bool direction = control == "up" || control == "down" || control == "left" || control == "right";
+
+            if (direction)
+                HostInput.SetAxis(axis, control == "up" || control == "right" ? 1.0f : -1.0f);
+            else
+                HostInput.SetKey(button, true);
+            Frames(FramesFor(seconds));
+            if (direction)
+                HostInput.ClearAxis(axis);
+            else
+                HostInput.SetKey(button, false);
             Frames(1);
         }
 

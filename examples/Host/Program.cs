@@ -12,13 +12,15 @@ namespace Host
     {
         public static int Main(string[] args)
         {
-            for (int i = 0; i + 1 < args.Length; i++)
+            HostSession session = new HostSession(Console.Out);
+            for (int i = 0; i < args.Length; i++)
             {
-                if (args[i] == "--data")
+                if (args[i] == "--data" && i + 1 < args.Length)
                     HostApplication.PersistentDataPath = Path.GetFullPath(args[i + 1]);
+                if (args[i] == "--pad")
+                    session.Pad = true;
             }
 
-            HostSession session = new HostSession(Console.Out);
             session.Start();
 
             string line;

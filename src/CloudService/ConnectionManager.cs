@@ -322,14 +322,22 @@ namespace CloudService
         /// <param name="result"></param>
         private void CheckUserCallBack(IAsyncResult result)
         {
-
-
+            try
+            {
+                mAccountID = int.Parse(ReadAnswer(result)["accountid"]);
+                mConnected = true;
+            }
+            catch (Exception e)
+            {
+                mConnected = false;
+                Log("CheckUserID failed: " + e.Message);
+            }
+            RaiseConnectStatusChanged(EventArgs.Empty);
         }
 
         public void CheckUserID(string deviceID)
         {
-
-
+            SendRequest("checkuser?deviceid=" + WWW.EscapeURL(deviceID), CheckUserCallBack);
         }
 
 
@@ -341,7 +349,23 @@ namespace CloudService
         /// <param name="result"></param>
         private void CheckServerStatusCallBack(IAsyncResult result)
         {
-
+            try
+            {
+                Dictionary<string, string> answer = ReadAnswer(result);
+                mServerVersion = int.Parse(answer["version"]);
+                mServerStatusMessage = answer["message"];
+                mServerMOTD = answer["motd"];
+                // Set last: once the status reads online, the other answers are in place.
+                mServerStatus = int.Parse(answer["status"]);
+                mConnected = true;
+            }
+            catch (Exception e)
+            {
+                mServerStatus = -1;
+                mConnected = false;
+                Log("CheckServerStatus failed: " + e.Message);
+            }
+            RaiseConnectStatusChanged(EventArgs.Empty);
         }
 
 
@@ -350,7 +374,50 @@ namespace CloudService
         /// </summary>
         public void CheckServerStatus(string platform, string OSVersion, int appVersion, int subVersion)
         {
+            SendRequest("status?platform=" + WWW.EscapeURL(platform) + "&os=" + WWW.EscapeURL(OSVersion) + "&version=" + appVersion + "." + subVersion, CheckServerStatusCallBack);
+        }
 
+        /// <summary>
+        /// Starts a GET of ServerAdress + query; the callback runs on another thread. Without an
+        /// address nothing is sent and the game stays offline.
+        /// </summary>
+        private void SendRequest(string query, AsyncCallback callBack)
+        {
+            if (String.IsNullOrEmpty(mServerAdress))
+                return;
+            try
+            {
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(mServerAdress + query);
+                Log("Request: " + req.RequestUri);
+                req.BeginGetResponse(callBack, req);
+            }
+            catch (Exception e)
+            {
+                Log("Request failed: " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Ends the request and reads its answer: one key=value a line.
+        /// </summary>
+        private Dictionary<string, string> ReadAnswer(IAsyncResult result)
+        {
+            HttpWebRequest req = (HttpWebRequest)result.AsyncState;
+            using (WebResponse resp = req.EndGetResponse(result))
+            using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
+            {
+                mLastServerResponse = reader.ReadToEnd();
+            }
+            Log("Answer: " + mLastServerResponse);
+
+            Dictionary<string, string> answer = new Dictionary<string, string>();
+            foreach (string line in mLastServerResponse.Split('\n'))
+            {
+                int split = line.IndexOf('=');
+                if (split > 0)
+                    answer[line.Substring(0, split).Trim()] = line.Substring(split + 1).Trim();
+            }
+            return answer;
         }
 
         #region Server Account update

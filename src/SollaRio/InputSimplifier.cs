@@ -277,6 +277,8 @@ namespace SollaRio
 
         private int mStartingIndex = 0;
         private bool mStartingControllerFound = false;
+        private Vector2 mLastPadStick = Vector2.zero;
+        private Vector2 mLastPadDigital = Vector2.zero;
 
         public Microsoft.Xna.Framework.PlayerIndex ActiveControllerIndex
         {
@@ -418,7 +420,8 @@ namespace SollaRio
             mPauseSymbol.ActiveTileY = 0;
             mPauseSymbol.Alpha = 1.0f;
 
-            IsGamePadConnected = false;
+            // A pad that Unity lists at start makes the screens link their buttons for it.
+            IsGamePadSupported = IsGamePadConnected = Input.GetJoystickNames().Length > 0;
             IsHWBackSupported = false;
 
             mOverlayText = new TextButton2D(1.0f, 0.05f, 0.0f, guiTexture);
@@ -743,6 +746,87 @@ namespace SollaRio
             }
 
 
+            // Mouse handling :
+            mMousePosNormalized = new Vector3(Input.mousePosition.x / mScreenWidth, Input.mousePosition.y / mScreenHeight, 0);
+            // Unity's mouse axes give a tenth of the pixels moved, also while the cursor is locked.
+            mAccumulatedMouseMove += new Vector3(Input.GetAxis("Mouse X") * 10.0f / mScreenWidth, Input.GetAxis("Mouse Y") * 10.0f / mScreenHeight, 0);
+            if (mAccumulatedMouseMove != Vector3.zero || Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1) || Input.GetMouseButtonDown(2))
+                CurrentInputMethod = InputMethod.Mouse;
+
+            // Only game style turns mouse motion into looking.
+            mMouseMoveNormalized = InputStyle == InputMode.Game ? mAccumulatedMouseMove : Vector3.zero;
+            mAccumulatedMouseMove = Vector3.zero;
+
+            for (int button = 0; button < 3; button++)
+            {
+                KeyCode mapped = button == 0 ? mouseButtonLeftMap : (button == 1 ? mouseButtonRightMap : mouseButtonMiddleMap);
+                if (Input.GetMouseButtonDown(button))
+                    RaiseMouseButtonChanged(new MouseChangedEventArgs(mapped, true));
+                if (Input.GetMouseButtonUp(button))
+                {
+                    RaiseMouseButtonChanged(new MouseChangedEventArgs(mapped, false));
+                    RaiseMouseButtonClicked(new MouseClickedEventArgs(mapped, mMousePosNormalized));
+                }
+            }
+
+            // Unity's wheel axis gives 0.1 a notch; listeners count 120 a notch.
+            int wheel = Mathf.RoundToInt(Input.GetAxis("Mouse ScrollWheel") * 1200.0f);
+            if (wheel != 0)
+                RaiseMouseWheelChanged(new EventArgs<int>(wheel));
+
+            // The left button makes the one mouse location, offered to the screen as a touch is;
+            // the release code below ends it.
+            if (Input.GetMouseButtonDown(0) && mMouseLeftInputLocation == null)
+            {
+                MouseInputLocation loc = new MouseInputLocation(mMousePosNormalized, mMSec);
+                mMouseLeftInputLocation = loc;
+                mInputLocations.Add(loc);
+
+                if (!IsHWBackSupported && mStdControlScreens.Contains(cscreen) && mPauseBackButton.OnPressed(loc))
+                    return;
+
+                if (cscreen != null)
+                {
+                    cscreen.OnPressed(loc);
+                }
+                loc.InputState = InputState.Pressed;
+            }
+            else if (mMouseLeftInputLocation != null)
+            {
+                MouseInputLocation loc = mMouseLeftInputLocation;
+                if (loc.Location != mMousePosNormalized)
+                {
+                    loc.Location = mMousePosNormalized;
+                    if ((loc.Location - loc.StartLocation).magnitude >= mMoveTreshhold)
+                        loc.InputState = InputState.Moved;
+                }
+                if ((loc.Location - loc.StartLocation).magnitude < mMoveTreshhold && mMSec - loc.StartTime > mHoldTimeThreshold)
+                    loc.InputState = InputState.Holding;
+            }
+
+            // Gamepad handling : the stick and the digital pad move the selection, the first
+            // button selects and the second goes back.
+            IsGamePadConnected = Input.GetJoystickNames().Length > 0;
+            if (IsGamePadConnected)
+            {
+                IsGamePadSupported = true;
+                if (!mStartingControllerFound)
+                {
+                    mStartingIndex = 0;
+                    mStartingControllerFound = true;
+                }
+
+                if (cscreen != null)
+                {
+                    NavigatePad(cscreen, new Vector2(Input.GetAxis("Horizontal"), Input.GetAxis("Vertical")), ref mLastPadStick, false);
+                    NavigatePad(cscreen, new Vector2(Input.GetAxis("DPadHorizontal"), Input.GetAxis("DPadVertical")), ref mLastPadDigital, true);
+                    if (Input.GetKeyDown(KeyCode.JoystickButton0))
+                        cscreen.Select();
+                    if (Input.GetKeyDown(KeyCode.JoystickButton1))
+                        cscreen.Back();
+                }
+            }
+
             // Both Backspace and Escape act as back. The screen's Back runs first, then
             // BackClicked is raised with null event args.
             if (Input.GetKeyDown(KeyCode.Backspace) || Input.GetKeyDown(KeyCode.Escape))
@@ -805,6 +889,18 @@ namespace SollaRio
 
 
         /// <summary>
+        /// A direction moves the selection once when it is pushed past half way.
+        /// </summary>
+        private void NavigatePad(BaseScreen screen, Vector2 direction, ref Vector2 last, bool digital)
+        {
+            if (direction.x > 0.5f && last.x <= 0.5f) screen.GoRight(digital);
+            if (direction.x < -0.5f && last.x >= -0.5f) screen.GoLeft(digital);
+            if (direction.y > 0.5f && last.y <= 0.5f) screen.GoUp(digital);
+            if (direction.y < -0.5f && last.y >= -0.5f) screen.GoDown(digital);
+            last = direction;
+        }
+
+        /// <summary>
         /// mUp and mDown follow whether their keys are held. Watched keys only report edges: one
         /// event on the press and one on the release, sent to listeners first and then to the
         /// current screen.
@@ -814,6 +910,10 @@ namespace SollaRio
             // move Keyboard Event handling: 
             mUp = Input.GetKey(KeyCode.Q) || Input.GetKey(KeyCode.PageUp);
             mDown = Input.GetKey(KeyCode.E) || Input.GetKey(KeyCode.PageDown);
+            mForward = Input.GetKey(KeyCode.W) || Input.GetKey(KeyCode.UpArrow);
+            mBack = Input.GetKey(KeyCode.S) || Input.GetKey(KeyCode.DownArrow);
+            mLeft = Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.LeftArrow);
+            mRight = Input.GetKey(KeyCode.D) || Input.GetKey(KeyCode.RightArrow);
 
             foreach (KeyCode c in mKeyCheckList)
             {

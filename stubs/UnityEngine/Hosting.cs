@@ -44,11 +44,15 @@ namespace UnityEngine.Hosting
                 }
             }
             sFixedAccumulator += Time.deltaTime;
+            float frameDelta = Time.deltaTime;
             while (Time.fixedDeltaTime > 0f && sFixedAccumulator >= Time.fixedDeltaTime)
             {
                 sFixedAccumulator -= Time.fixedDeltaTime;
+                // As in Unity, Time.deltaTime reads the fixed step inside FixedUpdate.
+                Time.deltaTime = Time.fixedDeltaTime;
                 CallAll(behaviours, "FixedUpdate");
             }
+            Time.deltaTime = frameDelta;
             CallAll(behaviours, "Update");
             CallAll(behaviours, "LateUpdate");
 

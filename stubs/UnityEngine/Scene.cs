@@ -72,7 +72,8 @@ namespace UnityEngine
                 return;
             }
             object result = Call(m, mb, null);
-            if (name == "Start" && result is IEnumerator)
+            // Unity runs these two as coroutines when they return IEnumerator.
+            if ((name == "Start" || name == "OnPostRender") && result is IEnumerator)
             {
                 mb.StartCoroutine((IEnumerator)result);
             }

@@ -14,11 +14,12 @@ public class GameHost
     public readonly HostSession Session;
     public readonly string DataPath;
 
-    public GameHost()
+    public GameHost(bool pad = false)
     {
         DataPath = Path.Combine(Path.GetTempPath(), "discovery-test-" + Guid.NewGuid().ToString("N"));
         HostApplication.PersistentDataPath = DataPath;
         Session = new HostSession(Output);
+        Session.Pad = pad;
         Session.Start();
     }
 
@@ -31,5 +32,49 @@ public class GameHost
         foreach (string command in commands)
             Session.Execute(command);
         return Output.ToString();
+    }
+
+    /// <summary>
+    /// Where the screen shows a text, as a user reads it off `screen`: "X Y" for tap or click.
+    /// </summary>
+    public string Find(string label)
+    {
+        foreach (string line in Run("screen").Split('\n'))
+        {
+            string quoted = "\"" + label + "\" ";
+            int at = line.IndexOf(quoted, StringComparison.Ordinal);
+            if (at >= 0)
+                return line.Substring(at + quoted.Length).Trim();
+        }
+        throw new InvalidOperationException("\"" + label + "\" is not on the screen:\n" + Output);
+    }
+
+    /// <summary>
+    /// Taps the text shown on the screen and lets the game run half a second.
+    /// </summary>
+    public string Tap(string label)
+    {
+        return Run("tap " + Find(label), "frames 15");
+    }
+
+    /// <summary>
+    /// Clicks the text shown on the screen and lets the game run half a second.
+    /// </summary>
+    public string Click(string label)
+    {
+        return Run("click " + Find(label), "frames 15");
+    }
+
+    /// <summary>
+    /// With the mouse, from the start: title, main menu, Single Player, New World, Create World,
+    /// past the help.
+    /// </summary>
+    public void EnterNewWorld()
+    {
+        Run("frames 30", "click 0.5 0.5", "frames 90");
+        Click("Single Player");
+        Click("New World");
+        Click("Create World");
+        Run("frames 45", "click 0.5 0.5", "frames 5");
     }
 }
