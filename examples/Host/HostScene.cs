@@ -90,9 +90,9 @@ namespace Host
             dialogObject.AddComponent<UIPanel>();
 
             GameObject panel = AddChild(dialogObject, "Panel");
-            AddChild(panel, "Restore").AddComponent<UIButton>();
-            AddChild(panel, "Delete").AddComponent<UIButton>();
-            AddChild(panel, "Cancel").AddComponent<UIButton>();
+            AddButton(panel, "Restore", dialogObject, "mOk_Clicked");
+            AddButton(panel, "Delete", dialogObject, "mDelete_Clicked");
+            AddButton(panel, "Cancel", dialogObject, "mCancel_Clicked");
             AddChild(panel, "Path").AddComponent<UILabel>();
             UIGrid grid = AddChild(dialogObject, "Grid").AddComponent<UIGrid>();
 
@@ -100,10 +100,23 @@ namespace Host
             AddChild(slot, "Label").AddComponent<UILabel>();
             slot.AddComponent<UIButton>();
             slot.AddComponent<ButtonData>();
+            slot.AddComponent<UIButtonMessage>().functionName = "OnClickTheButton";
 
             NWFileDialog dialog = dialogObject.AddComponent<NWFileDialog>();
             dialog.Grid = grid;
             dialog.ButtonPrefab = slot.transform;
+        }
+
+        /// <summary>
+        /// A button whose click sends the named message to the target, as the prefab wires it.
+        /// </summary>
+        static void AddButton(GameObject parent, string name, GameObject target, string functionName)
+        {
+            GameObject button = AddChild(parent, name);
+            button.AddComponent<UIButton>();
+            UIButtonMessage message = button.AddComponent<UIButtonMessage>();
+            message.target = target;
+            message.functionName = functionName;
         }
 
         static GameObject AddChild(GameObject parent, string name)

@@ -188,6 +188,13 @@ namespace Host
                 mOutput.WriteLine("no widget named " + name);
                 return;
             }
+            // A disabled NGUI button has its collider off, so no click reaches it.
+            UIButton button = widget.GetComponent<UIButton>();
+            if (button != null && !button.isEnabled)
+            {
+                mOutput.WriteLine("widget " + name + " is disabled");
+                return;
+            }
             widget.SendMessage("OnClick");
             Frames(1);
         }

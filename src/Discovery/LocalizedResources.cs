@@ -198,6 +198,7 @@ namespace Discovery {
 
          mDictionary["Restore"] = "Restore";
          mDictionary["SavedBackup"] = "Saved Backup";
+         mDictionary["Confirmation"] = "Confirmation";
 
       }
    }
