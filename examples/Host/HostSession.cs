@@ -202,7 +202,7 @@ namespace Host
         /// <summary>
         /// The current screen's class and the labels drawn in the last frame, each with the
         /// centre of its text in tap coordinates (0..1, origin bottom left). The shadow the game
-        /// draws under each text and fully faded texts are left out.
+        /// draws under each text and fully faded texts are left out. Then the NGUI widgets' texts.
         /// </summary>
         void PrintScreen()
         {
@@ -222,6 +222,15 @@ namespace Host
                 float x = label.ScreenRect.center.x / Screen.width;
                 float y = 1.0f - label.ScreenRect.center.y / Screen.height;
                 mOutput.WriteLine(string.Format(CultureInfo.InvariantCulture, "  \"{0}\" {1:0.000} {2:0.000}", label.Text, x, y));
+            }
+
+            // The texts of the NGUI widgets shown, each with the name `press` takes: a label's own,
+            // or its button's when it sits on one.
+            foreach (UILabel widget in UnityEngine.Object.FindObjectsOfType(typeof(UILabel)))
+            {
+                Transform owner = widget.name == "Label" && widget.transform.parent != null ? widget.transform.parent : widget.transform;
+                if (widget.gameObject.activeInHierarchy && !string.IsNullOrEmpty(widget.text))
+                    mOutput.WriteLine("  [" + owner.name + "] \"" + widget.text + "\"");
             }
         }
 
