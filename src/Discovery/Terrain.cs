@@ -358,14 +358,23 @@ namespace Discovery
 
 		internal void RefreshVisibleDrawRange()
 		{
+			// The active chunks are parked inactive, as SetPlayerPos does when they leave the
+			// range, so the purge and the save still find them; queued indices have no chunk yet.
 			foreach ( int c in mActiveList )
 			{
-				mChunkIndexMap[c].Visible = false;
+				if ( !mInActiveList.Contains( c ) )
+				{
+					mInActiveList.Add( c );
+				}
 			}
 
 			foreach ( int c in mInActiveList )
 			{
-				mChunkIndexMap[c].Visible = false;
+				Chunk ch = null;
+				if ( mChunkIndexMap.TryGetValue( c, out ch ) )
+				{
+					ch.Visible = false;
+				}
 			}
 
 			mActiveList.Clear();

@@ -14,9 +14,9 @@ public class GameHost
     public readonly HostSession Session;
     public readonly string DataPath;
 
-    public GameHost(bool pad = false)
+    public GameHost(bool pad = false, string dataPath = null)
     {
-        DataPath = Path.Combine(Path.GetTempPath(), "discovery-test-" + Guid.NewGuid().ToString("N"));
+        DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "discovery-test-" + Guid.NewGuid().ToString("N"));
         HostApplication.PersistentDataPath = DataPath;
         Session = new HostSession(Output);
         Session.Pad = pad;
