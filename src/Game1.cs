@@ -271,6 +271,9 @@ public class Game1
     public void ShowGame()
     {
         Paused = false;
+        // The player is created after the options load; it takes their look settings here.
+        Player.mInvertedY = options.YInverted > 0;
+        Player.mSensitivity = options.Sensitivity;
         InputSimplifier.Instance.Clear();
         InputSimplifier.Instance.PushScreen(MainHUD);
         InputSimplifier.Instance.InputStyle = InputSimplifier.InputMode.Game;

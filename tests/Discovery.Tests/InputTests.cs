@@ -38,10 +38,10 @@ public class InputTests
         host.Run("wheel 2");
         Assert.Equal((selected + 11) % 12, hud.MaterialButtons.IndexOf(hud.MaterialSelected));
 
-        // A tenth of the screen to the right turns the player 0.3 (radians, at the default
-        // sensitivity) about the vertical.
+        // A tenth of the screen to the right turns the player 0.2 (radians, at the options'
+        // default sensitivity) about the vertical.
         float yaw = Game1.Instance.Player.mRotation.x;
         host.Run("mouse 0.1 0", "frames 2");
-        Assert.Equal(yaw - 0.3f, Game1.Instance.Player.mRotation.x, 3);
+        Assert.Equal(yaw - 0.2f, Game1.Instance.Player.mRotation.x, 3);
     }
 }

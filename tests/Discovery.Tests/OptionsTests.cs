@@ -18,9 +18,9 @@ public class OptionsTests
         host.Run("frames 30", "click 0.5 0.5", "frames 90");
         ClickAll(host, "Options", "Graphics", "1280x800", "Far", "Fog On", "Bloom Hi", "Go Back");
         ClickAll(host, "Sound", "Loud", "Go Back");
-        ClickAll(host, "Controls", "Left Hand", "Pad Control", "Go Back", "Go Back");
+        ClickAll(host, "Controls", "Left Hand", "Pad Control", "Y Inverted", "High Sens", "Go Back", "Go Back");
 
-        new GameHost(dataPath: host.DataPath);
+        GameHost again = new GameHost(dataPath: host.DataPath);
         Game1 game = Game1.Instance;
         Assert.Equal(2, game.options.ResolutionMode);
         Assert.Equal(6, game.DrawRange);
@@ -32,6 +32,9 @@ public class OptionsTests
         Assert.Equal(1.0f, AudioController.GetCategoryVolume("Music"));
         Assert.False(game.MainHUD.LookArea.Enabled);
         Assert.True(game.MainHUD.MoveArea.Position.x > game.MainHUD.LookArea.Position.x);
+        again.EnterNewWorld();
+        Assert.True(game.Player.mInvertedY);
+        Assert.Equal(1.5f, game.Player.mSensitivity);
     }
 
     [Fact]
