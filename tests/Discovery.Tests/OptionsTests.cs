@@ -23,6 +23,7 @@ public class OptionsTests
         GameHost again = new GameHost(dataPath: host.DataPath);
         Game1 game = Game1.Instance;
         Assert.Equal(2, game.options.ResolutionMode);
+        Assert.Equal(1280, Screen.width);
         Assert.Equal(6, game.DrawRange);
         Assert.True(game.SkyEnabled && RenderSettings.fog);
         Assert.Equal(96, RenderSettings.fogEndDistance);

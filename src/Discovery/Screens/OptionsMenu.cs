@@ -1377,6 +1377,7 @@ namespace Discovery.Screens
                 mControlMethod = vd.GetValue("ControlMethod", mControlMethod);
                 mSensitivity = vd.GetValue("Sensitivity", mSensitivity);
                 mLeftRightMode = vd.GetValue("LeftRightMode", mLeftRightMode);
+                SelectResolution(mResolutionMode, false);
                 // Atmosphere comes before draw range so the fog recalculation there sees the
                 // loaded atmosphere mode.
                 SelectAtmosphere(mAtmosphereMode);
