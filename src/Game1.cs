@@ -400,7 +400,8 @@ public class Game1
         Vector3 hitCell;
         Vector3 addCell;
         Ray ray;
-        if (!PickCell(screenPos, out hitCell, out addCell, out ray))
+        // The HUD hides the cube with a point far above the screen (y 10000), which must not pick.
+        if (screenPos.y > 1.0f || !PickCell(screenPos, out hitCell, out addCell, out ray))
         {
             mOrientationCube.Position = new Vector3(0, 10000, 0);
             return;

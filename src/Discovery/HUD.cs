@@ -924,9 +924,8 @@ namespace Discovery
 			if( e.NewState == InputState.Released)
 			{
 				mAssignedInputLocation.InputLocationStateChanged -= mAssignedInputLocation_InputLocationStateChanged;
-				if(!mLookAreaTouch.Enabled)
-					// for vitual touch, changes are propagated through game simulation
-					Game1.Instance.ModifyTerrain(mAssignedInputLocation.Location, false);
+				// The same click reaches OnMouseButtonClicked, which places the block; the release
+				// only ends the preview.
 				mAssignedInputLocation = null;
 				// A y of 10000 moves the orientation cube far off the visible terrain, which hides
 				// it.

@@ -95,19 +95,16 @@ namespace Discovery.SpecialBlocks
 
 			//Remove a torch on back side of this block, if any
 			cube = terrain.GetCubeAt(dx, dy, dz + 1);
-			// The neighbour at z + 1 is reached through Vector3.back, and the one at z - 1 below
-			// through Vector3.forward, so the Z axis is flipped relative to Unity's directions
-			// here.
 			if ((cube & 1023) == (int)CubeType.TORCH && cube >> 10 == (int)Torch.Data0.FwdFacing)
 			{
-				terrain.SetTerrainType(delCubePosInt + Vector3.back, (int)CubeType.AIR, Vector3.zero, ray2);
+				terrain.SetTerrainType(delCubePosInt + Vector3.forward, (int)CubeType.AIR, Vector3.zero, ray2);
 			}
 
 			//Remove a torch at the front side of this block, if any
 			cube = terrain.GetCubeAt(dx, dy, dz - 1);
 			if ((cube & 1023) == (int)CubeType.TORCH && cube >> 10 == (int)Torch.Data0.BackFacing)
 			{
-				terrain.SetTerrainType(delCubePosInt + Vector3.forward, (int)CubeType.AIR, Vector3.zero, ray2);
+				terrain.SetTerrainType(delCubePosInt + Vector3.back, (int)CubeType.AIR, Vector3.zero, ray2);
 			}
 		}
 
