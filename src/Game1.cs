@@ -160,6 +160,16 @@ public class Game1
         Terrain.InitWorld(null, 0);
         Terrain.ChunkGenerationType = Terrain.TerrainGenerationType.TG_Extended;
 
+        // The camera circles over the intro world behind the menus; the last point closes the loop.
+        mCameraPath = new CameraPath();
+        mCameraPath.AddEntry(new Vector3(0, 36, 0), new Vector3(1, -0.3f, 0), 0);
+        mCameraPath.AddEntry(new Vector3(40, 40, 40), new Vector3(0, -0.3f, 1), 20);
+        mCameraPath.AddEntry(new Vector3(0, 36, 80), new Vector3(-1, -0.3f, 0), 40);
+        mCameraPath.AddEntry(new Vector3(-40, 40, 40), new Vector3(0, -0.3f, -1), 60);
+        mCameraPath.AddEntry(new Vector3(0, 36, 0), new Vector3(1, -0.3f, 0), 80);
+        mCameraPath.Compile();
+        mPlayer.GetComponent<NWPlayerController>().mCameraPath = mCameraPath;
+
         MainHUD = new HUD(guiTexture, SolidMaterial.mainTexture, ItemToolsMaterial.mainTexture, GamePadTexture, mBlockDefinitions);
         hud = MainHUD;
         MainHUD.mMouseClickedDelegate = ModifyTerrain;
