@@ -80,8 +80,9 @@ public class LivingWorldTests
         terrain.MSec = Midnight;
         host.Run("frames 5");
 
-        // The seventh slot holds the torch; a left click below the centre puts it on the ground.
-        host.Run("key Alpha7", "click 0.5 0.2", "frames 5");
+        // The seventh slot holds the torch; looking down, a left click puts it on the ground.
+        Game1.Instance.Player.mRotation = new Vector3(0, -1.2f, 0);
+        host.Run("key Alpha7", "click 0.5 0.5", "frames 5");
         Vector3 torch = Vector3.zero;
         for (int x = -8; x <= 8; x++)
             for (int z = -8; z <= 8; z++)
