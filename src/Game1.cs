@@ -342,7 +342,9 @@ public class Game1
         for (int i = 0; i < slots.Count && i < Terrain.mMaterials.Length; i++)
             slots[i].MaterialType = Terrain.mMaterials[i];
 
-        FlyMode = Terrain.mFlyMode;
+        // The HUD's fly button shows the mode, so it switches along.
+        if (FlyMode != Terrain.mFlyMode)
+            MainHUD.SwitchFlyMode();
         Sky.mMSec = Terrain.MSec;
         Sky.UpdateSky(0, Terrain.mPlayerPos, Player.mDirection);
     }

@@ -1207,6 +1207,7 @@ namespace Discovery
             mPortals.Clear();
             mPlayerPos = Vector3.zero;
             mPlayerRot = Vector3.zero;
+            mFlyMode = false;
 
             if (filename == null)
             {
