@@ -169,6 +169,7 @@ public class Game1
         mCameraPath.AddEntry(new Vector3(0, 36, 0), new Vector3(1, -0.3f, 0), 80);
         mCameraPath.Compile();
         mPlayer.GetComponent<NWPlayerController>().mCameraPath = mCameraPath;
+        Terrain.FlushTerrainLoad(true);
 
         MainHUD = new HUD(guiTexture, SolidMaterial.mainTexture, ItemToolsMaterial.mainTexture, GamePadTexture, mBlockDefinitions);
         hud = MainHUD;

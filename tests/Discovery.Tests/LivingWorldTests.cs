@@ -192,6 +192,8 @@ public class LivingWorldTests
     {
         GameHost host = new GameHost();
         Transform rig = Game1.Instance.mPlayer.transform;
+        // The terrain around the path's start is there from the first frame.
+        Assert.False(Game1.Instance.Terrain.Loading);
 
         host.Run("frames 30");
         Vector3 title = rig.position;
