@@ -76,6 +76,8 @@ public class Game1
     public float FPS;
 
     Camera mView;
+    GradientBackground mGradient;
+
     OrientationCube mOrientationCube;
     StartScreen mStartScreen;
     MainMenu mMainMenu;
@@ -136,6 +138,7 @@ public class Game1
 
         mPlayer = UnityEngine.Object.FindObjectOfType<NWPlayerController>().gameObject;
         mView = mPlayer.GetComponentInChildren<Camera>();
+        mGradient = mView.GetComponent<GradientBackground>();
         mOrientationCube = UnityEngine.Object.FindObjectOfType<OrientationCube>();
         fileManagerMenu = UnityEngine.Object.FindObjectOfType<NWFileDialog>();
         if (fileManagerMenu != null)
@@ -232,9 +235,8 @@ public class Game1
                 CubeFragments.Free(fragment);
         }
 
-        GradientBackground gradient = mView.GetComponent<GradientBackground>();
-        if (gradient != null)
-            gradient.enabled = SkyEnabled;
+        if (mGradient != null)
+            mGradient.enabled = SkyEnabled;
     }
 
     public void Draw()

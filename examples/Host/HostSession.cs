@@ -161,19 +161,15 @@ namespace Host
                 mOutput.WriteLine("no pad: start the host with --pad");
                 return;
             }
+            if (control != "up" && control != "down" && control != "left" && control != "right")
+            {
+                Key(control == "b" ? KeyCode.JoystickButton1 : KeyCode.JoystickButton0, seconds);
+                return;
+            }
             string axis = control == "left" || control == "right" ? "DPadHorizontal" : "DPadVertical";
-            KeyCode button = control == "b" ? KeyCode.JoystickButton1 : KeyCode.JoystickButton0;
-            bool direction = control == "up" || control == "down" || control == "left" || control == "right";
-
-            if (direction)
-                HostInput.SetAxis(axis, control == "up" || control == "right" ? 1.0f : -1.0f);
-            else
-                HostInput.SetKey(button, true);
+            HostInput.SetAxis(axis, control == "up" || control == "right" ? 1.0f : -1.0f);
             Frames(FramesFor(seconds));
-            if (direction)
-                HostInput.ClearAxis(axis);
-            else
-                HostInput.SetKey(button, false);
+            HostInput.ClearAxis(axis);
             Frames(1);
         }
 
