@@ -207,7 +207,7 @@ namespace Discovery {
         public static string GetDeviceAnonymousID() {
 
 
-            return "NotImplementedYet";
+            return SystemInfo.deviceUniqueIdentifier;
         }
 
         public static string GetWindowsLiveAnonymousID() {

@@ -127,7 +127,7 @@ public class InfoAndServerTests
                 Assert.Equal("Server online", Game1.Instance.mConnectionManager.ServerStatusMessage);
 
                 string creator = CreateWorld(host, true);
-                Assert.Equal(server.AccountOf(AppSettings.GetDeviceAnonymousID()).ToString(), creator);
+                Assert.Equal(server.AccountOf(UnityEngine.SystemInfo.deviceUniqueIdentifier).ToString(), creator);
                 Assert.NotEqual("-1", creator);
             }
             finally
