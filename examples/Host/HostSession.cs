@@ -68,7 +68,7 @@ namespace Host
                         Touch(Point(words, 1), Point(words, 3), Float(words, 5));
                         break;
                     case "click":
-                        Click(Point(words, 1), words.Length > 3 ? words[3] : "left");
+                        Click(Point(words, 1), words.Length > 3 ? words[3] : "left", words.Length > 4 ? Float(words, 4) : FrameTime);
                         break;
                     case "mouse":
                         HostInput.MoveMouse(Pixels(Point(words, 1)));
@@ -132,12 +132,12 @@ namespace Host
             Frames(1);
         }
 
-        void Click(Vector2 point, string buttonName)
+        void Click(Vector2 point, string buttonName, float seconds)
         {
             int button = buttonName == "right" ? 1 : buttonName == "middle" ? 2 : 0;
             HostInput.SetMousePosition(Pixels(point));
             HostInput.SetMouseButton(button, true);
-            Frames(1);
+            Frames(FramesFor(seconds));
             HostInput.SetMouseButton(button, false);
             Frames(1);
         }

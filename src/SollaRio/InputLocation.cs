@@ -13,7 +13,8 @@ namespace SollaRio
 
     /// <summary>
     /// One tracked pointer in normalised screen coordinates (0..1, origin bottom left). A new
-    /// location starts Pressed; every change of InputState raises InputLocationStateChanged.
+    /// location starts Pressed; every setting of InputState raises InputLocationStateChanged, also
+    /// to the state it already has (each move sets Moved again).
     /// </summary>
     public class InputLocation
     {
@@ -70,9 +71,6 @@ namespace SollaRio
             get { return mInputState; }
             set
             {
-                if (mInputState == value)
-                    return;
-
                 InputState oldState = mInputState;
                 mInputState = value;
                 RaiseInputLocationStateChanged(new InputLocationStateChangedEventArgs(value, oldState));

@@ -748,8 +748,9 @@ namespace SollaRio
 
             // Mouse handling :
             mMousePosNormalized = new Vector3(Input.mousePosition.x / mScreenWidth, Input.mousePosition.y / mScreenHeight, 0);
-            // Unity's mouse axes give a tenth of the pixels moved, also while the cursor is locked.
-            mAccumulatedMouseMove += new Vector3(Input.GetAxis("Mouse X") * 10.0f / mScreenWidth, Input.GetAxis("Mouse Y") * 10.0f / mScreenHeight, 0);
+            // Unity's mouse axes give a tenth of the pixels moved, also while the cursor is locked;
+            // the move is kept in screen terms, y growing downward.
+            mAccumulatedMouseMove += new Vector3(Input.GetAxis("Mouse X") * 10.0f / mScreenWidth, -Input.GetAxis("Mouse Y") * 10.0f / mScreenHeight, 0);
             if (mAccumulatedMouseMove != Vector3.zero || Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1) || Input.GetMouseButtonDown(2))
                 CurrentInputMethod = InputMethod.Mouse;
 
@@ -910,10 +911,6 @@ namespace SollaRio
             // move Keyboard Event handling: 
             mUp = Input.GetKey(KeyCode.Q) || Input.GetKey(KeyCode.PageUp);
             mDown = Input.GetKey(KeyCode.E) || Input.GetKey(KeyCode.PageDown);
-            mForward = Input.GetKey(KeyCode.W) || Input.GetKey(KeyCode.UpArrow);
-            mBack = Input.GetKey(KeyCode.S) || Input.GetKey(KeyCode.DownArrow);
-            mLeft = Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.LeftArrow);
-            mRight = Input.GetKey(KeyCode.D) || Input.GetKey(KeyCode.RightArrow);
 
             foreach (KeyCode c in mKeyCheckList)
             {

@@ -248,16 +248,22 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// A locked cursor does not move: setting its position is no motion, and motion leaves it
+        /// where it is.
+        /// </summary>
         internal static void HostSetMouse(Vector2 position)
         {
-            sMouseDeltaAccum += position - sHostMouse;
+            if (!Screen.lockCursor)
+                sMouseDeltaAccum += position - sHostMouse;
             sHostMouse = position;
         }
 
         internal static void HostMoveMouse(Vector2 delta)
         {
             sMouseDeltaAccum += delta;
-            sHostMouse += delta;
+            if (!Screen.lockCursor)
+                sHostMouse += delta;
         }
 
         internal static void HostWheel(float steps)

@@ -156,23 +156,30 @@ public class BuildingTests
     }
 
     [Fact]
-    public void AHeldPressShowsTheFaceToBuildOnAndTheReleaseHidesIt()
+    public void AHeldPressShowsTheFaceToBuildOnFollowsTheCrosshairAndTheReleaseHidesIt()
     {
         GameHost host = new GameHost();
         Vector3 c = Enter(host);
         Vector3 stone = c + new Vector3(3, 0, 0);
+        Vector3 other = c + new Vector3(0, 0, 3);
         Set(stone, Stone);
+        Set(other, Stone);
         Set(c + new Vector3(0, 3, 0), Stone);
         LookAt(host, stone + new Vector3(0, 0.5f, 0.5f));
         OrientationCube cube = Object.FindObjectOfType<OrientationCube>();
 
         HostInput.SetMousePosition(new Vector2(Screen.width / 2, Screen.height / 2));
         HostInput.SetMouseButton(0, true);
-        host.Run("frames 30");
+        host.Run("frames 1");
         Assert.Equal(stone + new Vector3(0.5f, 0.5f, 0.5f), cube.Position);
         Assert.True(cube.mLeft.gameObject.activeSelf);
         Assert.False(cube.mRight.gameObject.activeSelf);
         Assert.False(cube.DeleteBlock);
+
+        // Held, the player turns to another block.
+        host.Run("frames 20");
+        LookAt(host, other + new Vector3(0.5f, 0.5f, 0));
+        Assert.Equal(other + new Vector3(0.5f, 0.5f, 0.5f), cube.Position);
 
         // Out of sight, though a block is right above the player's head.
         HostInput.SetMouseButton(0, false);

@@ -85,7 +85,7 @@ public class InGameTests
         MaterialButton2D slot = Buttons(screen, "mDropPositions")[3];
         Assert.NotEqual(material.MaterialType, hud.MaterialButtons[3].MaterialType);
 
-        host.Run("drag " + At(material.Position) + " " + At(slot.Position) + " 0.1", "frames 2");
+        host.Run("drag " + At(material.Position) + " " + At(slot.Position) + " 1", "frames 2");
         host.Run("tap " + At(slot.Position), "frames 2");
 
         Assert.Contains("screen HUD", host.Run("screen"));

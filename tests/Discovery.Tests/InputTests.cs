@@ -43,5 +43,30 @@ public class InputTests
         float yaw = Game1.Instance.Player.mRotation.x;
         host.Run("mouse 0.1 0", "frames 2");
         Assert.Equal(yaw - 0.2f, Game1.Instance.Player.mRotation.x, 3);
+
+        // Up looks up, unless Y is inverted.
+        float pitch = Game1.Instance.Player.mRotation.y;
+        host.Run("mouse 0 0.1", "frames 2");
+        Assert.Equal(pitch + 0.2f, Game1.Instance.Player.mRotation.y, 3);
+        Game1.Instance.Player.mInvertedY = true;
+        host.Run("mouse 0 0.1", "frames 2");
+        Assert.Equal(pitch, Game1.Instance.Player.mRotation.y, 3);
+    }
+
+    [Fact]
+    public void HeldWWalksStraightAheadFiveASecondOnFootAndTenFlying()
+    {
+        // Entering clicks Create World low on the right, then the middle to close the help: the
+        // locked cursor takes no motion from that.
+        GameHost host = new GameHost();
+        host.EnterNewWorld();
+        Player player = Game1.Instance.Player;
+
+        host.Run("key W 1");
+        Assert.Equal(0, player.mPosition.x, 3);
+        Assert.Equal(5, player.mPosition.z, 3);
+
+        host.Run("key F", "key Q 1", "key W 1");
+        Assert.Equal(15, player.mPosition.z, 3);
     }
 }

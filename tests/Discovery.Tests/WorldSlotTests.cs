@@ -83,7 +83,7 @@ public class WorldSlotTests
         host.EnterNewWorld();
         // A step off the start, where the grid lines meet, then look down and remove what is
         // under the feet, as the HUD does.
-        host.Run("key W 0.2", "frames 10");
+        host.Run("key W 0.2", "key D 0.2", "frames 10");
         Vector3 feet = Game1.Instance.Player.mPosition;
         int[] before = Column(feet);
         Game1.Instance.Player.mRotation = new Vector3(0, -Mathf.PI * 0.5f, 0);
