@@ -222,7 +222,9 @@ public class Game1
 
         Vector3 viewPos = mPlayer.transform.position;
         Vector3 viewDir = mView.transform.forward;
-        Terrain.Update(viewPos, msec);
+        // A pause holds the world's clock and the animals; the terrain still loads.
+        Terrain.EntityManager.mPaused = Paused;
+        Terrain.Update(viewPos, Paused ? 0 : msec);
         Terrain.Draw(viewPos, viewDir, DrawRange * Terrain.ChunkSize);
 
         Sky.mMSec = Terrain.MSec;
@@ -246,8 +248,13 @@ public class Game1
 
     #region Screens
 
+    /// <summary>
+    /// As at the start: not paused, the camera flying its path until a world is played.
+    /// </summary>
     public void ShowMainMenu()
     {
+        Paused = false;
+        worldMenu.WorldDetails.LevelInitialized = false;
         InputSimplifier.Instance.Clear();
         mMainMenu.Reset();
         InputSimplifier.Instance.PushScreen(mMainMenu);

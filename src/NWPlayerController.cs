@@ -44,7 +44,8 @@ public class NWPlayerController : MonoBehaviour {
             Game1.Instance.MainHUD.MoveArea.mVirtualJoyPad = mSimulatedMove;
         }
 
-        mPlayerController.UpdatePlayer(Time.deltaTime);
+        if (!Game1.Instance.Paused)
+            mPlayerController.UpdatePlayer(Time.deltaTime);
 
         // The camera path drives the view until the level is initialised; after that the player
         // does.

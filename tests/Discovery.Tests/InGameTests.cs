@@ -130,6 +130,11 @@ public class InGameTests
         host.Tap("Exit To Main Menu");
         host.Run("frames 45");
         Assert.Contains("screen MainMenu", host.Run("screen"));
+        // As at the start: not paused, the camera flying its path behind the menus.
+        Assert.False(Game1.Instance.Paused);
+        Vector3 rig = Game1.Instance.mPlayer.transform.position;
+        host.Run("frames 30");
+        Assert.True(Vector3.Distance(rig, Game1.Instance.mPlayer.transform.position) > 1);
 
         // The game started again on the same saved worlds.
         GameHost again = new GameHost();
@@ -151,6 +156,39 @@ public class InGameTests
         Assert.Contains(GUIRecorder.Textures, t => t.ScreenRect.Contains(fly) && t.Color.b > 0 && t.Color.r == 0);
         Assert.True(Vector3.Distance(place, Game1.Instance.Player.mPosition) < 0.01f);
         Assert.Equal(rotation, Game1.Instance.Player.mRotation);
+    }
+
+    [Fact]
+    public void ThePauseThePortalsAndTheMaterialsHoldTheClockTheAnimalsAndThePlayerUntilLeft()
+    {
+        GameHost host = new GameHost();
+        host.EnterNewWorld();
+        host.Run("key F", "frames 60");
+        Player player = Game1.Instance.Player;
+        List<BaseEntity> animals = Game1.Instance.Terrain.EntityManager.Entities;
+        Assert.NotEmpty(animals);
+
+        // Escape leaves each of them, as Continue and Back do.
+        foreach (string open in new[] { "key Escape", "key P", "key M" })
+        {
+            host.Run(open, "frames 5");
+            Assert.True(Game1.Instance.Paused);
+            float clock = Game1.Instance.Terrain.MSec;
+            Vector3 place = player.mPosition;
+            List<Vector3> where = animals.ConvertAll(a => a.mPosition);
+            host.Run("key Q 0.5", "frames 60");
+            Assert.Equal(clock, Game1.Instance.Terrain.MSec);
+            Assert.Equal(place, player.mPosition);
+            // All but still: a paused frame is a millisecond of theirs.
+            for (int i = 0; i < animals.Count; i++)
+                Assert.True(Vector3.Distance(where[i], animals[i].mPosition) < 0.5f);
+
+            host.Run("key Escape", "frames 5");
+            Assert.Contains("screen HUD", host.Run("screen"));
+            host.Run("key Q 0.5");
+            Assert.True(Game1.Instance.Terrain.MSec > clock);
+            Assert.True(player.mPosition.y > place.y + 1);
+        }
     }
 
     [Fact]
