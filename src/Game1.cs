@@ -459,9 +459,14 @@ public class Game1
         if (Terrain == null || !Terrain.Pick(ray, out hit, false, false))
             return false;
 
-        Vector3 point = hit.Position + hit.Direction;
-        hitCell = FloorCell(point + dir * 0.01f);
-        addCell = FloorCell(point - dir * 0.01f);
+        Vector3 point = hit.Position + hit.Direction + dir * 0.01f;
+        hitCell = FloorCell(point);
+        addCell = FloorCell(point - dir * 0.02f);
+        // A ray running along a cell border (as at a new world's spawn) may have hit the block on
+        // the border's negative side, where the floor gives the cell on its positive side.
+        Vector3 border = Terrain.GetCubeAt(hitCell) != 0 ? Vector3.zero : new Vector3(point.x == hitCell.x ? 1 : 0, point.y == hitCell.y ? 1 : 0, point.z == hitCell.z ? 1 : 0);
+        hitCell -= border;
+        addCell -= border;
         return true;
     }
 

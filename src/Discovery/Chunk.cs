@@ -1090,7 +1090,7 @@ namespace Discovery
     {
       // Returns the first air cell counting up from padded layer 1, scanning MapHeight - 1 cells
       // at most.
-      int index = get1DIndex(x, 1, z);
+      int index = get1DIndex(x + 1, 1, z + 1);
       for (int y = 0; y < Terrain.MapHeight - 1; y++)
       {
         if (mChunkCubeArray[index] == 0)

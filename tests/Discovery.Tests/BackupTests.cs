@@ -68,6 +68,43 @@ public class BackupTests
     }
 
     [Fact]
+    public void ACancelledRestoreIsNotRunByALaterOkAndAConfirmedOneIs()
+    {
+        GameHost host = new GameHost();
+        host.EnterNewWorld();
+        host.Run("key Escape", "frames 15");
+        host.Click("Exit To Main Menu");
+        host.Run("frames 30");
+        host.Click("Single Player");
+        string world = Path.Combine(host.DataPath, "WorldData", "World0.dcda");
+        byte[] backedUp = File.ReadAllBytes(world);
+        host.Run(SaveIcon(0), "frames 5");
+        host.Click("OK");
+
+        // The world changes after its backup.
+        PlaySlot(host, 0);
+        Game1.Instance.Terrain.SetTerrainType(new Vector3(5, 50, 5), Stone, Vector3.zero, new Ray(), true);
+        host.Run("key Escape", "frames 15");
+        host.Click("Exit To Main Menu");
+        host.Run("frames 30");
+        host.Click("Single Player");
+        byte[] changed = File.ReadAllBytes(world);
+
+        // Restore the backup over it, Cancel, then OK on the next backup's message.
+        Assert.Contains("\"Overwrite World Unnamed ?\"", host.Run(LoadIcon(0), "frames 5", "press 0", "press Restore", "frames 5", "screen"));
+        host.Click("Cancel");
+        Assert.Contains("\"Unnamed_1.zip\"", host.Run(SaveIcon(0), "frames 5", "screen"));
+        host.Click("OK");
+        Assert.Equal(changed, File.ReadAllBytes(world));
+
+        host.Run(LoadIcon(0), "frames 5");
+        string backup = GameObject.Find("0").transform.FindChild("Label").GetComponent<UILabel>().text == "Unnamed.zip" ? "0" : "1";
+        host.Run("press " + backup, "press Restore", "frames 5");
+        host.Click("OK");
+        Assert.Equal(backedUp, File.ReadAllBytes(world));
+    }
+
+    [Fact]
     public void BackupDeletedInTheDialogIsGone()
     {
         GameHost host = new GameHost();

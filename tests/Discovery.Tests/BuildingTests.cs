@@ -69,6 +69,26 @@ public class BuildingTests
     }
 
     [Fact]
+    public void AtTheSpawnTheCrosshairAlongACellBorderRemovesAndBuildsOnTheBlockItIsOn()
+    {
+        GameHost host = new GameHost();
+        host.EnterNewWorld();
+        // At x 0 facing +z, looking down ahead: the ray runs along the border of the columns
+        // x -1 and 0, and the ground of x -1 is the higher.
+        Game1.Instance.Player.mRotation = new Vector3(0, -1.4f, 0);
+        host.Run("frames 2");
+        Vector3 grass = new Vector3(-1, 17, 0);
+        Assert.NotEqual(0, At(grass));
+        Assert.Equal(0, At(grass + Vector3.right));
+
+        host.Run("click 0.5 0.5 right", "frames 2");
+        Assert.Equal(0, At(grass));
+        Set(grass, Stone);
+        host.Run("click 0.5 0.5", "frames 2");
+        Assert.Equal(Game1.Instance.MainHUD.MaterialSelected.MaterialType, At(grass + Vector3.up));
+    }
+
+    [Fact]
     public void RemovingABlockLeavesAirAndThrowsFragments()
     {
         GameHost host = new GameHost();

@@ -165,6 +165,31 @@ public class LivingWorldTests
     }
 
     [Fact]
+    public void ANewWorldsAnimalsStartJustAboveTheGroundOfTheirOwnColumn()
+    {
+        GameHost host = new GameHost();
+        host.Run("frames 30", "click 0.5 0.5", "frames 90");
+        host.Click("Single Player");
+        host.Click("New World");
+        host.Run("click " + host.Find("Create World"));
+        // The chunks around the player load in the frame the world opens, before animals move.
+        while (!Game1.Instance.worldMenu.WorldDetails.LevelInitialized)
+            host.Run("frames 1");
+
+        Terrain terrain = Game1.Instance.Terrain;
+        Assert.NotEmpty(terrain.EntityManager.Entities);
+        foreach (BaseEntity animal in terrain.EntityManager.Entities)
+        {
+            Vector3 p = animal.mPosition;
+            int air = 0;
+            while (terrain.GetCubeAt(new Vector3(p.x, air, p.z)) != 0)
+                air++;
+            // A spawn is one above the column's first free cell.
+            Assert.Equal(air + 1, p.y);
+        }
+    }
+
+    [Fact]
     public void TheSearchWalksAroundAWall()
     {
         GameHost host = new GameHost();

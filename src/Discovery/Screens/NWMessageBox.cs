@@ -161,6 +161,7 @@ namespace Discovery.Screens
             // Show(true) subscribes this handler each time, so it unsubscribes itself to keep
             // later showings from firing it more than once.
             mCancelButton.Clicked -= mCancelButton_Clicked;
+            mOKAction = null;
             InputSimplifier.Instance.PopCurrent();
             RaiseClosed(new EventArgs<bool>(false));
         }
