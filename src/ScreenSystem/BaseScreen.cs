@@ -122,11 +122,14 @@ namespace ScreenSystem
             if (mSelectedObject == null || mSelectedObject.Top == null)
                 return;
 
+            ScreenObject2D last = mSelectedObject;
             mSelectedObject = mSelectedObject.Top;
             // Disabled objects are skipped recursively; a cycle made only of disabled objects
-            // would recurse without end.
+            // would recurse without end. A disabled dead end keeps the selection where it was.
             if (!mSelectedObject.Enabled)
                 GoUp(digital);
+            if (!mSelectedObject.Enabled)
+                mSelectedObject = last;
         }
 
         internal virtual void GoDown(bool digital)
@@ -134,9 +137,12 @@ namespace ScreenSystem
             if (mSelectedObject == null || mSelectedObject.Bottom == null)
                 return;
 
+            ScreenObject2D last = mSelectedObject;
             mSelectedObject = mSelectedObject.Bottom;
             if (!mSelectedObject.Enabled)
                 GoDown(digital);
+            if (!mSelectedObject.Enabled)
+                mSelectedObject = last;
         }
 
         internal virtual void GoLeft(bool digital)
@@ -144,9 +150,12 @@ namespace ScreenSystem
             if (mSelectedObject == null || mSelectedObject.Left == null)
                 return;
 
+            ScreenObject2D last = mSelectedObject;
             mSelectedObject = mSelectedObject.Left;
             if (!mSelectedObject.Enabled)
                 GoLeft(digital);
+            if (!mSelectedObject.Enabled)
+                mSelectedObject = last;
         }
 
         internal virtual void GoRight(bool digital)
@@ -154,9 +163,12 @@ namespace ScreenSystem
             if (mSelectedObject == null || mSelectedObject.Right == null)
                 return;
 
+            ScreenObject2D last = mSelectedObject;
             mSelectedObject = mSelectedObject.Right;
             if (!mSelectedObject.Enabled)
                 GoRight(digital);
+            if (!mSelectedObject.Enabled)
+                mSelectedObject = last;
         }
 
         internal virtual void Select()

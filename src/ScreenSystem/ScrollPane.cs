@@ -171,8 +171,8 @@ namespace ScreenSystem
             else
             {
                 // Any press that misses the pane, or that arrives while another touch is held,
-                // snaps mScrollPos back to Position.
-                mScrollPos = Position;
+                // settles mScrollPos at the scroll it was easing to.
+                mScrollPos = mScrollStart + mScroll;
             }
             return false;
         }

@@ -674,7 +674,7 @@ namespace SollaRio
 
                     // check if pause & backbutton is pressed!
                     if (!IsHWBackSupported && mStdControlScreens.Contains(cscreen) && mPauseBackButton.OnPressed(loc))
-                        return;
+                        continue;
                     
                     if (cscreen != null)
                     {
@@ -702,12 +702,12 @@ namespace SollaRio
                                 tl.InputState = InputState.Released;
                                 break;
                             }
+                            tl = null;
                         }
                     }
 
                     // The location is dropped from the list once released. If no location has a
-                    // matching finger id, tl holds the last touch location looked at, or null if
-                    // there was none.
+                    // matching finger id, tl is null and nothing is removed.
                     mInputLocations.Remove(tl);
                 }
                 if (t.phase == TouchPhase.Moved)

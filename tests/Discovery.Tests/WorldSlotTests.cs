@@ -18,7 +18,7 @@ public class WorldSlotTests
         for (int i = 0; i < field.Length; i++)
             host.Run("click " + host.Find("DEL"), "frames 2");
         foreach (char c in text)
-            host.Run("click " + host.Find(c.ToString()), "frames 2");
+            host.Run("click " + host.Find(c == ' ' ? "SPACE" : c.ToString()), "frames 2");
         host.Click("ENTER");
     }
 
@@ -64,11 +64,11 @@ public class WorldSlotTests
         Assert.Contains("\"42\"", details);
         Assert.Contains("\"TG_FlatLand\"", details);
 
-        // Apply renames it.
-        Type(host, "HILL", "MOUNT");
+        // Apply renames it; the space bar types a space.
+        Type(host, "HILL", "MY MOUNT");
         host.Click("Apply");
-        Assert.Contains("\"MOUNT | ", host.Run("screen"));
-        ClickSlot(host, "MOUNT");
+        Assert.Contains("\"MY MOUNT | ", host.Run("screen"));
+        ClickSlot(host, "MY MOUNT");
         host.Click("Play/Edit World");
         host.Click("Play World");
         host.Run("frames 45");

@@ -54,8 +54,9 @@ namespace Discovery.Screens
 
             #endregion
 
-            // The handler is attached on every call to Init, so each extra Init adds another
-            // subscription. The handler returns early unless this screen is the current one.
+            // The handler is detached first, so running Init again keeps one subscription. The
+            // handler returns early unless this screen is the current one.
+            InputSimplifier.Instance.MouseButtonClicked -= new EventHandler<MouseClickedEventArgs>(InputPlayer0_MouseButtonClicked);
             InputSimplifier.Instance.MouseButtonClicked += new EventHandler<MouseClickedEventArgs>(InputPlayer0_MouseButtonClicked);
 
 

@@ -111,8 +111,8 @@ namespace Discovery.Screens {
          mScreenObjects.Add(mSubmitBug);
 
          conPosY = 0.15f;
-         // Both app buttons and the close button are built but not added to mScreenObjects, so
-         // Draw and Update never reach them here.
+         // Both app buttons are built but not added to mScreenObjects, so Draw and Update never
+         // reach them here.
          mAuroraAd = new MenuButton2D(0.05f, 0.05f, 0.0f, mGuiTexture);
          mAuroraAd.Position = new Vector3(0.5f - mAuroraAd.Width * 1.1f, conPosY, 0.0f);
          mAuroraAd.DiffuseColor = Color.white;
@@ -145,8 +145,10 @@ namespace Discovery.Screens {
          mCloseButton.ActiveTileX = 1;
          mCloseButton.ActiveTileY = 0;
          mCloseButton.Clicked += new EventHandler(mCloseButton_Clicked);
+         mScreenObjects.Add(mCloseButton);
 
-         // Every Init subscribes this handler again; repeated calls add duplicate subscriptions.
+         // Detached first, so running Init again keeps one subscription.
+         InputSimplifier.Instance.MouseButtonClicked -= new EventHandler<MouseClickedEventArgs>(InputPlayer0_MouseButtonClicked);
          InputSimplifier.Instance.MouseButtonClicked += new EventHandler<MouseClickedEventArgs>(InputPlayer0_MouseButtonClicked);
 
          RepositionScreenObjectsSafe(true);
@@ -169,8 +171,9 @@ namespace Discovery.Screens {
       }
 
       void mCloseButton_Clicked(object sender, EventArgs e) {
-         // Close rebuilds the screen through Init instead of leaving it.
+         // Close rebuilds the screen through Init, then leaves it.
          Init();
+         Back();
       }
 
       public override void Update(float msec) {

@@ -84,7 +84,8 @@ namespace Discovery.Screens
 			mEnterButton.Clicked+=new EventHandler(mEnterButton_Clicked);
 			mScreenObjects.Add(mEnterButton);
 			
-			mSpaceBar.Position=mKeyLayoutAnchor+new Vector3(0,-0.27f,0);
+			// One key row below the last one, clear of the keys.
+			mSpaceBar.Position=mKeyLayoutAnchor+new Vector3(0,-0.532f,0);
 			mSpaceBar.Width=keyButtonsSize*8;
 			mSpaceBar.Height=keyButtonsSize*mRatio;
 			mSpaceBar.DiffuseColor=ColorExt.BurlyWood;
@@ -97,6 +98,7 @@ namespace Discovery.Screens
 			mSpaceBar.ActiveTileY=0;
 
 			mSpaceBar.Clicked+=new EventHandler(mSpaceBar_Clicked);
+			mScreenObjects.Add(mSpaceBar);
 			ConnectButtons();
 			
 			RepositionScreenObjectsSafe(true);
