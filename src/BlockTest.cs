@@ -60,6 +60,7 @@ public class BlockTest : MonoBehaviour {
 								UnityEngine.Color.white, UnityEngine.Color.white, UnityEngine.Color.white,
 			                     0, 0, 0, 0, 0,0,
 			                     1, 0.4f, 0.7f, 0,0);
+			DestroyImmediate(mesh);
 		}
 	}
 

@@ -68,6 +68,11 @@ public class BloomComponentRT : MonoBehaviour {
         camera.targetTexture = mGameRT;
     }
 
+    // Start runs only once, so a re-enable makes again what OnDisable released.
+    void OnEnable() {
+        Start2();
+    }
+
     void OnDisable() {
         // The camera is detached before the texture is destroyed, so it never targets a destroyed
         // texture.
@@ -182,8 +187,6 @@ public class BloomComponentRT : MonoBehaviour {
 		RenderTexture.ReleaseTemporary (firstTexture);
 		RenderTexture.ReleaseTemporary (curTexture);
 		RenderTexture.ReleaseTemporary (newTexture);
-
-		source.DiscardContents();
 	}
 
 	/// <summary>

@@ -63,7 +63,7 @@ public class RayTest : MonoBehaviour
             testrayresult.Position += blockTest.transform.position;
         }
         // The terrain pick is skipped when the block was hit, so the block result is kept.
-        if (Game1.Instance == null || Game1.Instance.Terrain == null || blockTest && hit)
+        if (Game1.Instance == null || Game1.Instance.Terrain == null || blockTest && blockTest.testBlock != null && hit)
             return;
 
 		// Direction is end minus start, so its length equals the distance between the markers.

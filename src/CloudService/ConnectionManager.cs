@@ -260,6 +260,7 @@ namespace CloudService
 
         public void AddRequest(HttpWebRequest req)
         {
+            mActiveRequests.Add(new ConnectionInfo(req, null));
         }
 
 

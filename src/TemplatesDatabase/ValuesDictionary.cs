@@ -199,7 +199,7 @@ namespace TemplatesDatabase
         public T GetValue<T>(string key)
         {
             if (String.IsNullOrEmpty(key))
-                throw new ArgumentException("key", "Key must not be null or empty string.");
+                throw new ArgumentException("Key must not be null or empty string.", "key");
 
             var index = Hash(key) & m_mask;
             var initialIndex = index;
@@ -223,7 +223,7 @@ namespace TemplatesDatabase
         public T GetValue<T>(string key, T defaultValue)
         {
             if (String.IsNullOrEmpty(key))
-                throw new ArgumentException("key", "Key must not be null or empty string.");
+                throw new ArgumentException("Key must not be null or empty string.", "key");
 
             var index = Hash(key) & m_mask;
             var initialIndex = index;
@@ -247,7 +247,7 @@ namespace TemplatesDatabase
         public void SetValue<T>(string key, T value)
         {
             if (String.IsNullOrEmpty(key))
-                throw new ArgumentException("key", "Key must not be null or empty string.");
+                throw new ArgumentException("Key must not be null or empty string.", "key");
             // Null is reserved: ApplyOverrides treats a null lookup result as absent, and Save
             // calls GetType on every value.
             if (value == null)
@@ -454,28 +454,6 @@ namespace TemplatesDatabase
                     string name = element.Attribute("Name").Value;
                     // A repeated Name replaces the earlier value and keeps its insertion position.
                     SetValue(name, value);
-                }
-            }
-            for (int i = 0; i < m_keys.Length; i++)
-            {
-                string key = m_keys[i];
-                if (key != null)
-                {
-                    object value = m_values[i];
-                    var dictionary = value as ValuesDictionary;
-                    if (dictionary != null)
-                    {
-                        XElement childNode = AddElement(node, "Elements");
-                        SetAttributeValue(childNode, "Name", key);
-                        dictionary.Save(childNode);
-                    }
-                    else
-                    {
-                        XElement childNode = AddElement(node, "Element");
-                        SetAttributeValue(childNode, "Name", key);
-                        SetAttributeValue(childNode, "Type", value.GetType().FullName);
-                        SetAttributeValue(childNode, "Value", value);
-                    }
                 }
             }
         }

@@ -90,7 +90,7 @@ namespace TypeUtilities
     {
         public string ConvertToString(object value)
         {
-            return value.ToString();
+            return ((decimal)value).ToString(CultureInfo.InvariantCulture);
         }
 
         public object ConvertFromString(Type type, string data)

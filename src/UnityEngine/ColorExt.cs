@@ -443,7 +443,7 @@ namespace UnityEngine
 
         public static Color LightSkyBlue
         {
-            get { return ColorFromUINT(0xfface87); }
+            get { return ColorFromUINT(0xffface87); }
         }
 
         public static Color LightSlateGray

@@ -79,6 +79,24 @@ public class HelperScriptTests
         Near(new Vector2(1, 1), quad.uv[1]);
     }
 
+    [Fact]
+    public void BloomRendersIntoItsTextureAgainAfterBeingSwitchedOffAndOn()
+    {
+        EngineLoop.Reset();
+        GameObject view = new GameObject("View");
+        Camera camera = view.AddComponent<Camera>();
+        BloomComponentRT bloom = view.AddComponent<BloomComponentRT>();
+        EngineLoop.Step(1 / 30f);
+        bloom.enabled = false;
+        EngineLoop.Step(1 / 30f);
+        Assert.Null(camera.targetTexture);
+
+        bloom.enabled = true;
+        EngineLoop.Step(1 / 30f);
+        Assert.NotNull(camera.targetTexture);
+        Assert.Same(bloom.mGameRT, camera.targetTexture);
+    }
+
     static void Near(Vector4 expected, Vector4 actual)
     {
         Assert.True((expected - actual).magnitude < 1e-4f, "expected " + expected + ", got " + actual);

@@ -147,6 +147,11 @@ public class InfoAndServerTests
             Assert.Contains("\"Welcome to Discovery!\"", host.Run("screen"));
             Assert.Equal("-1", CreateWorld(host, false));
             Assert.False(Game1.Instance.mConnectionManager.SystemOnline);
+
+            // A request handed to the manager can be aborted again.
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Game1.Instance.mConnectionManager.ServerAdress + "status");
+            Game1.Instance.mConnectionManager.AddRequest(request);
+            Game1.Instance.mConnectionManager.AbortRequest(request);
         }
         finally
         {

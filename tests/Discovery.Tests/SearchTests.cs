@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SollaRio.Container;
 using PriorityQueue = Discovery.AI.PriorityQueue<float, string>;
 using Xunit;
 
@@ -24,5 +25,19 @@ public class SearchTests
         Assert.Equal("second middle", open.DequeueValue());
         Assert.Equal("far", open.DequeueValue());
         Assert.Equal(0, open.Count);
+    }
+
+    [Fact]
+    public void BinaryArraySearchGivesTheValueOfTheFloorKeyUpToTheLargest()
+    {
+        BinaryArray<float, string> table = new BinaryArray<float, string>();
+        table.Add(30, "thirty");
+        table.Add(10, "ten");
+        table.Add(20, "twenty");
+        table.Build();
+
+        Assert.Equal("ten", table.Search(10));
+        Assert.Equal("twenty", table.Search(25));
+        Assert.Equal("thirty", table.Search(30));
     }
 }

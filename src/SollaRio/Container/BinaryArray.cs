@@ -68,7 +68,7 @@ namespace SollaRio.Container
                 return -1;
 
             // out of range check
-            if (key.CompareTo(mKeyArray[mCurrSize-1]) > 0)
+            if (key.CompareTo(mKeyArray[mCurrSize-1]) >= 0)
                 return mCurrSize - 1;
 
             mCurrIndex = mCurrSize / 2;
