@@ -123,7 +123,36 @@ public class BackupTests
         Assert.True(File.Exists(Path.Combine(backups, "Keep.zip")));
         Assert.Equal("Keep.zip", GameObject.Find("0").transform.FindChild("Label").GetComponent<UILabel>().text);
         Assert.Null(GameObject.Find("1"));
+
+        // Cancel on the next question closes only the question.
+        host.Run("press 0", "press Delete");
+        Assert.Contains("screen NGUIScreen", host.Click("Cancel") + host.Run("screen"));
+        Assert.True(File.Exists(Path.Combine(backups, "Keep.zip")));
+
+        // With the folder gone, the refreshed list is empty.
+        Directory.Delete(backups, true);
+        host.Run("press 0", "press Delete");
+        host.Click("OK");
+        Assert.Null(GameObject.Find("0"));
         Assert.Contains("screen WorldMenu", host.Run("press Cancel", "screen"));
+    }
+
+    [Fact]
+    public void ACorruptWorldIsBackedUpUnderItsFileNameAndRestoringOverItAsksFirst()
+    {
+        GameHost host = new GameHost();
+        host.Run("frames 1");
+        string worlds = Path.Combine(host.DataPath, "WorldData");
+        File.WriteAllText(Path.Combine(worlds, "World0.dcdi"), "broken");
+        File.WriteAllText(Path.Combine(worlds, "World0.dcda"), "broken");
+        OpenWorldMenu(host);
+        Assert.Contains("\"World0 is corrupt. Please delete it.\"", host.Run("screen"));
+
+        Assert.Contains("\"World0.zip\"", host.Run(SaveIcon(0), "frames 5", "screen"));
+        Assert.True(File.Exists(Path.Combine(host.DataPath, "Discovery", "World0.zip")));
+        host.Click("OK");
+
+        Assert.Contains("\"Overwrite World World0 ?\"", host.Run(LoadIcon(0), "frames 5", "press 0", "press Restore", "frames 5", "screen"));
     }
 
     [Fact]

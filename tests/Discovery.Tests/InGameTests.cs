@@ -105,6 +105,10 @@ public class InGameTests
         // The first of the portal menu's three slots, empty until set.
         host.Run("key P", "frames 2", "tap 0.5 0.75", "frames 2");
         host.Tap("Set Portal");
+        // The third slot takes no portal while the second is empty.
+        host.Run("tap 0.5 0.55", "frames 2");
+        host.Tap("Set Portal");
+        Assert.Single(Game1.Instance.Terrain.Portals);
         host.Run("key P", "frames 2", "key W 1", "frames 10");
         Assert.True(Vector3.Distance(place, player.mPosition) > 2);
 

@@ -145,10 +145,9 @@ namespace Discovery.Screens
             }
             Grid.sorted = true;
 
-            // The placeholder names are shown only when GetFiles throws; the error is logged and
-            // the dialog still fills. Duplicate names are allowed, so each slot is named by its
-            // index.
-            string[] list = new string[] { "file1", "file2", "file3", "file4", "file5", "file6", "file7", "file8", "file9", "file0", "file1", "file2" };
+            // When GetFiles throws, the error is logged and the dialog lists no files, so nothing
+            // that does not exist can be restored or deleted. Each slot is named by its index.
+            string[] list = new string[0];
             try
             {
                 list = System.IO.Directory.GetFiles(mDirectory);

@@ -181,6 +181,8 @@ namespace Discovery.Screens
             {
                 mOKButton.Position = new Vector3(0.3f, 0.2f, 0);
                 mCancelButton.Position = new Vector3(0.7f, 0.2f, 0);
+                // OK leaves the handler attached, so it is removed first to keep only one.
+                mCancelButton.Clicked -= mCancelButton_Clicked;
                 mCancelButton.Clicked += mCancelButton_Clicked;
             }
             else

@@ -172,7 +172,9 @@ namespace Discovery.Screens
 
                     AudioController.Play("teleport");
                     // Activation waits until the fade reaches black. The chosen portal is kept in
-                    // portalSelected so the handler can use it.
+                    // portalSelected so the handler can use it. The handler is removed first so a
+                    // second click before the fade ends does not attach it twice.
+                    InputSimplifier.Instance.TransitionStateChanged -= this.TransitionToGameHandler;
                     InputSimplifier.Instance.TransitionStateChanged += this.TransitionToGameHandler;
                     InputSimplifier.Instance.MakeTransition(1f);
                 }
@@ -211,10 +213,8 @@ namespace Discovery.Screens
                 if (button2 == mPortalButtonSelected)
                 {
                     p.Set("Portal" + i);
-                    // Appending places the portal at index i only when Portals already holds
-                    // exactly i entries. For example, setting slot 3 while Portals holds one entry
-                    // gives the new portal index 1, so button index and portal index no longer
-                    // match.
+                    // Update offers Set Portal only up to the first empty slot, so Portals
+                    // holds exactly i entries here when the portal is appended.
                     if (i < Game1.Instance.Terrain.Portals.Count)
                     {
                         Game1.Instance.Terrain.Portals[i] = p;
@@ -318,7 +318,8 @@ namespace Discovery.Screens
 
         /// <summary>
         /// Set Portal is detached and then reattached every frame, so it holds at most one handler
-        /// and is clickable only while a slot is selected.
+        /// and is clickable only while a slot is selected that is set or the first empty one, so
+        /// that slot and portal indices stay equal.
         /// </summary>
         public override void Update(float msec)
         {
@@ -327,7 +328,7 @@ namespace Discovery.Screens
             mSetPortal.Alpha = inactive;
             mSetPortal.Clicked -= mSetPortal_Clicked;
 
-            if (mPortalButtonSelected != null)
+            if (mPortalButtonSelected != null && mPortalButtonList.IndexOf(mPortalButtonSelected) <= Game1.Instance.Terrain.Portals.Count)
             {
                 mSetPortal.Alpha = 1.0f;
                 mSetPortal.Clicked += mSetPortal_Clicked;

@@ -244,9 +244,8 @@ namespace Discovery.Screens
         #region Update Draw
 
         /// <summary>
-        /// OK and Cancel are detached and reattached every frame, so each holds one handler.
-        /// Because this runs every frame, OK becomes clickable whenever any slot is selected,
-        /// overriding the portal-count check in SelectSlot.
+        /// OK and Cancel are detached and reattached every frame, so each holds one handler. OK
+        /// keeps the portal-count check of SelectSlot.
         /// </summary>
         public override void Update(float msec)
         {
@@ -258,7 +257,7 @@ namespace Discovery.Screens
             mCancel.Alpha = inactive;
             mCancel.Clicked -= mCancel_Clicked;
 
-            if (mSlotButtonSelected != null)
+            if (mSlotButtonSelected != null && mSlotButtonList.IndexOf(mSlotButtonSelected) < Game1.Instance.Terrain.Portals.Count)
             {
                 mOk.Alpha = 1.0f;
                 mOk.Clicked += mOk_Clicked;

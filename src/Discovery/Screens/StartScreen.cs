@@ -99,7 +99,9 @@ namespace Discovery.Screens
 		void mCloseButton_Clicked(object sender, EventArgs e)
 		{
 			// The handler is attached only when the button is clicked, so the screen reacts only
-			// to the transition it started.
+			// to the transition it started. It is removed first so a second press before the
+			// fade ends does not attach it twice.
+			InputSimplifier.Instance.TransitionStateChanged-=new EventHandler<TransitionStateChangedEventArgs>(TransitionToMainMenuHandler);
 			InputSimplifier.Instance.TransitionStateChanged+=new EventHandler<TransitionStateChangedEventArgs>(TransitionToMainMenuHandler);
 			InputSimplifier.Instance.MakeTransition(1);
 		}

@@ -640,9 +640,9 @@ namespace Discovery.Screens
 			// must follow the same remove-then-add pattern.
 			mDownload.Clicked -= mDownload_Clicked;
 			mChangeSearchMode.Clicked -= mChangeSearchMode_Clicked;
-			// Visibility can only be changed from the own-worlds views, so the button is hidden
-			// and disabled when browsing all worlds.
-			if (mCurrSearchMode == WorldBrowserSearchMode.SearchAll)
+			// Visibility can only be changed from the own-worlds views and for a listed world, so
+			// the button is hidden and disabled when browsing all worlds or when none is listed.
+			if (mCurrSearchMode == WorldBrowserSearchMode.SearchAll || mAvailableWorlds.Count == 0)
 			{
 				mVisibilityMode.Enabled = false;
 				mVisibilityMode.Visible = false;

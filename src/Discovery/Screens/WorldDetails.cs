@@ -445,8 +445,9 @@ namespace Discovery.Screens
                     {
                         file = mParentMenu.mWorldFileNames[mSelectIndex];
                         // The handler is attached before MakeTransition and detaches itself once
-                        // the screen reaches Black. A second click before then would attach it
-                        // twice and initialise the world twice.
+                        // the screen reaches Black. It is removed first, so a second click before
+                        // then does not attach it twice and initialise the world twice.
+                        InputSimplifier.Instance.TransitionStateChanged -= TransitionToGameHandler_ExistingWorld;
                         InputSimplifier.Instance.TransitionStateChanged += new EventHandler<TransitionStateChangedEventArgs>(TransitionToGameHandler_ExistingWorld);
                         InputSimplifier.Instance.MakeTransition(1.0f);
                         break;
@@ -468,6 +469,7 @@ namespace Discovery.Screens
                         // The stored name has no extension. InitWorld receives the bare name,
                         // while the probe above checks for the .dcdi file.
                         file = "World" + counter;
+                        InputSimplifier.Instance.TransitionStateChanged -= TransitionToGameHandler_NewWorld;
                         InputSimplifier.Instance.TransitionStateChanged += new EventHandler<TransitionStateChangedEventArgs>(TransitionToGameHandler_NewWorld);
                         InputSimplifier.Instance.MakeTransition(1.0f);
                         break;
@@ -561,7 +563,9 @@ namespace Discovery.Screens
             // does nothing.
             if (mSelectIndex == -1)
                 return;
-            ApplyWorldDetails();
+            // On failure the message box stays open over this screen.
+            if (!ApplyWorldDetails())
+                return;
             Game1.Instance.worldMenu.Reset();
             InputSimplifier.Instance.PopCurrent();
         }

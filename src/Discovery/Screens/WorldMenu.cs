@@ -501,7 +501,7 @@ namespace Discovery.Screens
             {
                 // Override
                     Game1.Instance.MessageBox.Caption = LocalizedResources.Instance.GetString("Confirmation");
-                    Game1.Instance.MessageBox.Text = LocalizedResources.Instance.GetString("OverwriteWorld") + " " + tempWorld.mWorldName + " ?";
+                    Game1.Instance.MessageBox.Text = LocalizedResources.Instance.GetString("OverwriteWorld") + " " + (tempWorld != null ? tempWorld.mWorldName : fileName) + " ?";
                     Game1.Instance.MessageBox.Show(true); // Display Confirm Dialog
                 
                 
@@ -572,12 +572,14 @@ namespace Discovery.Screens
             int index = (int)mWorldButtonClicked.Tag;
             string fileName = mWorldFileNames[index];
             Terrain tempWorld = mCachedWorlds[index];
+            // A world that failed to load has no cached Terrain, so its file name names the zip.
+            string worldName = tempWorld != null ? tempWorld.mWorldName : fileName;
 
             string filePath = String.Empty;
 
             string appName = "Discovery";
 
-            string zipFileName = tempWorld.mWorldName+".zip";
+            string zipFileName = worldName+".zip";
 
             filePath = BackupPath;
             filePath = filePath + ApplicationStorage.sPathDelimiter + appName;
@@ -595,7 +597,7 @@ namespace Discovery.Screens
             string showFileName = zipFileName;
             while (File.Exists(testFilePath))
             {
-                showFileName = tempWorld.mWorldName + "_" + number.ToString() + ".zip";
+                showFileName = worldName + "_" + number.ToString() + ".zip";
                 testFilePath = filePath + ApplicationStorage.sPathDelimiter + showFileName;
                 
                 number++;
@@ -609,6 +611,9 @@ namespace Discovery.Screens
 
             // Entries are always stored as "World0.*" whatever the slot, so a backup can be
             // restored into any slot.
+            // Both world files are closed even when reading them or saving the zip fails.
+            using (mOutFile)
+            using (mOutFile2)
             using (ZipFile z = new ZipFile())
             {
                 byte[] tempBlock = new byte[mOutFile.Length];
@@ -619,8 +624,6 @@ namespace Discovery.Screens
                 z.AddEntry("World0.dcda", tempBlock);
                 z.Save(filePath);
             }
-            mOutFile.Close();
-            mOutFile2.Close();
             Game1.Instance.MessageBox.Caption = LocalizedResources.Instance.GetString("SavedBackup");
             Game1.Instance.MessageBox.Text = showFileName;
             Game1.Instance.MessageBox.Show(false);
