@@ -192,17 +192,17 @@ namespace Host
 
         // Fence uses MeshBlock.Init, which leaves uvs as they are: they are baked onto the fence
         // tile (id 85: column 4, row 0 from the top, row 15 in uv). Fence.CreateCubeGeometry shows
-        // plank_front for the +z neighbour, plank_right for -x, plank_back for -z and plank_left
-        // for +x, so each plank reaches that way.
+        // plank_front for the +z neighbour, plank_right for +x, plank_back for -z and plank_left
+        // for -x, so each plank reaches that way.
         static GameObject Fence()
         {
             Vector2 tile = new Vector2(4, 15);
             GameObject root = HostResources.CreatePrefab("FencePrefab");
             AddPart(root, "center", BoxShape(V(0.375f, 0, 0.375f), V(0.625f, 1, 0.625f)).ToMesh("center", tile, tile));
             AddPart(root, "plank_front", BoxShape(V(0.4375f, 0.375f, 0.625f), V(0.5625f, 0.875f, 1)).ToMesh("plank_front", tile, tile));
-            AddPart(root, "plank_right", BoxShape(V(0, 0.375f, 0.4375f), V(0.375f, 0.875f, 0.5625f)).ToMesh("plank_right", tile, tile));
+            AddPart(root, "plank_right", BoxShape(V(0.625f, 0.375f, 0.4375f), V(1, 0.875f, 0.5625f)).ToMesh("plank_right", tile, tile));
             AddPart(root, "plank_back", BoxShape(V(0.4375f, 0.375f, 0), V(0.5625f, 0.875f, 0.375f)).ToMesh("plank_back", tile, tile));
-            AddPart(root, "plank_left", BoxShape(V(0.625f, 0.375f, 0.4375f), V(1, 0.875f, 0.5625f)).ToMesh("plank_left", tile, tile));
+            AddPart(root, "plank_left", BoxShape(V(0, 0.375f, 0.4375f), V(0.375f, 0.875f, 0.5625f)).ToMesh("plank_left", tile, tile));
             return root;
         }
 

@@ -62,7 +62,7 @@ namespace Discovery
 		{
 		}
 
-		public virtual void Draw(GraphicsDevice g, Microsoft.Xna.Framework.AlphaTestEffect ate)
+		public virtual void Draw(GraphicsDevice g, Microsoft.Xna.Framework.Graphics.AlphaTestEffect ate)
 		{
 		}
 	}

@@ -248,9 +248,7 @@ namespace Discovery
 			// 0.875 to 0.9375 and v 0 to 0.0625.
 			float cC = 14.0f;
 			float cR = 0.0f;
-			// A fresh border mesh is built on every rebuild, so any earlier reference to
-			// bordermesh is left stale.
-			this.bordermesh = new Mesh();
+			this.bordermesh.Clear();
 			this.bordermesh.vertices = new Vector3[]
 			{
 				new Vector3(-Width, Height, Depth),
@@ -298,10 +296,11 @@ namespace Discovery
         /// </summary>
         internal static void CreateStandardFlatItem(Mesh mesh, Color col3, float frontX, float frontY, float dTX, float dTY, float zDepth, float iconWidth, float iconHeight)
         {
-			if (mesh != null)
+			if (mesh == null)
 			{
-				mesh.Clear();
+				return;
 			}
+			mesh.Clear();
 
 			Vector3[] verti = new Vector3[4];
 			Color[] cols = new Color[4];
@@ -363,10 +362,11 @@ namespace Discovery
 		internal static void CreateStandardBlockItem(Mesh mesh, Color col1, Color col2, Color col3,
 			float frontX, float frontY, float topX, float topY, float dTX, float dTY, float zDepth, float iconWidth, float iconHeightMinusPerspectiveAmount, float iconHeightPerspectiveAmount)
 		{
-			if (mesh != null)
+			if (mesh == null)
 			{
-				mesh.Clear();
+				return;
 			}
+			mesh.Clear();
 
 			Vector3[] verti = new Vector3[4*3];
 			Color[] cols = new Color[4*3];

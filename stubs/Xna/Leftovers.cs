@@ -7,14 +7,14 @@ namespace Microsoft.Xna.Framework
     public class SamplerState
     {
     }
-
-    public class AlphaTestEffect
-    {
-    }
 }
 
 namespace Microsoft.Xna.Framework.Graphics
 {
+    public class AlphaTestEffect
+    {
+    }
+
     public class GraphicsDevice
     {
     }

@@ -10,6 +10,7 @@ public class BuildingTests
     const int Torch = 50;
     const int Door = 64;
     const int Water = 9;
+    const int Fence = 85;
 
     /// <summary>
     /// A new world, the player flying in the air above it; returns the player's cell.
@@ -157,6 +158,22 @@ public class BuildingTests
         Assert.Equal(lower, At(door));
         Assert.Equal(upper, At(door + Vector3.up));
         Assert.Equal(0, At(door + Vector3.left));
+    }
+
+    [Fact]
+    public void AFenceBesideABlockReachesItsPlankTowardTheBlock()
+    {
+        GameHost host = new GameHost();
+        Vector3 c = Enter(host);
+        Vector3 fence = c + new Vector3(0, -3, 2);
+        Set(fence + Vector3.left, Stone);
+        Set(fence, Fence);
+        host.Run("frames 2");
+
+        // From above, the top of the plank on the -x side, clear of the post.
+        LookAt(host, fence + new Vector3(0.2f, 0.875f, 0.5f));
+        host.Run("click 0.5 0.5 right", "frames 2");
+        Assert.Equal(0, At(fence));
     }
 
     [Fact]

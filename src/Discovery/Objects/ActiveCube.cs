@@ -63,7 +63,7 @@ namespace Discovery.Objects
             this.mMSec += msec;
         }
 
-        public override void Draw(GraphicsDevice g, Microsoft.Xna.Framework.AlphaTestEffect ate)
+        public override void Draw(GraphicsDevice g, Microsoft.Xna.Framework.Graphics.AlphaTestEffect ate)
         {
         }
     }

@@ -69,9 +69,9 @@ namespace Discovery.Objects
 		private static Vector3 mUpVector = Vector3.up;
 
 		protected Mesh particleMesh = null;
-		protected Vector3[] vertices = null;
-		protected Vector2[] uvs = null;
-		protected Color[] colors = null;
+		protected Vector3[] vertices = new Vector3[4];
+		protected Vector2[] uvs = new Vector2[4];
+		protected Color[] colors = new Color[4];
 
 		/// <summary>
 		/// Spreads particles over 10 update slots; mUpdateSlot is picked in Init.

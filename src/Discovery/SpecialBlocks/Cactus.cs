@@ -192,14 +192,14 @@ namespace Discovery.SpecialBlocks
 			}
 
 			if(mesh != null)
+			{
 				mesh.Clear();
-
-			// These assignments dereference mesh even when the null check above skipped Clear.
-			mesh.vertices = mIconMesh.vertices;
-			mesh.uv = mIconMesh.uv;
-			mesh.colors = mIconMesh.colors;
-			mesh.triangles = mIconMesh.triangles;
-			mesh.RecalculateNormals();
+				mesh.vertices = mIconMesh.vertices;
+				mesh.uv = mIconMesh.uv;
+				mesh.colors = mIconMesh.colors;
+				mesh.triangles = mIconMesh.triangles;
+				mesh.RecalculateNormals();
+			}
 
 		}
 	}

@@ -257,8 +257,6 @@ namespace Discovery.SpecialBlocks
 
 		public override void Init()
 		{
-			// Init sets the alpha to 0.5 whatever value was passed to the constructor.
-			mAlphaValue = 0.5f;
 			mCrossTriangles = new List<global::SollaRio.Triangle>();
 			Vector3 tt1 = Vector3.zero, tt2 = Vector3.zero, tt3 = Vector3.zero, tt4 = Vector3.zero, tt5 = Vector3.zero, tt6 = Vector3.zero, tt7 = Vector3.zero, tt8 = Vector3.zero;
 

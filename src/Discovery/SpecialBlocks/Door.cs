@@ -282,12 +282,12 @@ namespace Discovery.SpecialBlocks
                 int rightType = targetChunk.mChunkCubeArray[Chunk.get1DIndex(x + 2, y + 1, z + 1)] & 1023;
                 isOpen = rightType == type;
             }
-            if (metadata == 1)
+            if (metadata == 2)
             {
                 int frontType = targetChunk.mChunkCubeArray[Chunk.get1DIndex(x + 1, y + 1, z + 2)] & 1023;
                 isOpen = frontType == type;
             }
-            if (metadata == 2)
+            if (metadata == 1)
             {
                 int rearType = targetChunk.mChunkCubeArray[Chunk.get1DIndex(x + 1, y + 1, z + 0)] & 1023;
                 isOpen = rearType == type;

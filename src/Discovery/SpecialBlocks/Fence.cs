@@ -31,9 +31,9 @@ namespace Discovery.SpecialBlocks
             // A side gets a plank when the neighbour is not transparent or its low ten bits equal
             // 85, the value that links fences to each other.
             if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(front) || (front & 1023) == 85) type2 |= 1;
-            if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(left) || (left & 1023)  == 85) type2 |= 2;
+            if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(left) || (left & 1023)  == 85) type2 |= 8;
             if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(back) || (back & 1023)  == 85) type2 |= 4;
-            if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(right) || (right & 1023)  == 85) type2 |= 8;
+            if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(right) || (right & 1023)  == 85) type2 |= 2;
             // Low ten bits keep the block id; bits 10 to 13 record the plank mask. Example: id 85
             // with planks front and back gives 85 + (5 << 10) = 5205.
             type = (type & 1023) + (type2 << 10);

@@ -361,13 +361,12 @@ namespace Discovery.SpecialBlocks
             if (mesh != null)
             {
                 mesh.Clear();
+                mesh.vertices = mIconMesh.vertices;
+                mesh.uv = mIconMesh.uv;
+                mesh.colors = mIconMesh.colors;
+                mesh.triangles = mIconMesh.triangles;
+                mesh.RecalculateNormals();
             }
-
-            mesh.vertices = mIconMesh.vertices;
-            mesh.uv = mIconMesh.uv;
-            mesh.colors = mIconMesh.colors;
-            mesh.triangles = mIconMesh.triangles;
-            mesh.RecalculateNormals();
         }
 
         public override bool Pick(Microsoft.Xna.Framework.Ray ray, out Microsoft.Xna.Framework.Ray rs, float maxDistance, int blockinfo, bool ignoreNonWalkable)
