@@ -847,7 +847,7 @@ namespace Discovery
       set
       {
         mDirty = value;
-        // Each chunk is queued in DirtyChunks at most once; Save removes it again.
+        // Each chunk is queued in DirtyChunks at most once; Save removes it once written.
         if (mDirty && mParentTerrain != null && !mParentTerrain.DirtyChunks.Contains(this))
         {
           mParentTerrain.DirtyChunks.Add(this);
@@ -1384,6 +1384,8 @@ namespace Discovery
       mIndexWaterTransCount = BlockBase.currWaterIndex;
 
       mChunkVBTriangleCount = mIndexCount / 3;
+      mChunkTransparentVBTriangleCount = mIndexTransCount / 3;
+      mChunkWaterTransparentVBTriangleCount = mIndexWaterTransCount / 3;
 
       // Bug in unity? if the size of vertices aray is > count Unity16 throws IndexOutOfRange
       Vector3[] vertarray = new Vector3[mVertCount];
@@ -1885,6 +1887,8 @@ namespace Discovery
       catch (Exception ex)
       {
         Game1.Instance.DebugLog.Log(ex.Message);
+        // The chunk stays dirty and listed, so the next save writes it again.
+        return;
       }
       mDirty = false;
       if (mParentTerrain.DirtyChunks.Contains(this))//if needs to be saved and is in dirty list!?, then remove, cause is not dirty anymore -> saved now

@@ -960,8 +960,7 @@ namespace Discovery
 		}
 
 		/// <summary>
-		/// The remove is only reached when the index is not in the list, so the call always finds
-		/// nothing to remove.
+		/// Parks the chunk inactive, so the purge in SetPlayerPos frees it once it is out of range.
 		/// </summary>
 		public void MarkChunkForRelease( Chunk chunkToRelease )
 		{
@@ -969,7 +968,7 @@ namespace Discovery
 
 			if ( !mInActiveList.Contains( index ) )
 			{
-				mInActiveList.Remove( index );
+				mInActiveList.Add( index );
 			}
 		}
 
@@ -1097,6 +1096,8 @@ namespace Discovery
 
             mPerlinSeed = gameSetting.GetValue<int>("PerlinSeed");
             mMaxWorldChunkCountPerDimension = gameSetting.GetValue<int>("MaxWorldChunkCountPerDimension");
+            // The chunk keys made while loading need the loaded size; Init may have run with none.
+            mMaxWorldChunkCountPerDimensionHalf = mMaxWorldChunkCountPerDimension / 2;
 
             mWorldName = gameSetting.GetValue<string>("WorldName");
             mPlayerPos = gameSetting.GetValue<Vector3>("PlayerPos");
@@ -1341,6 +1342,7 @@ namespace Discovery
                 
                 
                 mMaxWorldChunkCountPerDimension = StreamHelpers.ReadInt32( WorldDictionaryFileStream );
+                mMaxWorldChunkCountPerDimensionHalf = mMaxWorldChunkCountPerDimension / 2;
                 mWorldName = StreamHelpers.ReadString( WorldDictionaryFileStream );
                 mPlayerPos = StreamHelpers.ReadVector( WorldDictionaryFileStream );
                 mPlayerRot = StreamHelpers.ReadVector( WorldDictionaryFileStream );
@@ -1381,7 +1383,7 @@ namespace Discovery
 
                 MemoryStream scrnShot = new MemoryStream();
                 Game1.Instance.SaveScreenToStream( scrnShot );
-                mDataContainer.SetValue( "MainScreen", global::SollaRio.DortaLor.GetBuffer( scrnShot ) );
+                mDataContainer.SetValue( "MainScreen", scrnShot.ToArray() );
 
                 mPortals = new List<Portal>();
 
@@ -1415,7 +1417,7 @@ namespace Discovery
                 Game1.Instance.RenderToTexture();
                 MemoryStream screen = new MemoryStream();
                 Game1.Instance.SaveScreenToStream( screen );
-                scrnShot = screen.GetBuffer();
+                scrnShot = screen.ToArray();
             }
 
             root.SetValue("MainScreen", scrnShot);
@@ -1467,15 +1469,12 @@ namespace Discovery
 		{
 			if ( dataOnly )
 			{
-				// Assumes Chunk.Save takes the chunk out of mDirtyChunks. If it did not, this loop
-				// would never end.
-				while ( mDirtyChunks.Count > 0 )
+				// Chunk.Save takes each written chunk out of mDirtyChunks; one whose write failed
+				// stays listed for the next save.
+				foreach ( Chunk ch in mDirtyChunks.ToArray() )
 				{
-					Chunk ch = mDirtyChunks[0];
 					ch.Save();
 				}
-
-				mDirtyChunks.Clear();
 
 				return;
 			}
