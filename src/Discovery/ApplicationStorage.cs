@@ -253,7 +253,10 @@ namespace Discovery {
                 // The path is rebuilt from the folder and the file name. The result equals
                 // cacheFile only when folder uses the same form.
                 string cf = folder + sPathDelimiter + Path.GetFileName( cacheFile );
-                bytescache += GetFileSize(cf);
+                long size = GetFileSize(cf);
+                if ( size >= 0 ) {
+                    bytescache += size;
+                }
             }
 
             return bytescache;

@@ -218,8 +218,6 @@ namespace Discovery
 				int xx = (int)Math.Floor(futurePos.x), yy = (int)Math.Floor(futurePos.y), zz = (int)Math.Floor(futurePos.z);
 
 				#region Check Collision
-				mCheckCollision = true;
-
 				if(mCheckCollision)
 				{
 					// A walkable block one or two above the current block means there is no
@@ -409,11 +407,14 @@ namespace Discovery
 					#endregion
 				} //mCheckCollision
 				#endregion
-				// The int cast truncates toward zero, so negative positions are moved down a
-				// chunk. For example, x = -0.5 gives chunk 0, and the decrement makes it -1.
+				mPosition += speed;
+
+				// The int cast truncates toward zero, so negative positions off a chunk border are
+				// moved down a chunk. For example, x = -0.5 gives chunk 0, and the decrement makes
+				// it -1, while x = -16 already gives -1.
 				int xChunk = (int)(mPosition.x / Terrain.ChunkSize), zChunk = (int)(mPosition.z / Terrain.ChunkSize);
-				if(mPosition.x < 0) { xChunk--; }
-				if(mPosition.z < 0) { zChunk--; }
+				if(mPosition.x < 0 && mPosition.x % Terrain.ChunkSize != 0) { xChunk--; }
+				if(mPosition.z < 0 && mPosition.z % Terrain.ChunkSize != 0) { zChunk--; }
 				int dist = Game1.Instance.DrawRange;
 
 				int worldMax = Game1.Instance.Terrain.MaxWorldChunkCountPerDimensionHalf;
@@ -422,11 +423,9 @@ namespace Discovery
 				if(xChunk - dist < -worldMax || xChunk + dist >= worldMax ||
 					zChunk - dist < -worldMax || zChunk + dist >= worldMax)
 				{
-					// This undoes only this pass's snapping, and speed is still added below.
+					// This undoes the whole pass, its snapping and its move.
 					mPosition = mLastPosition;
 				}
-
-				mPosition += speed;
 				#endregion
 			}
 		}

@@ -192,9 +192,8 @@ namespace Discovery
 				{
 					mHeadBobAmount = 0.05f;
                     mHeadBobAngle += (float)Math.PI * intensity;
-					// The angle is in radians, so the modulo 360 only keeps the value bounded and
-					// does not wrap on a full cycle.
-					mHeadBobAngle %= 360;
+					// The angle is in radians, so it wraps on a full cycle of 2π.
+					mHeadBobAngle %= (float)(Math.PI * 2);
 				}
 				else
 				{
@@ -243,13 +242,14 @@ namespace Discovery
 				mEyeToTorsoReal = mEyeToTorso;
 			}
 
-			// Integer division truncates toward zero, so negative positions are decremented to get
-			// floor chunk indices; x = -3 with size 16 gives cx = -1.
+			// Integer division truncates toward zero, so negative positions off a chunk border are
+			// decremented to get floor chunk indices; x = -3 with size 16 gives cx = -1, and so
+			// does x = -16.
 			int cx = (int)(mPosition.x / Terrain.ChunkSize);
 			int cz = (int)(mPosition.z / Terrain.ChunkSize);
-			if (mPosition.x < 0)
+			if (mPosition.x < 0 && mPosition.x % Terrain.ChunkSize != 0)
 				cx--;
-			if (mPosition.z < 0)
+			if (mPosition.z < 0 && mPosition.z % Terrain.ChunkSize != 0)
 				cz--;
 			int range = Game1.Instance.DrawRange;
             int bounds = Game1.Instance.Terrain.MaxWorldChunkCountPerDimensionHalf;

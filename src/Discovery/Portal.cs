@@ -25,8 +25,8 @@ namespace Discovery
             mPosition = Vector3.zero;
             mRotation = Vector3.zero;
 
-            // Sized for exactly one RGBA screenshot; Load(Stream) fills this buffer without
-            // resizing it.
+            // Sized for exactly one RGBA screenshot; Load(Stream) replaces it with a block of the
+            // same size.
             mPixelData = new byte[scWidth * scHeight * 4];
         }
 
@@ -62,11 +62,11 @@ namespace Discovery
             for (int i = 0; i < colBuffer.Length; i++)
             {
                 Color col = colBuffer[i];
-                // Channels are truncated by the cast, so 0.999 becomes 254 rather than 255.
-                array[i * 4 + 0] = (byte)(col.r * 255);
-                array[i * 4 + 1] = (byte)(col.g * 255);
-                array[i * 4 + 2] = (byte)(col.b * 255);
-                array[i * 4 + 3] = (byte)(col.a * 255);
+                // Channels are rounded, so 0.999 becomes 255.
+                array[i * 4 + 0] = (byte)Math.Round(col.r * 255);
+                array[i * 4 + 1] = (byte)Math.Round(col.g * 255);
+                array[i * 4 + 2] = (byte)Math.Round(col.b * 255);
+                array[i * 4 + 3] = (byte)Math.Round(col.a * 255);
             }
             return array;
         }
@@ -106,9 +106,8 @@ namespace Discovery
             mPosition = Discovery.SollaRio.StreamHelpers.ReadVector(s);
             mRotation = Discovery.SollaRio.StreamHelpers.ReadVector(s);
             
-            // Read may return fewer bytes than requested; the remainder of the buffer keeps its
-            // previous content.
-            s.Read(mPixelData, 0, mPixelData.Length);
+            // Read may return fewer bytes than requested, so the block is read until it is whole.
+            mPixelData = Discovery.SollaRio.StreamHelpers.ReadBlock(s, mPixelData.Length);
 
             GetTextureFromScreenshot();
         }

@@ -213,6 +213,40 @@ public class LivingWorldTests
     }
 
     [Fact]
+    public void TheSearchCountsTheCostOfTheMaterialEachStepMovesInto()
+    {
+        GameHost host = new GameHost();
+        Terrain terrain = EnterFlatLand(host);
+        Game1.sDefaultSearchConfig.mPathCost[0] = 2;
+
+        AStarSearch search = new AStarSearch(terrain, new Vector3(0, 8, 1), new Vector3(0, 8, 7), 1.0f, SearchConnection.Instance);
+        while (!search.Run(100))
+        {
+        }
+
+        // Six straight steps of cost 1, each into air at twice the cost.
+        Assert.Equal(12, search.PathCosts);
+    }
+
+    [Fact]
+    public void AnAnimalWalkingOutwardStopsAtTheWorldsEdge()
+    {
+        GameHost host = new GameHost();
+        EnterFlatLand(host);
+        // West of this x the draw range would reach past the world's last chunk.
+        float edge = -(Game1.Instance.Terrain.MaxWorldChunkCountPerDimensionHalf - Game1.Instance.DrawRange) * Terrain.ChunkSize;
+        Game1.Instance.Player.mPosition = Game1.Instance.mPlayer.transform.position = new Vector3(edge + 8.5f, 9, 0.5f);
+        host.Run("frames 30");
+
+        // Two seconds west at an animal's speed of 1, moved as UpdateEntity moves it.
+        BaseEntity animal = new BaseEntity();
+        animal.mPosition = new Vector3(edge + 1.5f, 8.9f, 0.5f);
+        for (int i = 0; i < 60; i++)
+            animal.SimpleMove(Vector3.left, 1 / 30f);
+        Assert.InRange(animal.mPosition.x, edge, edge + 0.1f);
+    }
+
+    [Fact]
     public void TheCameraFliesAlongThePathWhileTheMenusShow()
     {
         GameHost host = new GameHost();

@@ -184,8 +184,7 @@ namespace Discovery.AI
                     continue;
                 }
 
-                // The cost is the parent's cost plus the move's cost. The estimate is filled in
-                // below, once the material is known.
+                // The cost and the estimate are filled in below, once the material is known.
                 newNodeTarget = new PathNode( node.x + lp.mOffsetList[ 0 ].x , node.y + lp.mOffsetList[ 0 ].y , node.z + lp.mOffsetList[ 0 ].z , node.mCost + lp.mCostOffset, -1 ,node );
 
                 // mClosedNodes has no custom comparer, so this Contains compares references. A
@@ -200,9 +199,11 @@ namespace Discovery.AI
                 newNodeTarget.mMaterial = blockAt;
                 float multiplier = Game1.sDefaultSearchConfig.mPathCost[blockAt];
 
-                // Example: cost 3, ground multiplier 2, distance 5 and factor 1 give 2*3 + 5*1 =
-                // 11. The multiplier scales the whole accumulated cost, not only the last step.
-                newNodeTarget.mEstimatedCosts = multiplier * newNodeTarget.mCost + SearchHeuristic.EuclidianDistance( newNodeTarget , EndNode ) * mHeuristicFactor;
+                // The cost is the parent's cost plus the move's cost times the multiplier of the
+                // material moved into. Example: parent cost 3, move cost 1, multiplier 2, distance 5
+                // and factor 1 give cost 3 + 1*2 = 5 and estimate 5 + 5*1 = 10.
+                newNodeTarget.mCost = node.mCost + lp.mCostOffset * multiplier;
+                newNodeTarget.mEstimatedCosts = newNodeTarget.mCost + SearchHeuristic.EuclidianDistance( newNodeTarget , EndNode ) * mHeuristicFactor;
                 
                 // if there is a pathnode in open nodes with the same coordinates as newNodeTarget
                 if ( mNodeAccessCache.TryGetValue( newNodeTarget , out aks ) ) {

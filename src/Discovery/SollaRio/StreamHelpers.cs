@@ -24,8 +24,7 @@ namespace Discovery.SollaRio
 
         public static int ReadInt32(System.IO.Stream mDataStream)
         {
-            byte[] intArray = new byte[4];
-            mDataStream.Read(intArray, 0, 4);
+            byte[] intArray = ReadBlock(mDataStream, 4);
             return BitConverter.ToInt32(intArray, 0);
         }
 
@@ -37,8 +36,7 @@ namespace Discovery.SollaRio
 
         public static uint ReadUInt32(System.IO.Stream mDataStream)
         {
-            byte[] intArray = new byte[4];
-            mDataStream.Read(intArray, 0, 4);
+            byte[] intArray = ReadBlock(mDataStream, 4);
             return BitConverter.ToUInt32(intArray, 0);
         }
 
@@ -50,8 +48,7 @@ namespace Discovery.SollaRio
 
         public static float ReadFloat(System.IO.Stream mDataStream)
         {
-            byte[] floatArray = new byte[4];
-            mDataStream.Read(floatArray, 0, 4);
+            byte[] floatArray = ReadBlock(mDataStream, 4);
             return BitConverter.ToSingle(floatArray, 0);
         }
 
@@ -65,7 +62,7 @@ namespace Discovery.SollaRio
         /// Returns exactly len bytes, or throws. A negative len throws IOException, and len 0
         /// returns an empty array.
         /// </summary>
-        private static byte[] ReadBlock(System.IO.Stream mDataStream, int len)
+        internal static byte[] ReadBlock(System.IO.Stream mDataStream, int len)
         {
             if (len < 0)
                 throw new IOException("Invalid length prefix in stream.");
@@ -77,7 +74,15 @@ namespace Discovery.SollaRio
                 if (len > mDataStream.Length - mDataStream.Position)
                     throw new EndOfStreamException();
                 byte[] data = new byte[len];
-                mDataStream.Read(data, 0, len);
+                // A single Read may still deliver fewer bytes, so it is repeated until the block
+                // is whole.
+                for (int done = 0; done < len; )
+                {
+                    int read = mDataStream.Read(data, done, len - done);
+                    if (read <= 0)
+                        throw new EndOfStreamException();
+                    done += read;
+                }
                 return data;
             }
 
@@ -141,8 +146,7 @@ namespace Discovery.SollaRio
         public static UnityEngine.Color ReadColor(System.IO.Stream mDataStream)
         {
             var thisColor = new UnityEngine.Color();
-            byte[] i = new byte[4];
-            mDataStream.Read(i, 0, 4);
+            byte[] i = ReadBlock(mDataStream, 4);
             thisColor.a = i[0] / 255.0f;
             thisColor.r = i[1] / 255.0f;
             thisColor.g = i[2] / 255.0f;
@@ -158,8 +162,7 @@ namespace Discovery.SollaRio
         public static UnityEngine.Color[] ReadColorArray(System.IO.Stream mDataStream, int length)
         {
             UnityEngine.Color[] colorArray = new UnityEngine.Color[length];
-            byte[] r = new byte[length * 4];
-            mDataStream.Read(r, 0, r.Length);
+            byte[] r = ReadBlock(mDataStream, length * 4);
 
             for (int i = 0; i < r.Length; i += 4)
             {
@@ -251,13 +254,19 @@ namespace Discovery.SollaRio
 
             FileStream saveStream = new FileStream(filename + fileID + "." + extension, FileMode.Create, FileAccess.Write);
             fileID++;
-            // Rewind so the dump covers the whole stream regardless of where the caller was.
-            source.Position = 0;
-            global::SollaRio.DortaLor.CopyStream(source, saveStream);
-            saveStream.Close();
+            try
+            {
+                // Rewind so the dump covers the whole stream regardless of where the caller was.
+                source.Position = 0;
+                global::SollaRio.DortaLor.CopyStream(source, saveStream);
+            }
+            finally
+            {
+                saveStream.Close();
 
-            // Put the position back so the caller continues where it left off.
-            source.Position = temp;
+                // Put the position back so the caller continues where it left off.
+                source.Position = temp;
+            }
         }
         #endregion
     }
