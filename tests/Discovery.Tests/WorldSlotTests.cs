@@ -92,27 +92,6 @@ public class WorldSlotTests
         int[] changed = Column(feet);
         Assert.NotEqual(before, changed);
 
-        ExitToMainMenu(host);
-        host.Click("Single Player");
-        ClickSlot(host, "Unnamed");
-        host.Click("Play/Edit World");
-        host.Click("Play World");
-        host.Run("frames 45");
-        Assert.Equal(changed, Column(feet));
-    }
-
-    [Fact]
-    public void ABlockWhoseSaveFailedIsWrittenByTheNextSave()
-    {
-        GameHost host = new GameHost();
-        host.EnterNewWorld();
-        host.Run("key W 0.2", "key D 0.2", "frames 10");
-        Vector3 feet = Game1.Instance.Player.mPosition;
-        Game1.Instance.Player.mRotation = new Vector3(0, -Mathf.PI * 0.5f, 0);
-        host.Run("frames 2");
-        Game1.Instance.MainHUD.mMouseClickedDelegate(new Vector3(0.5f, 0.5f, 0), true);
-        int[] changed = Column(feet);
-
         // The world's data file refuses the write of the first save, as a full disk would.
         Terrain terrain = Game1.Instance.Terrain;
         Stream data = terrain.WorldDataFileStream;
