@@ -74,15 +74,9 @@ namespace Discovery.SollaRio
                 if (len > mDataStream.Length - mDataStream.Position)
                     throw new EndOfStreamException();
                 byte[] data = new byte[len];
-                // A single Read may still deliver fewer bytes, so it is repeated until the block
-                // is whole.
-                for (int done = 0; done < len; )
-                {
-                    int read = mDataStream.Read(data, done, len - done);
-                    if (read <= 0)
-                        throw new EndOfStreamException();
-                    done += read;
-                }
+                // A single Read may still deliver fewer bytes; ReadExactly reads until the block
+                // is whole and throws EndOfStreamException at an early end.
+                mDataStream.ReadExactly(data, 0, len);
                 return data;
             }
 
