@@ -7,7 +7,7 @@ public class NWCharController : MonoBehaviour
     NWCharacterController mEntityController;
 
     Microsoft.Xna.Framework.Ray testray;
-    Microsoft.Xna.Framework.Ray raySult;
+    Microsoft.Xna.Framework.Ray rayResult;
     bool hit;
 
 	// Use this for initialization
@@ -44,7 +44,7 @@ public class NWCharController : MonoBehaviour
         // Ray straight down from the current position; the direction has length 10.
         testray = new Microsoft.Xna.Framework.Ray(gameObject.transform.position, Vector3.down * 10);
         // Requires Game1.Instance and its terrain to exist.
-        hit = Game1.Instance.Terrain.Pick(testray, out raySult, false, false);
+        hit = Game1.Instance.Terrain.Pick(testray, out rayResult, false, false);
 
         
 	}
