@@ -74,7 +74,7 @@ public class BlockTest : MonoBehaviour {
 		MeshBlock mBlock = (MeshBlock)testBlock;
 		Matrix4x4 mWorld = Matrix4x4.TRS(transform.position, Quaternion.identity, Vector3.one);
 		int globVertCounter = 0;
-		int subVertCounter = 0;
+		int subMeshCounter = 0;
 		int lightProbeCounter = 0;
 
 		Dictionary<string, Triple<Vector3[], Vector2[], int[]>> tris = mBlock.TriangleData[Orientation];
@@ -94,7 +94,7 @@ public class BlockTest : MonoBehaviour {
 			{
 				// draw mesh numbers
 				var bla = mWorld.MultiplyPoint3x4(verts[cur]);
-				if (submesh == subVertCounter)
+				if (submesh == subMeshCounter)
 				{
 					SubMeshName = d.Key;
 					Vector3 start = mWorld.MultiplyPoint3x4(verts[cur]);
@@ -133,8 +133,7 @@ public class BlockTest : MonoBehaviour {
 				globVertCounter++;
 			}
 
-			// Counts submeshes, not vertices.
-			subVertCounter++;
+			subMeshCounter++;
 		}
 
 		Gizmos.color = ColorExt.Orange;
