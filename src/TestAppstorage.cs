@@ -22,8 +22,8 @@ public class TestAppstorage : MonoBehaviour {
         System.IO.Stream saveFile = ApplicationStorage.GetFile(ApplicationStorage.WorldDataPath + "test.txt", System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
 
         // Logs every .dic file in the world data folder each frame.
-        string[] split = System.IO.Directory.GetFiles(ApplicationStorage.mWorldDataPath, "*.dic");
-        foreach (string s in split)
+        string[] files = System.IO.Directory.GetFiles(ApplicationStorage.mWorldDataPath, "*.dic");
+        foreach (string s in files)
         {
             Debug.Log(s);   
         }
