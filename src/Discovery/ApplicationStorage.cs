@@ -112,7 +112,7 @@ namespace Discovery {
                 // keeps streamCompressed open after the DeflateStream is disposed.
                 streamSource.Position = 0;
                 using ( DeflateStream ds = new DeflateStream(streamCompressed, CompressionMode.Compress,true) ) {
-                    DortaLor.CopyStream(streamSource, ds);
+                    Utilities.CopyStream(streamSource, ds);
                     ds.Flush();
                 }
             }
@@ -133,7 +133,7 @@ namespace Discovery {
             }
             try {
                 DeflateStream ds = new DeflateStream(streamCompressed, CompressionMode.Decompress);
-                DortaLor.CopyStream(ds, streamUncompressed);
+                Utilities.CopyStream(ds, streamUncompressed);
             }
             catch (Exception e) {
                 Game1.Instance.DebugLog.LogError (e.Message, e);

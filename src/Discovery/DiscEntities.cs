@@ -33,7 +33,7 @@ namespace Discovery
             {
                 // The count is computed lazily on first access and reused afterwards.
                 if (mEntityCount == -1)
-                    mEntityCount = DortaLor.GetEnumCount(typeof(EntityType));
+                    mEntityCount = Utilities.GetEnumCount(typeof(EntityType));
                 return mEntityCount;
             }
         }

@@ -683,7 +683,7 @@ namespace Discovery.Screens
                 // Steps to the next enum value. When it reaches the value count it wraps to
                 // TG_Basic. This assumes the values run from TG_Basic with no gaps.
                 mWorld.ChunkGenerationType += 1;
-                int enumCount = DortaLor.GetEnumCount(typeof(Terrain.TerrainGenerationType));
+                int enumCount = Utilities.GetEnumCount(typeof(Terrain.TerrainGenerationType));
                 if (mWorld.ChunkGenerationType == (Terrain.TerrainGenerationType)enumCount)
                     mWorld.ChunkGenerationType = Terrain.TerrainGenerationType.TG_Basic;
 
@@ -694,7 +694,7 @@ namespace Discovery.Screens
                 // Steps the environment mode the same way, wrapping to EM_Static once the value
                 // count is reached.
                 mWorld.EnvironmentMode += 1;
-                int enumCount = DortaLor.GetEnumCount(typeof(Terrain.EnvironmentBehaviorMode));
+                int enumCount = Utilities.GetEnumCount(typeof(Terrain.EnvironmentBehaviorMode));
                 if (mWorld.EnvironmentMode == (Terrain.EnvironmentBehaviorMode)enumCount)
                     mWorld.EnvironmentMode = Terrain.EnvironmentBehaviorMode.EM_Static;
 

@@ -485,8 +485,8 @@ namespace Discovery.Screens
                         FileAccess.Write);
                     Stream mOutFile2 = ApplicationStorage.GetFile(worldDataName, FileMode.Create,
                         FileAccess.Write);
-                    DortaLor.CopyStream(worldMemoryStream, mOutFile);
-                    DortaLor.CopyStream(worldDataMemoryStream, mOutFile2);
+                    Utilities.CopyStream(worldMemoryStream, mOutFile);
+                    Utilities.CopyStream(worldDataMemoryStream, mOutFile2);
                     ApplicationStorage.Close(mOutFile);
                     ApplicationStorage.Close(mOutFile2);
 

@@ -252,7 +252,7 @@ namespace Discovery.SollaRio
             {
                 // Rewind so the dump covers the whole stream regardless of where the caller was.
                 source.Position = 0;
-                global::SollaRio.DortaLor.CopyStream(source, saveStream);
+                global::SollaRio.Utilities.CopyStream(source, saveStream);
             }
             finally
             {

@@ -4,7 +4,7 @@ using System.Reflection;
 
 namespace SollaRio
 {
-	public static class DortaLor
+	public static class Utilities
 	{
 		/// <summary>
 		/// Copies in 32 KB chunks from the current positions until Read returns 0. Neither stream
