@@ -15,20 +15,20 @@ namespace UnityEngine
         static Color temp;
 
         /// <summary>
-        /// The local byte names do not match the channels they feed. Bits 0–7 become red, bits 8–15
+        /// Bits 0–7 become red, bits 8–15
         /// green, bits 16–23 blue and bits 24–31 alpha. Each channel is byte / 255, so 0xff0000ff
         /// gives r = 1, g = 0, b = 0, a = 1.
         /// </summary>
         static Color ColorFromUINT(uint packedValue)
         {
-            byte a_byte = (byte)(packedValue >> 8);
-            byte b_byte = (byte)packedValue;
-            byte g_byte = (byte)(packedValue >> 16);
-            byte r_byte = (byte)(packedValue >> 24);
-            temp.r = b_byte / 255f;
-            temp.g = a_byte / 255f;
-            temp.b = g_byte / 255f;
-            temp.a = r_byte / 255f;
+            byte g_byte = (byte)(packedValue >> 8);
+            byte r_byte = (byte)packedValue;
+            byte b_byte = (byte)(packedValue >> 16);
+            byte a_byte = (byte)(packedValue >> 24);
+            temp.r = r_byte / 255f;
+            temp.g = g_byte / 255f;
+            temp.b = b_byte / 255f;
+            temp.a = a_byte / 255f;
             return temp;
         }
 
