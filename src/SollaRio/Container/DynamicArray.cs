@@ -29,7 +29,7 @@ namespace SollaRio.Container
         {
             get
             {
-                return (int)m_array.Length;
+                return m_array.Length;
             }
 
             set
