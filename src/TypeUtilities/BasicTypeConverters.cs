@@ -46,7 +46,7 @@ namespace TypeUtilities
 
         public object ConvertFromString(Type type, string data)
         {
-            return Convert.FromBase64String((string)data);
+            return Convert.FromBase64String(data);
         }
 
         #endregion
