@@ -47,7 +47,7 @@ namespace SollaRio.Container
             get
             {
                 if (!m_used[index])
-                    return (T)null;
+                    return null;
                 return m_instances[index];
             }
         }
@@ -107,7 +107,7 @@ namespace SollaRio.Container
             internal Enumerator(InstancesPool<T> collection)
             {
                 m_collection = collection;
-                m_current = (T)null;
+                m_current = null;
                 m_index = 0;
                 m_version = collection.m_version;
             }
@@ -142,7 +142,7 @@ namespace SollaRio.Container
                     ++m_index;
                 }
                 // Current is null once enumeration has ended.
-                m_current = (T)null;
+                m_current = null;
                 return false;
             }
 
@@ -152,7 +152,7 @@ namespace SollaRio.Container
                     throw new System.InvalidOperationException("InstancesPool was modified, enumeration cannot continue.");
 
                 m_index = 0;
-                m_current = (T)null;
+                m_current = null;
             }
 
         }
