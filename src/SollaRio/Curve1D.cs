@@ -82,8 +82,7 @@ namespace SollaRio
 
         public float GetPointOnCurve(float time)
         {
-            float point = curveX.Evaluate(time);
-            return point;
+            return curveX.Evaluate(time);
         }
     }
 }
