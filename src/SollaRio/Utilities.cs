@@ -39,8 +39,6 @@ namespace SollaRio
 
 			var vals = enumtype.GetFields();
 
-			result = 0;
-
 			foreach (var v in vals)
 			{
 				if (v.IsLiteral) result++;
