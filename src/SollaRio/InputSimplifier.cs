@@ -622,7 +622,6 @@ namespace SollaRio
             while (mPopCount > 0)
             {
                 mLastActiveScreen = CurrentScreen;
-                BaseScreen cs = CurrentScreen;
                 mScreenStack.RemoveAt(mScreenStack.Count - 1);
                 mPopCount--;
             }
