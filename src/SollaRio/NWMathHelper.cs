@@ -10,23 +10,23 @@ namespace SollaRio
         /// </summary>
         public static Quaternion CreateFromYawPitchRoll(float yaw, float pitch, float roll)
         {
-            float cr = roll * 0.5f;
-            float sr = Mathf.Sin(cr);
-            float cr1 = Mathf.Cos(cr);
+            float halfRoll = roll * 0.5f;
+            float sr = Mathf.Sin(halfRoll);
+            float cr = Mathf.Cos(halfRoll);
 
-            float cp = pitch * 0.5f;
-            float sp = Mathf.Sin(cp);
-            float cp1 = Mathf.Cos(cp);
+            float halfPitch = pitch * 0.5f;
+            float sp = Mathf.Sin(halfPitch);
+            float cp = Mathf.Cos(halfPitch);
 
-            float cy = yaw * 0.5f;
-            float sy = Mathf.Sin(cy);
-            float cy1 = Mathf.Cos(cy);
+            float halfYaw = yaw * 0.5f;
+            float sy = Mathf.Sin(halfYaw);
+            float cy = Mathf.Cos(halfYaw);
 
             Quaternion quaternion;
-            quaternion.x = cy1 * sp * cr1 + sy * cp1 * sr;
-            quaternion.y = sy * cp1 * cr1 - cy1 * sp * sr;
-            quaternion.z = cy1 * cp1 * sr - sy * sp * cr1;
-            quaternion.w = cy1 * cp1 * cr1 + sy * sp * sr;
+            quaternion.x = cy * sp * cr + sy * cp * sr;
+            quaternion.y = sy * cp * cr - cy * sp * sr;
+            quaternion.z = cy * cp * sr - sy * sp * cr;
+            quaternion.w = cy * cp * cr + sy * sp * sr;
 
             return quaternion;
         }
