@@ -173,16 +173,16 @@ namespace SollaRio
             // Position is the centre and Width and Height are half extents, all as fractions of
             // the screen. Position (0.5, 0.5) with size 0.1 draws 0.4 to 0.6 of the screen in each
             // direction.
-            float p = -Width + Position.x;
+            float left = -Width + Position.x;
             // GUI y grows downward, so the y position is flipped.
-            float r = -Height + ((1.0f - Position.y));
-			Rect o = new Rect(p * Screen.width, r * Screen.height,
+            float top = -Height + ((1.0f - Position.y));
+			Rect screenRect = new Rect(left * Screen.width, top * Screen.height,
 			                           (Width + Width) * (float)Screen.width, (Height + Height) * (float)Screen.height);
-            Rect t = new Rect(mStartTexX, mStartTexY - mDY, mDX, mDY);
+            Rect texRect = new Rect(mStartTexX, mStartTexY - mDY, mDX, mDY);
 			// The colour's RGB is scaled as well as its alpha, so fading also darkens the tint.
 			GUI.color = DiffuseColor * billboardAlpha;
 			GUI.matrix = Matrix4x4.identity;
-			GUI.DrawTextureWithTexCoords (o, mBillboardTexture, t, true);
+			GUI.DrawTextureWithTexCoords (screenRect, mBillboardTexture, texRect, true);
         }
         /// <summary>
         /// The box is rebuilt from the current Width and Height on each call, centred on Position,
