@@ -27,7 +27,7 @@ namespace ScreenSystem
             #region construct
             mCloseButton = new MenuButton2D(0.1f, 0.1f, 0.0f, tex);
             mCloseButton.Position = new Vector3(0.5f, 0.5f, 0.0f);
-            mScreenObjects.Add((ScreenObject2D)mCloseButton);
+            mScreenObjects.Add(mCloseButton);
             #endregion
 
 

@@ -74,7 +74,7 @@ namespace Discovery.Screens
             this.mGoBack.Position = new Vector3(tempX, yPos, 0.0f);
             this.mGoBack.Clicked += this.mGoBack_Clicked;
 
-            mScreenObjects.Add((ScreenObject2D)mGoBack);
+            mScreenObjects.Add(mGoBack);
 
 
 
@@ -93,7 +93,7 @@ namespace Discovery.Screens
             this.mDeleteWorld.Position = new Vector3(tempX, yPos, 0.0f);
             this.mDeleteWorld.Clicked += this.mDeleteWorld_Clicked;
 
-            mScreenObjects.Add((ScreenObject2D)mDeleteWorld);
+            mScreenObjects.Add(mDeleteWorld);
             #endregion
 
 

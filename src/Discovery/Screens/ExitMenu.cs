@@ -72,7 +72,7 @@ namespace Discovery.Screens
             this.mContinue.Position = new Vector3(tempX, yPos, 0.0f);
             this.mContinue.Clicked += this.mContinue_Clicked;
 
-            mScreenObjects.Add((ScreenObject2D)mContinue);
+            mScreenObjects.Add(mContinue);
 
 
             yPos -= (butHeight * butMulti);
@@ -86,7 +86,7 @@ namespace Discovery.Screens
             this.mExitGame.Position = new Vector3(tempX, yPos, 0.0f);
             this.mExitGame.Clicked += this.mExitGame_Clicked;
 
-            mScreenObjects.Add((ScreenObject2D)mExitGame);
+            mScreenObjects.Add(mExitGame);
             #endregion
 
 

@@ -44,7 +44,7 @@ namespace Discovery.Screens
             mSlotButton1.ActiveTileX = 0;
             mSlotButton1.ActiveTileY = 4;
             mSlotButton1.Position = pos;
-            mScreenObjects.Add((ScreenObject2D)mSlotButton1);
+            mScreenObjects.Add(mSlotButton1);
             mSlotButtonList.Add(mSlotButton1);
             mSlotButton1.Clicked += new EventHandler(mSlotButton_Clicked);
 
@@ -57,7 +57,7 @@ namespace Discovery.Screens
             mSlotButton2.ActiveTileX = 0;
             mSlotButton2.ActiveTileY = 4;
             mSlotButton2.Position = pos;
-            mScreenObjects.Add((ScreenObject2D)mSlotButton2);
+            mScreenObjects.Add(mSlotButton2);
             mSlotButtonList.Add(mSlotButton2);
             mSlotButton2.Clicked += new EventHandler(mSlotButton_Clicked);
 
@@ -68,7 +68,7 @@ namespace Discovery.Screens
             mSlotButton3.ActiveTileX = 0;
             mSlotButton3.ActiveTileY = 4;
             mSlotButton3.Position = pos;
-            mScreenObjects.Add((ScreenObject2D)mSlotButton3);
+            mScreenObjects.Add(mSlotButton3);
             mSlotButtonList.Add(mSlotButton3);
             mSlotButton3.Clicked += new EventHandler(mSlotButton_Clicked);
 
@@ -82,7 +82,7 @@ namespace Discovery.Screens
             mOk.ActiveTileX = 0;
             mOk.ActiveTileY = 4;
             mOk.Position = pos;
-            mScreenObjects.Add((ScreenObject2D)mOk);
+            mScreenObjects.Add(mOk);
 
             pos.y += 0.1f;
 
@@ -93,7 +93,7 @@ namespace Discovery.Screens
             mCancel.ActiveTileY = 4;
             mCancel.Position = pos;
             mCancel.Clicked += new EventHandler(mCancel_Clicked);
-            mScreenObjects.Add((ScreenObject2D)mCancel);
+            mScreenObjects.Add(mCancel);
 
             pos.y += 0.1f;
 
