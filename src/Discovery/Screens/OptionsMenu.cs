@@ -1002,10 +1002,10 @@ namespace Discovery.Screens
                 mResolutionMode = mode;
             }
 
-            int oldY = UnityEngine.Screen.width;
-            int oldX = UnityEngine.Screen.height;
-            int xRes = oldY;
-            int yRes = oldX;
+            int oldX = UnityEngine.Screen.width;
+            int oldY = UnityEngine.Screen.height;
+            int xRes = oldX;
+            int yRes = oldY;
             switch (mode)
             {
                 case 0:
