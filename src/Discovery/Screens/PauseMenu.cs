@@ -21,7 +21,7 @@ namespace Discovery.Screens
             // always overwritten here.
             mTextSize = 1.25f * mSafeRatioY;
 
-            float yRange = 0.2f;
+            float buttonWidth = 0.2f;
             yPos = 0.6f;
             butMulti = 2.25f;
             // butWidth and butHeight come from the base screen. xStart sits two and a quarter
@@ -41,7 +41,7 @@ namespace Discovery.Screens
             yPos -= butHeight * butMulti;
             xPos += butWidth * butMulti;
 
-            mContinue = new TextButton2D(yRange, butHeight, 0.0f, guitex);
+            mContinue = new TextButton2D(buttonWidth, butHeight, 0.0f, guitex);
             mContinue.Text = LocalizedResources.Instance.GetString("Continue");
             mContinue.Color = Color.white;
             mContinue.Size = mTextSize;
@@ -53,7 +53,7 @@ namespace Discovery.Screens
 
             yPos -= butHeight * butMulti;
 
-            mOptions = new TextButton2D(yRange, butHeight, 0.0f, guitex);
+            mOptions = new TextButton2D(buttonWidth, butHeight, 0.0f, guitex);
             mOptions.Text = LocalizedResources.Instance.GetString("Options");
             mOptions.Color = Color.white;
             mOptions.Size = mTextSize;
@@ -67,7 +67,7 @@ namespace Discovery.Screens
 
             // Save World gets a click handler but is never added to mScreenObjects, so Update,
             // Draw and safe-area repositioning skip it.
-            mSaveWorld = new TextButton2D(yRange, butHeight, 0.0f, guitex);
+            mSaveWorld = new TextButton2D(buttonWidth, butHeight, 0.0f, guitex);
             mSaveWorld.Text = LocalizedResources.Instance.GetString("SaveWorld");
             mSaveWorld.Color = Color.white;
             mSaveWorld.Size = mTextSize;
@@ -78,7 +78,7 @@ namespace Discovery.Screens
 
             yPos -= butHeight * butMulti;
 
-            mExitGame = new TextButton2D(yRange, butHeight, 0.0f, guitex);
+            mExitGame = new TextButton2D(buttonWidth, butHeight, 0.0f, guitex);
             mExitGame.Text = LocalizedResources.Instance.GetString("ExitToMainMenu");
             mExitGame.Color = Color.white;
             mExitGame.Size = mTextSize;
