@@ -572,8 +572,8 @@ namespace Discovery.Screens
 
         void mb_Closed(object sender, EventArgs<bool> e)
         {
-            var file = Game1.Instance.MessageBox;
-            file.Closed -= mb_Closed;
+            var msgBox = Game1.Instance.MessageBox;
+            msgBox.Closed -= mb_Closed;
         }
 
         private bool ApplyWorldDetails()
