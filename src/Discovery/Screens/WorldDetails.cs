@@ -734,10 +734,10 @@ namespace Discovery.Screens
             mDebugUpload.Visible = false;
             mUpload.Visible = false;
 
-            // Mode 0 is EditPlay. Both upload buttons are hidden every frame, and only
+            // Both upload buttons are hidden every frame, and only in EditPlay mode
             // mDebugUpload is made visible again, when permission bit 1 or 8 is set and no upload
             // is running.
-            if ((int)mCurrMode == 0)
+            if (mCurrMode == WorldDetailsMode.EditPlay)
             {
                 mUpload.Alpha = soft;
                 if (!mUploading)
