@@ -985,17 +985,17 @@ namespace Discovery.Screens
 
                         Terrain tempWorld = new Terrain();
                         tempWorld.WorldDictionaryFileStream = mTempStream2;
-                        string gg = string.Empty;
+                        string buttonText = string.Empty;
                         try
                         {
                             tempWorld.LoadProjectData();
-                            gg = tempWorld.mWorldName + Game1.Instance.mAppStorage.GetWorldInfo(fileName);
+                            buttonText = tempWorld.mWorldName + Game1.Instance.mAppStorage.GetWorldInfo(fileName);
                             mCachedWorlds[j] = tempWorld;
                         }
                         catch (Exception tempEx)
                         {
                             Game1.Instance.DebugLog.Log(tempEx.Message);
-                            gg = fileName + " is corrupt. Please delete it.";
+                            buttonText = fileName + " is corrupt. Please delete it.";
                             mCachedWorlds[j] = null;
                         }
                         finally
@@ -1007,7 +1007,7 @@ namespace Discovery.Screens
                         // it.
                         tempWorld.WorldDictionaryFileStream = null;
                         
-                        WorldButton.Text = gg;
+                        WorldButton.Text = buttonText;
                         WorldButton.Clicked += new EventHandler(mWorldButton_Clicked);
                         // From here on, the entry holds the name without ".dcdi", which is the
                         // form that the other handlers append extensions to.
