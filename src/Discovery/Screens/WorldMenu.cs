@@ -159,7 +159,7 @@ namespace Discovery.Screens
 
             // Position/Size
             float mWidth = 0.75f * mBackground.Width;
-            float mHeight = 1.0f * mSafeRatioY;
+            float slotTextSize = 1.0f * mSafeRatioY;
 
             mScreenObjects.Clear();
             mWorldButtonList.Clear();
@@ -172,7 +172,7 @@ namespace Discovery.Screens
             for (int i = 0; i < mWorldCount; i++)
             {
                 TextButton2D WorldButton = new TextButton2D(mWidth, 0.05f, 0.0f, guiTex);
-                WorldButton.Size = mHeight;
+                WorldButton.Size = slotTextSize;
                 WorldButton.ActiveTileX = 0;
                 WorldButton.ActiveTileY = 4;
                 WorldButton.Position = temp;
@@ -184,7 +184,7 @@ namespace Discovery.Screens
 
                 // Load World
                 mWorldButton_Load = new TextButton2D(0.04f, 0.04f, 0.0f, guiTex);
-                mWorldButton_Load.Size = mHeight;
+                mWorldButton_Load.Size = slotTextSize;
                 // Dividing by the aspect ratio gives a square icon. At 16:9 a height of 0.04 gives
                 // a width of 0.0225.
                 mWorldButton_Load.Width = mWorldButton_Load.Height / mRatio;
@@ -198,7 +198,7 @@ namespace Discovery.Screens
                 mWorldButton_Load.Clicked += new EventHandler(mWorldButton_Load_Clicked);
 
                 mWorldButton_Save = new TextButton2D(0.04f, 0.04f, 0.0f, guiTex);
-                mWorldButton_Save.Size = mHeight;
+                mWorldButton_Save.Size = slotTextSize;
                 mWorldButton_Save.Width = mWorldButton_Save.Height / mRatio;
                 mWorldButton_Save.TilesX = 8;
                 mWorldButton_Save.TilesY = 8;
