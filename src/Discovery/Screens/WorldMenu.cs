@@ -753,15 +753,15 @@ namespace Discovery.Screens
                         continue;
                     }
 
-                    string[] entityType = entityString.Split(",".ToCharArray());
-                    BaseEntity.EntityType type = (BaseEntity.EntityType)(int.Parse(entityType[0], dot));
-                    UnityEngine.Vector3 oldPos = new UnityEngine.Vector3(float.Parse(entityType[1], dot),
-                        float.Parse(entityType[2], dot), float.Parse(entityType[3], dot));
+                    string[] entityFields = entityString.Split(",".ToCharArray());
+                    BaseEntity.EntityType type = (BaseEntity.EntityType)(int.Parse(entityFields[0], dot));
+                    UnityEngine.Vector3 oldPos = new UnityEngine.Vector3(float.Parse(entityFields[1], dot),
+                        float.Parse(entityFields[2], dot), float.Parse(entityFields[3], dot));
                     // Convert OldPos
                     oldPos.z = -oldPos.z;
 
-                    UnityEngine.Vector3 velocity = new UnityEngine.Vector3(float.Parse(entityType[4], dot),
-                        float.Parse(entityType[5], dot), float.Parse(entityType[6], dot));
+                    UnityEngine.Vector3 velocity = new UnityEngine.Vector3(float.Parse(entityFields[4], dot),
+                        float.Parse(entityFields[5], dot), float.Parse(entityFields[6], dot));
 
 
                     string convertOldPos = TypeUtilities.ValueStringConverter.ConvertToString(oldPos);
