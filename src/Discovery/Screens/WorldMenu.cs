@@ -818,7 +818,7 @@ namespace Discovery.Screens
                 int[] data = StreamHelpers.ReadInt32Array(mInFile);
 
                 int index = 0;
-                int max = (Chunk.xoffset + Chunk.zoffset + 1);
+                int cubeIndex = (Chunk.xoffset + Chunk.zoffset + 1);
 
                 for (int x = 1; x < sizeX + 1; x++)
                 {
@@ -826,13 +826,13 @@ namespace Discovery.Screens
                     {
                         for (int y = 1; y < sizeX + 1; y++)
                         {
-                            max = Chunk.get1DIndex(x, z, y);
+                            cubeIndex = Chunk.get1DIndex(x, z, y);
                             int temp = data[index];
                             // Mirror
                             BlockBase tempBlock = Game1.Instance.mBlockDefinitions.GetBlockInfo(temp);
                             temp = tempBlock.MirrorZ(temp);
 
-                            tempChunk.mChunkCubeArray[max] = temp;
+                            tempChunk.mChunkCubeArray[cubeIndex] = temp;
                             index++;
                         }
                     }
