@@ -584,7 +584,7 @@ namespace Discovery.Screens
 
 			//Determine if we need Additional worlds.
 
-			int currWorldID = mGlobalWorldIndex / mPreloadWidth;
+			int currPage = mGlobalWorldIndex / mPreloadWidth;
 
 			if (but == mPrevButton && mGlobalWorldIndex > 0)
 			{
@@ -605,8 +605,8 @@ namespace Discovery.Screens
 
 			// Crossing a page boundary, such as 49 to 50, requires a new list from the server.
 			// Within a page, only the preview changes.
-			int newWorldID = mGlobalWorldIndex / mPreloadWidth;
-			if (newWorldID != currWorldID)
+			int newPage = mGlobalWorldIndex / mPreloadWidth;
+			if (newPage != currPage)
 			{
 				RetrieveWorldList();
 			}
