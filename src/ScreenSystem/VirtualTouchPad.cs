@@ -234,7 +234,7 @@ namespace ScreenSystem
             // gives lerp 0.2 normally and 0.6 once a hold is triggered; anything at or above 0.1
             // (0.033 when held) snaps straight to the target.
             float lerpfactor = mHoldTriggered ? 3 : 1;
-                float lerpvalue = (float)Math.Min(1f, (msec * 10 * lerpfactor));
+                float lerpvalue = Math.Min(1f, (msec * 10 * lerpfactor));
 
             mLastPos = mCurrPos;
             mCurrPos = Vector3.Lerp(mLastPos, mLastTouchPos, lerpvalue);
