@@ -329,7 +329,7 @@ namespace Discovery.Screens
                     last.Alpha = 1;
                     last.Height = last.Width * mRatio;
                     last.MaterialType = driver.mDefinedIDs[j];
-                    Vector3 offsetVec = new Vector3((i - (float)(xCount - 1) / 2.0f) * last.Width * 2.2f, (y - (float)(yCount - 1) / 2.0f) * -last.Width * 3.5f, 0);
+                    Vector3 offsetVec = new Vector3((i - (xCount - 1) / 2.0f) * last.Width * 2.2f, (y - (yCount - 1) / 2.0f) * -last.Width * 3.5f, 0);
                     last.Position = anchor + offsetVec;
                     last.InitBillBoard();
                     last.SupportsDrag = true;
