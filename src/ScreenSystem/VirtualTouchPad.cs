@@ -156,9 +156,7 @@ namespace ScreenSystem
             get
             {
                 // Move x, Move y, Move z
-                Vector3 change = mCurrPos - mLastPos;
-                Vector3 change2 = mCurrPos - mLastTouchPos;
-                return change;
+                return mCurrPos - mLastPos;
             }
         }
 
