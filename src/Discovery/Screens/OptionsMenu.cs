@@ -231,7 +231,7 @@ namespace Discovery.Screens
             mGraphics.ActiveTileX = 0;
             mGraphics.ActiveTileY = 5;
             mGraphics.Position = new Vector3(xPos, yPos, 0);
-            mGraphics.Clicked += New_Clicked;
+            mGraphics.Clicked += mButClicked;
             // Main-menu buttons stack downward by the same step used between columns: butHeight *
             // 2.25 per row.
             yPos -= butHeight * butMulti;
@@ -245,7 +245,7 @@ namespace Discovery.Screens
             mSound.ActiveTileX = 0;
             mSound.ActiveTileY = 5;
             mSound.Position = new Vector3(xPos, yPos, 0);
-            mSound.Clicked += New_Clicked;
+            mSound.Clicked += mButClicked;
             yPos -= butHeight * butMulti;
             mAllObjects.Add(mSound);
 
@@ -256,7 +256,7 @@ namespace Discovery.Screens
             mControls.ActiveTileX = 0;
             mControls.ActiveTileY = 5;
             mControls.Position = new Vector3(xPos, yPos, 0);
-            mControls.Clicked += New_Clicked;
+            mControls.Clicked += mButClicked;
             yPos -= butHeight * butMulti;
             mAllObjects.Add(mControls);
 
@@ -267,7 +267,7 @@ namespace Discovery.Screens
             mAccount.ActiveTileX = 0;
             mAccount.ActiveTileY = 5;
             mAccount.Position = new Vector3(xPos, yPos, 0);
-            mAccount.Clicked += New_Clicked;
+            mAccount.Clicked += mButClicked;
 
 
             // Each sub-page restarts at the top row (0.6) and the left column. The pages overlap
@@ -281,7 +281,7 @@ namespace Discovery.Screens
             mSoundOff.ActiveTileX = 0;
             mSoundOff.ActiveTileY = 5;
             mSoundOff.Position = new Vector3(xPos, yPos, 0);
-            mSoundOff.Clicked += New_Clicked;
+            mSoundOff.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mSoundOff);
             
@@ -292,7 +292,7 @@ namespace Discovery.Screens
             mSoundMin.ActiveTileX = 0;
             mSoundMin.ActiveTileY = 5;
             mSoundMin.Position = new Vector3(xPos, yPos, 0);
-            mSoundMin.Clicked += New_Clicked;
+            mSoundMin.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mSoundMin);
             
@@ -303,7 +303,7 @@ namespace Discovery.Screens
             mSoundMax.ActiveTileX = 0;
             mSoundMax.ActiveTileY = 5;
             mSoundMax.Position = new Vector3(xPos, yPos, 0);
-            mSoundMax.Clicked += New_Clicked;
+            mSoundMax.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mSoundMax);
 
@@ -351,7 +351,7 @@ namespace Discovery.Screens
             mControlPad.ActiveTileX = 0;
             mControlPad.ActiveTileY = 5;
             mControlPad.Position = new Vector3(xPos, yPos, 0);
-            mControlPad.Clicked += New_Clicked;
+            mControlPad.Clicked += mButClicked;
             xPos += butWidthDefault * butMulti;
 
             mAllObjects.Add(mControlPad);
@@ -362,7 +362,7 @@ namespace Discovery.Screens
             mControlStick.ActiveTileX = 0;
             mControlStick.ActiveTileY = 5;
             mControlStick.Position = new Vector3(xPos, yPos, 0);
-            mControlStick.Clicked += New_Clicked;
+            mControlStick.Clicked += mButClicked;
             xPos += butWidthDefault * butMulti;
             mAllObjects.Add(mControlStick);
             mControlKeyboard = new TextButton2D(butWidthDefault, butHeight, 0.0f, mGuiTexture);
@@ -372,7 +372,7 @@ namespace Discovery.Screens
             mControlKeyboard.ActiveTileX = 0;
             mControlKeyboard.ActiveTileY = 5;
             mControlKeyboard.Position = new Vector3(xPos, yPos, 0);
-            mControlKeyboard.Clicked += New_Clicked;
+            mControlKeyboard.Clicked += mButClicked;
             xPos += butWidthDefault * butMulti;
             mAllObjects.Add(mControlKeyboard);
 
@@ -386,7 +386,7 @@ namespace Discovery.Screens
             mYInvertedOff.ActiveTileX = 0;
             mYInvertedOff.ActiveTileY = 5;
             mYInvertedOff.Position = new Vector3(xPos, yPos, 0);
-            mYInvertedOff.Clicked += New_Clicked;
+            mYInvertedOff.Clicked += mButClicked;
             xPos += butWidthDefault * butMulti;
             mAllObjects.Add(mYInvertedOff);
             mYInvertedOn = new TextButton2D(butWidthDefault, butHeight, 0.0f, mGuiTexture);
@@ -396,7 +396,7 @@ namespace Discovery.Screens
             mYInvertedOn.ActiveTileX = 0;
             mYInvertedOn.ActiveTileY = 5;
             mYInvertedOn.Position = new Vector3(xPos, yPos, 0);
-            mYInvertedOn.Clicked += New_Clicked;
+            mYInvertedOn.Clicked += mButClicked;
             xPos += butWidthDefault * butMulti;
             mAllObjects.Add(mYInvertedOn);
 
@@ -411,7 +411,7 @@ namespace Discovery.Screens
             mSensLow.ActiveTileX = 0;
             mSensLow.ActiveTileY = 5;
             mSensLow.Position = new Vector3(xPos, yPos, 0);
-            mSensLow.Clicked += New_Clicked;
+            mSensLow.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mSensLow);
             mSensMed = new TextButton2D(butWidth, butHeight, 0.0f, mGuiTexture);
@@ -421,7 +421,7 @@ namespace Discovery.Screens
             mSensMed.ActiveTileX = 0;
             mSensMed.ActiveTileY = 5;
             mSensMed.Position = new Vector3(xPos, yPos, 0);
-            mSensMed.Clicked += New_Clicked;
+            mSensMed.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mSensMed);
             mSensHigh = new TextButton2D(butWidth, butHeight, 0.0f, mGuiTexture);
@@ -431,7 +431,7 @@ namespace Discovery.Screens
             mSensHigh.ActiveTileX = 0;
             mSensHigh.ActiveTileY = 5;
             mSensHigh.Position = new Vector3(xPos, yPos, 0);
-            mSensHigh.Clicked += New_Clicked;
+            mSensHigh.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mSensHigh);
 
@@ -445,7 +445,7 @@ namespace Discovery.Screens
             mLeftHand.ActiveTileX = 0;
             mLeftHand.ActiveTileY = 5;
             mLeftHand.Position = new Vector3(xPos, yPos, 0);
-            mLeftHand.Clicked += New_Clicked;
+            mLeftHand.Clicked += mButClicked;
             xPos += butWidthDefault * butMulti;
             mAllObjects.Add(mLeftHand);
 
@@ -456,7 +456,7 @@ namespace Discovery.Screens
             mRightHand.ActiveTileX = 0;
             mRightHand.ActiveTileY = 5;
             mRightHand.Position = new Vector3(xPos, yPos, 0);
-            mRightHand.Clicked += New_Clicked;
+            mRightHand.Clicked += mButClicked;
             xPos += butWidthDefault * butMulti;
             mAllObjects.Add(mRightHand);
 
@@ -473,7 +473,7 @@ namespace Discovery.Screens
             mRes400.ActiveTileX = 0;
             mRes400.ActiveTileY = 5;
             mRes400.Position = new Vector3(xPos, yPos, 0);
-            mRes400.Clicked += New_Clicked;
+            mRes400.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mRes400);
             mRes600 = new TextButton2D(butWidth, butHeight, 0.0f, mGuiTexture);
@@ -483,7 +483,7 @@ namespace Discovery.Screens
             mRes600.ActiveTileX = 0;
             mRes600.ActiveTileY = 5;
             mRes600.Position = new Vector3(xPos, yPos, 0);
-            mRes600.Clicked += New_Clicked;
+            mRes600.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mRes600);
             mRes800 = new TextButton2D(butWidth, butHeight, 0.0f, mGuiTexture);
@@ -493,7 +493,7 @@ namespace Discovery.Screens
             mRes800.ActiveTileX = 0;
             mRes800.ActiveTileY = 5;
             mRes800.Position = new Vector3(xPos, yPos, 0);
-            mRes800.Clicked += New_Clicked;
+            mRes800.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mRes800);
 
@@ -508,7 +508,7 @@ namespace Discovery.Screens
             mDrawNear.ActiveTileX = 0;
             mDrawNear.ActiveTileY = 5;
             mDrawNear.Position = new Vector3(xPos, yPos, 0);
-            mDrawNear.Clicked += New_Clicked;
+            mDrawNear.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mDrawNear);
             mDrawMed = new TextButton2D(butWidth, butHeight, 0.0f, mGuiTexture);
@@ -518,7 +518,7 @@ namespace Discovery.Screens
             mDrawMed.ActiveTileX = 0;
             mDrawMed.ActiveTileY = 5;
             mDrawMed.Position = new Vector3(xPos, yPos, 0);
-            mDrawMed.Clicked += New_Clicked;
+            mDrawMed.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mDrawMed);
 
@@ -529,7 +529,7 @@ namespace Discovery.Screens
             mDrawFar.ActiveTileX = 0;
             mDrawFar.ActiveTileY = 5;
             mDrawFar.Position = new Vector3(xPos, yPos, 0);
-            mDrawFar.Clicked += New_Clicked;
+            mDrawFar.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mDrawFar);
 
@@ -543,7 +543,7 @@ namespace Discovery.Screens
             mSkyOff.ActiveTileX = 0;
             mSkyOff.ActiveTileY = 5;
             mSkyOff.Position = new Vector3(xPos, yPos, 0);
-            mSkyOff.Clicked += New_Clicked;
+            mSkyOff.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mSkyOff);
 
@@ -554,7 +554,7 @@ namespace Discovery.Screens
             mFogOff.ActiveTileX = 0;
             mFogOff.ActiveTileY = 5;
             mFogOff.Position = new Vector3(xPos, yPos, 0);
-            mFogOff.Clicked += New_Clicked;
+            mFogOff.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mFogOff);
 
@@ -565,7 +565,7 @@ namespace Discovery.Screens
             mFogOn.ActiveTileX = 0;
             mFogOn.ActiveTileY = 5;
             mFogOn.Position = new Vector3(xPos, yPos, 0);
-            mFogOn.Clicked += New_Clicked;
+            mFogOn.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mFogOn);
 
@@ -579,7 +579,7 @@ namespace Discovery.Screens
             mBloomOff.ActiveTileX = 0;
             mBloomOff.ActiveTileY = 5;
             mBloomOff.Position = new Vector3(xPos, yPos, 0);
-            mBloomOff.Clicked += New_Clicked;
+            mBloomOff.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mBloomOff);
             mBloomLow = new TextButton2D(butWidth, butHeight, 0.0f, mGuiTexture);
@@ -589,7 +589,7 @@ namespace Discovery.Screens
             mBloomLow.ActiveTileX = 0;
             mBloomLow.ActiveTileY = 5;
             mBloomLow.Position = new Vector3(xPos, yPos, 0);
-            mBloomLow.Clicked += New_Clicked;
+            mBloomLow.Clicked += mButClicked;
             mScreenObjects.Add(mBloomLow);
             xPos += butWidth * butMulti;
             mAllObjects.Add(mBloomLow);
@@ -600,7 +600,7 @@ namespace Discovery.Screens
             mBloomHigh.ActiveTileX = 0;
             mBloomHigh.ActiveTileY = 5;
             mBloomHigh.Position = new Vector3(xPos, yPos, 0);
-            mBloomHigh.Clicked += New_Clicked;
+            mBloomHigh.Clicked += mButClicked;
             xPos += butWidth * butMulti;
             mAllObjects.Add(mBloomHigh);
 
@@ -696,7 +696,7 @@ namespace Discovery.Screens
 
         }
 
-        private void New_Clicked(object sender, EventArgs e)
+        private void mButClicked(object sender, EventArgs e)
         {
             // Only TextButton2D senders are wired here. The first matching button decides the
             // action, and most branches return at once.
