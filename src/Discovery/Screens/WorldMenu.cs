@@ -32,8 +32,7 @@ namespace Discovery.Screens
 
         /// <summary>
         /// Number of slot rows built. Reset and UnusedSlots size their work from the button list
-        /// built from this count, but mCachedWorlds is always allocated with 3 entries, so the two
-        /// must stay equal.
+        /// built from this count, and mCachedWorlds holds one entry per slot.
         /// </summary>
         private int mWorldCount = 3;
 
@@ -941,7 +940,7 @@ namespace Discovery.Screens
                     }
                 }
             }
-            mCachedWorlds = new Terrain[3];
+            mCachedWorlds = new Terrain[mWorldCount];
 
             string[] files2 = Directory.GetFiles(ApplicationStorage.WorldDataPath, "*.dcdi");
             foreach (string file in files2)
