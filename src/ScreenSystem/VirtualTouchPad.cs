@@ -156,9 +156,7 @@ namespace ScreenSystem
             get
             {
                 // Move x, Move y, Move z
-                Vector3 change = mCurrPos - mLastPos;
-                Vector3 change2 = mCurrPos - mLastTouchPos;
-                return change;
+                return mCurrPos - mLastPos;
             }
         }
 
@@ -234,7 +232,7 @@ namespace ScreenSystem
             // gives lerp 0.2 normally and 0.6 once a hold is triggered; anything at or above 0.1
             // (0.033 when held) snaps straight to the target.
             float lerpfactor = mHoldTriggered ? 3 : 1;
-                float lerpvalue = (float)Math.Min(1f, (msec * 10 * lerpfactor));
+                float lerpvalue = Math.Min(1f, (msec * 10 * lerpfactor));
 
             mLastPos = mCurrPos;
             mCurrPos = Vector3.Lerp(mLastPos, mLastTouchPos, lerpvalue);

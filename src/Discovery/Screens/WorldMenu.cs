@@ -32,8 +32,7 @@ namespace Discovery.Screens
 
         /// <summary>
         /// Number of slot rows built. Reset and UnusedSlots size their work from the button list
-        /// built from this count, but mCachedWorlds is always allocated with 3 entries, so the two
-        /// must stay equal.
+        /// built from this count, and mCachedWorlds holds one entry per slot.
         /// </summary>
         private int mWorldCount = 3;
 
@@ -159,7 +158,7 @@ namespace Discovery.Screens
 
             // Position/Size
             float mWidth = 0.75f * mBackground.Width;
-            float mHeight = 1.0f * mSafeRatioY;
+            float slotTextSize = 1.0f * mSafeRatioY;
 
             mScreenObjects.Clear();
             mWorldButtonList.Clear();
@@ -172,7 +171,7 @@ namespace Discovery.Screens
             for (int i = 0; i < mWorldCount; i++)
             {
                 TextButton2D WorldButton = new TextButton2D(mWidth, 0.05f, 0.0f, guiTex);
-                WorldButton.Size = mHeight;
+                WorldButton.Size = slotTextSize;
                 WorldButton.ActiveTileX = 0;
                 WorldButton.ActiveTileY = 4;
                 WorldButton.Position = temp;
@@ -184,7 +183,7 @@ namespace Discovery.Screens
 
                 // Load World
                 mWorldButton_Load = new TextButton2D(0.04f, 0.04f, 0.0f, guiTex);
-                mWorldButton_Load.Size = mHeight;
+                mWorldButton_Load.Size = slotTextSize;
                 // Dividing by the aspect ratio gives a square icon. At 16:9 a height of 0.04 gives
                 // a width of 0.0225.
                 mWorldButton_Load.Width = mWorldButton_Load.Height / mRatio;
@@ -198,7 +197,7 @@ namespace Discovery.Screens
                 mWorldButton_Load.Clicked += new EventHandler(mWorldButton_Load_Clicked);
 
                 mWorldButton_Save = new TextButton2D(0.04f, 0.04f, 0.0f, guiTex);
-                mWorldButton_Save.Size = mHeight;
+                mWorldButton_Save.Size = slotTextSize;
                 mWorldButton_Save.Width = mWorldButton_Save.Height / mRatio;
                 mWorldButton_Save.TilesX = 8;
                 mWorldButton_Save.TilesY = 8;
@@ -753,15 +752,15 @@ namespace Discovery.Screens
                         continue;
                     }
 
-                    string[] entityType = entityString.Split(",".ToCharArray());
-                    BaseEntity.EntityType type = (BaseEntity.EntityType)(int.Parse(entityType[0], dot));
-                    UnityEngine.Vector3 oldPos = new UnityEngine.Vector3(float.Parse(entityType[1], dot),
-                        float.Parse(entityType[2], dot), float.Parse(entityType[3], dot));
+                    string[] entityFields = entityString.Split(",".ToCharArray());
+                    BaseEntity.EntityType type = (BaseEntity.EntityType)(int.Parse(entityFields[0], dot));
+                    UnityEngine.Vector3 oldPos = new UnityEngine.Vector3(float.Parse(entityFields[1], dot),
+                        float.Parse(entityFields[2], dot), float.Parse(entityFields[3], dot));
                     // Convert OldPos
                     oldPos.z = -oldPos.z;
 
-                    UnityEngine.Vector3 velocity = new UnityEngine.Vector3(float.Parse(entityType[4], dot),
-                        float.Parse(entityType[5], dot), float.Parse(entityType[6], dot));
+                    UnityEngine.Vector3 velocity = new UnityEngine.Vector3(float.Parse(entityFields[4], dot),
+                        float.Parse(entityFields[5], dot), float.Parse(entityFields[6], dot));
 
 
                     string convertOldPos = TypeUtilities.ValueStringConverter.ConvertToString(oldPos);
@@ -818,7 +817,7 @@ namespace Discovery.Screens
                 int[] data = StreamHelpers.ReadInt32Array(mInFile);
 
                 int index = 0;
-                int max = (Chunk.xoffset + Chunk.zoffset + 1);
+                int cubeIndex = (Chunk.xoffset + Chunk.zoffset + 1);
 
                 for (int x = 1; x < sizeX + 1; x++)
                 {
@@ -826,13 +825,13 @@ namespace Discovery.Screens
                     {
                         for (int y = 1; y < sizeX + 1; y++)
                         {
-                            max = Chunk.get1DIndex(x, z, y);
+                            cubeIndex = Chunk.get1DIndex(x, z, y);
                             int temp = data[index];
                             // Mirror
                             BlockBase tempBlock = Game1.Instance.mBlockDefinitions.GetBlockInfo(temp);
                             temp = tempBlock.MirrorZ(temp);
 
-                            tempChunk.mChunkCubeArray[max] = temp;
+                            tempChunk.mChunkCubeArray[cubeIndex] = temp;
                             index++;
                         }
                     }
@@ -941,7 +940,7 @@ namespace Discovery.Screens
                     }
                 }
             }
-            mCachedWorlds = new Terrain[3];
+            mCachedWorlds = new Terrain[mWorldCount];
 
             string[] files2 = Directory.GetFiles(ApplicationStorage.WorldDataPath, "*.dcdi");
             foreach (string file in files2)
@@ -985,17 +984,17 @@ namespace Discovery.Screens
 
                         Terrain tempWorld = new Terrain();
                         tempWorld.WorldDictionaryFileStream = mTempStream2;
-                        string gg = string.Empty;
+                        string buttonText = string.Empty;
                         try
                         {
                             tempWorld.LoadProjectData();
-                            gg = tempWorld.mWorldName + Game1.Instance.mAppStorage.GetWorldInfo(fileName);
+                            buttonText = tempWorld.mWorldName + Game1.Instance.mAppStorage.GetWorldInfo(fileName);
                             mCachedWorlds[j] = tempWorld;
                         }
                         catch (Exception tempEx)
                         {
                             Game1.Instance.DebugLog.Log(tempEx.Message);
-                            gg = fileName + " is corrupt. Please delete it.";
+                            buttonText = fileName + " is corrupt. Please delete it.";
                             mCachedWorlds[j] = null;
                         }
                         finally
@@ -1007,7 +1006,7 @@ namespace Discovery.Screens
                         // it.
                         tempWorld.WorldDictionaryFileStream = null;
                         
-                        WorldButton.Text = gg;
+                        WorldButton.Text = buttonText;
                         WorldButton.Clicked += new EventHandler(mWorldButton_Clicked);
                         // From here on, the entry holds the name without ".dcdi", which is the
                         // form that the other handlers append extensions to.
