@@ -22,7 +22,7 @@ namespace Discovery.SpecialBlocks
 		protected Vector3 p15 = Vector3.zero;
 
 		public Cactus(Transform iconMesh)
-		 : base((int)CubeType.CACTUS, 0.0f)
+		 : base(CubeType.CACTUS, 0.0f)
 		{
 			mIconModel = iconMesh;
 		}

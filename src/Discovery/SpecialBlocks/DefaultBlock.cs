@@ -67,44 +67,44 @@ namespace Discovery.SpecialBlocks
 			int cube = terrain.GetCubeAt(dx, dy + 1, dz);
 			// The low 10 bits hold the cube type and the bits above hold per-block data such as
 			// torch facing; only a torch facing away from this block is attached to it.
-			if ((cube & 1023) == (int)CubeType.TORCH && cube >> 10 == (int)Torch.Data0.UpFacing)
+			if ((cube & 1023) == CubeType.TORCH && cube >> 10 == (int)Torch.Data0.UpFacing)
 			{
-				terrain.SetTerrainType(delCubePosInt + Vector3.up, (int)CubeType.AIR, Vector3.zero, ray2);
+				terrain.SetTerrainType(delCubePosInt + Vector3.up, CubeType.AIR, Vector3.zero, ray2);
 			}
 
 			//Remove a door on top of this block, if any
-			if ((cube & 1023) == (int)CubeType.DOOR)
+			if ((cube & 1023) == CubeType.DOOR)
 			{
 				terrain.DeleteCube(delCubePosInt + Vector3.up);
 			}
 
 			//Remove a torch on left of this block, if any
 			cube = terrain.GetCubeAt(dx - 1, dy, dz);
-			if ((cube & 1023) == (int)CubeType.TORCH && cube >> 10 == (int)Torch.Data0.RightFacing)
+			if ((cube & 1023) == CubeType.TORCH && cube >> 10 == (int)Torch.Data0.RightFacing)
 			{
-				terrain.SetTerrainType(delCubePosInt + Vector3.left, (int)CubeType.AIR, Vector3.zero, ray2);
+				terrain.SetTerrainType(delCubePosInt + Vector3.left, CubeType.AIR, Vector3.zero, ray2);
 			}
 
 			//Remove a torch on right of this block, if any
 			cube = terrain.GetCubeAt(dx + 1, dy, dz);
-			if ((cube & 1023) == (int)CubeType.TORCH && cube >> 10 == (int)Torch.Data0.LeftFacing)
+			if ((cube & 1023) == CubeType.TORCH && cube >> 10 == (int)Torch.Data0.LeftFacing)
 			{
-				terrain.SetTerrainType(delCubePosInt + Vector3.right, (int)CubeType.AIR, Vector3.zero, ray2);
+				terrain.SetTerrainType(delCubePosInt + Vector3.right, CubeType.AIR, Vector3.zero, ray2);
 			}
 
 
 			//Remove a torch on back side of this block, if any
 			cube = terrain.GetCubeAt(dx, dy, dz + 1);
-			if ((cube & 1023) == (int)CubeType.TORCH && cube >> 10 == (int)Torch.Data0.FwdFacing)
+			if ((cube & 1023) == CubeType.TORCH && cube >> 10 == (int)Torch.Data0.FwdFacing)
 			{
-				terrain.SetTerrainType(delCubePosInt + Vector3.forward, (int)CubeType.AIR, Vector3.zero, ray2);
+				terrain.SetTerrainType(delCubePosInt + Vector3.forward, CubeType.AIR, Vector3.zero, ray2);
 			}
 
 			//Remove a torch at the front side of this block, if any
 			cube = terrain.GetCubeAt(dx, dy, dz - 1);
-			if ((cube & 1023) == (int)CubeType.TORCH && cube >> 10 == (int)Torch.Data0.BackFacing)
+			if ((cube & 1023) == CubeType.TORCH && cube >> 10 == (int)Torch.Data0.BackFacing)
 			{
-				terrain.SetTerrainType(delCubePosInt + Vector3.back, (int)CubeType.AIR, Vector3.zero, ray2);
+				terrain.SetTerrainType(delCubePosInt + Vector3.back, CubeType.AIR, Vector3.zero, ray2);
 			}
 		}
 
@@ -311,7 +311,7 @@ namespace Discovery.SpecialBlocks
 			//Only place if there's empty space (there isn't another in-game terrain block)
 			int currentCube = terrain.GetTerrainType((int)addCubePosInt.x, (int)addCubePosInt.y, (int)addCubePosInt.z);
 			// Placing is refused if a plant is already in the target cell.
-			if (currentCube == (int)CubeType.PLANT_BLOCK)
+			if (currentCube == CubeType.PLANT_BLOCK)
 			{
 				return false;
 			}
