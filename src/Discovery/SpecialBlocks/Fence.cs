@@ -71,7 +71,7 @@ namespace Discovery.SpecialBlocks
 
             foreach (string part in partsToRender)
             {
-                currTriple = mTriangleData[(int)LOD.near][(string)part];
+                currTriple = mTriangleData[(int)LOD.near][part];
                 verts = currTriple.mA;
                 uvs = currTriple.mB;
                 tris = currTriple.mC;
@@ -134,7 +134,7 @@ namespace Discovery.SpecialBlocks
 
             foreach (string part in partsToRender)
             {
-                currTriple = mTriangleData[(int)LOD.near][(string)part];
+                currTriple = mTriangleData[(int)LOD.near][part];
                 verts = currTriple.mA;
 
                 for (int i = 0; i < verts.Length; i++)
@@ -181,7 +181,7 @@ namespace Discovery.SpecialBlocks
             bool res;
             foreach (string part in partsToRender)
             {
-                tris = mColliders[(int)LOD.near][(string)part];
+                tris = mColliders[(int)LOD.near][part];
                 for (int i = 0; i < tris.Count; i++)
                 {
                     hitDist = 0;
