@@ -136,8 +136,8 @@ namespace Discovery.Objects
 
 			int mTilesX = 16;
 			int mTilesY = 16;
-			float dX = 1f / (float)mTilesX;
-			float dY = 1f / (float)mTilesY;
+			float dX = 1f / mTilesX;
+			float dY = 1f / mTilesY;
 			float activeX = texX;
 			float activeY = texY;
 			float startTexX = activeX * dX;

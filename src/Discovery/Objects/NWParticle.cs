@@ -144,8 +144,8 @@ namespace Discovery.Objects
 				mTilesX = 16;
 				mTilesY = 16;
 			}
-			mDX = 1f / (float)mTilesX;
-			mDY = 1f / (float)mTilesY;
+			mDX = 1f / mTilesX;
+			mDY = 1f / mTilesY;
 
 			mActiveX = 0f;
 			mActiveY = 0f;
