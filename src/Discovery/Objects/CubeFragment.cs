@@ -76,8 +76,7 @@ namespace Discovery.Objects
 			{
 				// Strictly greater, so on the frame where mMSec equals mLifetime the fragment is
 				// neither Active nor due for destruction.
-				bool destroyIt = (mMSec > mLifetime);
-				return destroyIt;
+				return mMSec > mLifetime;
 			}
 		}
 
@@ -138,10 +137,8 @@ namespace Discovery.Objects
 			int mTilesY = 16;
 			float dX = 1f / mTilesX;
 			float dY = 1f / mTilesY;
-			float activeX = texX;
-			float activeY = texY;
-			float startTexX = activeX * dX;
-			float startTexY = activeY * dY;
+			float startTexX = texX * dX;
+			float startTexY = texY * dY;
 			float stopTexX = startTexX + dX;
 			float stopTexY = startTexY + dY;
 			

@@ -93,8 +93,7 @@ namespace Discovery.Objects
 		{ 
 			get 
 			{
-				bool destroyIt = (mMSec > mLifetime);
-				return destroyIt;
+				return mMSec > mLifetime;
 			}
 		}
 
