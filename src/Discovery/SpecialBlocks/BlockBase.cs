@@ -624,8 +624,7 @@ namespace Discovery.SpecialBlocks
         internal static void LightCrossBillboard(ref Vector4 baseCol, float sunLight, float blockLight)
         {
             Vector4 col1 = baseCol * sunLight;
-            float light = blockLight;
-            Vector4 col2 = Vector4.one * light;
+            Vector4 col2 = Vector4.one * blockLight;
             col1 += col2;
 
             if (col1.x > 1) col1.x = 1;

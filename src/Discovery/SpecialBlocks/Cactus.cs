@@ -35,8 +35,7 @@ namespace Discovery.SpecialBlocks
 		public override void CreateCubeGeometry(int xChunk, int y, int zChunk, ref int type, int left, int right, int bottom, int top, int front, int back)
 		{
 			#region UV
-			int currentType = type;
-			Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(currentType, out leftX, out leftY, out rightX, out rightY, out frontX, out frontY, out backX, out backY, out topX, out topY, out bottomX, out bottomY);
+			Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(type, out leftX, out leftY, out rightX, out rightY, out frontX, out frontY, out backX, out backY, out topX, out topY, out bottomX, out bottomY);
 			
 
 			#endregion

@@ -480,8 +480,6 @@ namespace Discovery.SpecialBlocks
         /// </summary>
         public override void CreateCubeGeometry(int xChunk, int y, int zChunk, ref int type, int left, int right, int bottom, int top, int front, int back)
         {
-            int cachedType = type;
-
             int xLength = (type >> 10 & 3);
 
             //is this a door that is open ?

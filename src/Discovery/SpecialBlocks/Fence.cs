@@ -25,8 +25,6 @@ namespace Discovery.SpecialBlocks
 
         public override void CreateCubeGeometry(int xChunk, int y, int zChunk, ref int type,int left,int right, int bottom, int top, int front, int back)
         {
-            int typeIn = type;
-
             int type2 = 0;
             // A side gets a plank when the neighbour is not transparent or its low ten bits equal
             // 85, the value that links fences to each other.
