@@ -185,13 +185,9 @@ namespace Discovery.SpecialBlocks
 
         public virtual bool SetToChunk(Chunk targetChunk, int type, Vector3 posInChunk, Vector3 addpos, Vector3 hitpos, Microsoft.Xna.Framework.Ray pickRay)
         {
-            int thisX = (int)addpos.x;
-            int thisY = (int)addpos.y;
-            int thisZ = (int)addpos.z;
-
-            thisX = (int)posInChunk.x;
-            thisY = (int)posInChunk.y;
-            thisZ = (int)posInChunk.z;
+            int thisX = (int)posInChunk.x;
+            int thisY = (int)posInChunk.y;
+            int thisZ = (int)posInChunk.z;
 
             // The low 10 bits (mask 1023) hold the block type and the bits above hold per-block
             // info such as torch orientation, so only the type part is compared against the lamp
