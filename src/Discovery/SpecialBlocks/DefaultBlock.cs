@@ -333,13 +333,12 @@ namespace Discovery.SpecialBlocks
 		{
 			// Unlike DefaultBlock, the type is used unmasked, so any data bits set in type would
 			// change the table index.
-			int currentType = type;
-			leftX = mBlockTypeDefinitions.mLeft[currentType].x; leftY = mBlockTypeDefinitions.mLeft[currentType].y;
-			rightX = mBlockTypeDefinitions.mRight[currentType].x; rightY = mBlockTypeDefinitions.mRight[currentType].y;
-			frontX = mBlockTypeDefinitions.mFront[currentType].x; frontY = mBlockTypeDefinitions.mFront[currentType].y;
-			backX = mBlockTypeDefinitions.mBack[currentType].x; backY = mBlockTypeDefinitions.mBack[currentType].y;
-			topX = mBlockTypeDefinitions.mTop[currentType].x; topY = mBlockTypeDefinitions.mTop[currentType].y;
-			bottomX = mBlockTypeDefinitions.mBottom[currentType].x; bottomY = mBlockTypeDefinitions.mBottom[currentType].y;
+			leftX = mBlockTypeDefinitions.mLeft[type].x; leftY = mBlockTypeDefinitions.mLeft[type].y;
+			rightX = mBlockTypeDefinitions.mRight[type].x; rightY = mBlockTypeDefinitions.mRight[type].y;
+			frontX = mBlockTypeDefinitions.mFront[type].x; frontY = mBlockTypeDefinitions.mFront[type].y;
+			backX = mBlockTypeDefinitions.mBack[type].x; backY = mBlockTypeDefinitions.mBack[type].y;
+			topX = mBlockTypeDefinitions.mTop[type].x; topY = mBlockTypeDefinitions.mTop[type].y;
+			bottomX = mBlockTypeDefinitions.mBottom[type].x; bottomY = mBlockTypeDefinitions.mBottom[type].y;
 
 
 			//coordinates of face a

@@ -18,20 +18,19 @@ namespace Discovery.SpecialBlocks
 		public override void  CreateCubeGeometry(int xChunk, int y, int zChunk, ref int type, int left, int right, int bottom, int top, int front, int back)
 		{
 			
-			int currType = type;
 			
-			leftX    = mBlockTypeDefinitions.mLeft[currType].x;
-			leftY    = mBlockTypeDefinitions.mLeft[currType].y;
-			rightX   = mBlockTypeDefinitions.mRight[currType].x;
-			rightY   = mBlockTypeDefinitions.mRight[currType].y;
-			frontX   = mBlockTypeDefinitions.mFront[currType].x;
-			frontY   = mBlockTypeDefinitions.mFront[currType].y;
-			backX    = mBlockTypeDefinitions.mBack[currType].x;
-			backY    = mBlockTypeDefinitions.mBack[currType].y;
-			topX     = mBlockTypeDefinitions.mTop[currType].x;
-			topY     = mBlockTypeDefinitions.mTop[currType].y;
-			bottomX  = mBlockTypeDefinitions.mBottom[currType].x;
-			bottomY  = mBlockTypeDefinitions.mBottom[currType].y;
+			leftX    = mBlockTypeDefinitions.mLeft[type].x;
+			leftY    = mBlockTypeDefinitions.mLeft[type].y;
+			rightX   = mBlockTypeDefinitions.mRight[type].x;
+			rightY   = mBlockTypeDefinitions.mRight[type].y;
+			frontX   = mBlockTypeDefinitions.mFront[type].x;
+			frontY   = mBlockTypeDefinitions.mFront[type].y;
+			backX    = mBlockTypeDefinitions.mBack[type].x;
+			backY    = mBlockTypeDefinitions.mBack[type].y;
+			topX     = mBlockTypeDefinitions.mTop[type].x;
+			topY     = mBlockTypeDefinitions.mTop[type].y;
+			bottomX  = mBlockTypeDefinitions.mBottom[type].x;
+			bottomY  = mBlockTypeDefinitions.mBottom[type].y;
 
 			// Corners p0..p3 sit on the z+1 plane and p4..p7 on the z plane; the cube spans y-1 to
 			// y, so it hangs one unit below the given y.

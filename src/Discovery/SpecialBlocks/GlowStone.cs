@@ -49,19 +49,18 @@ namespace Discovery.SpecialBlocks
             // in between.
             mAlphaValue = 0.75f;
             // Type is used unmasked as the texture index, so it must hold only a block id here.
-            int currType = type;
-            leftX = mBlockTypeDefinitions.mLeft[currType].x;
-            leftY = mBlockTypeDefinitions.mLeft[currType].y;
-            rightX = mBlockTypeDefinitions.mRight[currType].x;
-            rightY = mBlockTypeDefinitions.mRight[currType].y;
-            frontX = mBlockTypeDefinitions.mFront[currType].x;
-            frontY = mBlockTypeDefinitions.mFront[currType].y;
-            backX = mBlockTypeDefinitions.mBack[currType].x;
-            backY = mBlockTypeDefinitions.mBack[currType].y;
-            topX = mBlockTypeDefinitions.mTop[currType].x;
-            topY = mBlockTypeDefinitions.mTop[currType].y;
-            bottomX = mBlockTypeDefinitions.mBottom[currType].x;
-            bottomY = mBlockTypeDefinitions.mBottom[currType].y;
+            leftX = mBlockTypeDefinitions.mLeft[type].x;
+            leftY = mBlockTypeDefinitions.mLeft[type].y;
+            rightX = mBlockTypeDefinitions.mRight[type].x;
+            rightY = mBlockTypeDefinitions.mRight[type].y;
+            frontX = mBlockTypeDefinitions.mFront[type].x;
+            frontY = mBlockTypeDefinitions.mFront[type].y;
+            backX = mBlockTypeDefinitions.mBack[type].x;
+            backY = mBlockTypeDefinitions.mBack[type].y;
+            topX = mBlockTypeDefinitions.mTop[type].x;
+            topY = mBlockTypeDefinitions.mTop[type].y;
+            bottomX = mBlockTypeDefinitions.mBottom[type].x;
+            bottomY = mBlockTypeDefinitions.mBottom[type].y;
 
             // Corners 0 to 3 sit at z+1 and 4 to 7 at z; even numbers at x, odd at x+1; 0, 1, 4, 5
             // at y and the rest at y-1.
