@@ -400,7 +400,7 @@ namespace Discovery.SpecialBlocks
             int nByte = Game1.Instance.Terrain.GetCubeAt(hitCubePosInt);
 
             // Bits 10-11 hold the facing, 0-3.
-            int xLength = (nByte >> 10 & 3);
+            int facing = (nByte >> 10 & 3);
 
             // Bit 12 is the current open state. Bit 14 (lowByte & 1) says whether the clicked cell
             // is the upper half. Bit 15 (currByte) is the neighbour flag.
@@ -428,13 +428,13 @@ namespace Discovery.SpecialBlocks
 
             //lower
             targetChunk.mChunkCubeArray[Chunk.get1DIndex((int)(posInChunk.x + 1), (int)(posInChunk.y + 1), (int)(posInChunk.z + 1))] =
-                (nByte & 1023) + ((xLength + open + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
+                (nByte & 1023) + ((facing + open + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
 
             // 16 becomes bit 14 after the shift, which marks the cell above as the upper half.
             open = 16;//next is high part of door
 
             targetChunk.mChunkCubeArray[Chunk.get1DIndex((int)(posInChunk.x + 1), (int)(posInChunk.y + 2), (int)(posInChunk.z + 1))] =
-                (nByte & 1023) + ((xLength + open + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
+                (nByte & 1023) + ((facing + open + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
 
             //Don't forget to update
             targetChunk.Rebuild(true);
@@ -480,7 +480,7 @@ namespace Discovery.SpecialBlocks
         /// </summary>
         public override void CreateCubeGeometry(int xChunk, int y, int zChunk, ref int type, int left, int right, int bottom, int top, int front, int back)
         {
-            int xLength = (type >> 10 & 3);
+            int facing = (type >> 10 & 3);
 
             //is this a door that is open ?
             bool isOpen = ((type >> 10 & 4) == 4);
@@ -493,21 +493,21 @@ namespace Discovery.SpecialBlocks
             {
                 isOpen = (!isOpen);
 
-                if (xLength == 0)
+                if (facing == 0)
                 {
-                    xLength = 1;
+                    facing = 1;
                 }
-                else if (xLength == 1)
+                else if (facing == 1)
                 {
-                    xLength = 3;
+                    facing = 3;
                 }
-                else if (xLength == 2)
+                else if (facing == 2)
                 {
-                    xLength = 0;
+                    facing = 0;
                 }
-                else if (xLength == 3)
+                else if (facing == 3)
                 {
-                    xLength = 2;
+                    facing = 2;
                 }
             }
 
@@ -542,8 +542,8 @@ namespace Discovery.SpecialBlocks
 
             foreach (string objName in objectMeshNames)
             {
-                // xLength is 0-3 here, and it selects one of the four rotations built in Init.
-                Triple<Vector3[], Vector2[], int[]> objectMesh = mTriangleData[xLength][objName];
+                // facing is 0-3 here, and it selects one of the four rotations built in Init.
+                Triple<Vector3[], Vector2[], int[]> objectMesh = mTriangleData[facing][objName];
 
                 Vector3[] vertices = objectMesh.mA;
                 Vector2[] texCoords = objectMesh.mB;
@@ -576,7 +576,7 @@ namespace Discovery.SpecialBlocks
         /// </summary>
         public override void LightCubeGeometry(ref UnityEngine.Vector4 baseCol, int type, int index1D)
         {
-            int xLength = (type >> 10 & 3);
+            int facing = (type >> 10 & 3);
             //is this a door that is open ?
             bool isOpen = ((type >> 10 & 4) == 4);
             //in which part of the door are we ?
@@ -588,21 +588,21 @@ namespace Discovery.SpecialBlocks
             {
                 isOpen = (!isOpen);
 
-                if (xLength == 0)
+                if (facing == 0)
                 {
-                    xLength = 1;
+                    facing = 1;
                 }
-                else if (xLength == 1)
+                else if (facing == 1)
                 {
-                    xLength = 3;
+                    facing = 3;
                 }
-                else if (xLength == 2)
+                else if (facing == 2)
                 {
-                    xLength = 0;
+                    facing = 0;
                 }
-                else if (xLength == 3)
+                else if (facing == 3)
                 {
-                    xLength = 2;
+                    facing = 2;
                 }
             }
 
@@ -653,7 +653,7 @@ namespace Discovery.SpecialBlocks
             float finalScale = 1;
 
             //find lightProbes for this mesh
-            List<List<int>> indeces = mLightProbesIndeces[xLength];
+            List<List<int>> indeces = mLightProbesIndeces[facing];
 
             //these triangle vertices are all in the same chunk, so they can all be lit in the same way
             for (int i = triVerticesOptOffset; i < triVerticesOptOffset + 20; ++i)
@@ -689,7 +689,7 @@ namespace Discovery.SpecialBlocks
             float distance = maxDistance;
             bool isIntersection = false;
 
-            int xLength = (blockinfo >> 10 & 3);
+            int facing = (blockinfo >> 10 & 3);
             //is this a door that is open ?
             bool isOpen = ((blockinfo >> 10 & 4) == 4);
             //in which part of the door are we ?
@@ -701,21 +701,21 @@ namespace Discovery.SpecialBlocks
             {
                 isOpen = (!isOpen);
 
-                if (xLength == 0)
+                if (facing == 0)
                 {
-                    xLength = 1;
+                    facing = 1;
                 }
-                else if (xLength == 1)
+                else if (facing == 1)
                 {
-                    xLength = 3;
+                    facing = 3;
                 }
-                else if (xLength == 2)
+                else if (facing == 2)
                 {
-                    xLength = 0;
+                    facing = 0;
                 }
-                else if (xLength == 3)
+                else if (facing == 3)
                 {
-                    xLength = 2;
+                    facing = 2;
                 }
             }
 
@@ -746,7 +746,7 @@ namespace Discovery.SpecialBlocks
 
             foreach (string meshName in objectMeshNames)
             {
-                List<Triangle> objectMesh = mColliders[xLength][meshName];
+                List<Triangle> objectMesh = mColliders[facing][meshName];
 
                 foreach (Triangle t in objectMesh)
                 {
@@ -778,7 +778,7 @@ namespace Discovery.SpecialBlocks
         {
             int blockType = type & 1023;
             //we need the eval from which direction the block comes from and apply here
-            int xLength = (type >> 10 & 3);
+            int facing = (type >> 10 & 3);
             //is this a door that is open ?
             bool isOpen = ((type >> 10 & 4) == 4);
             //in which part of the door are we ?
@@ -791,25 +791,25 @@ namespace Discovery.SpecialBlocks
             // 4 below.
             int openByte = lowByte & 1;
 
-            int lxLength = xLength;
+            int mirroredFacing = facing;
 
-            switch (xLength)
+            switch (facing)
             {
                 case 0:
                     {
-                        lxLength = 3;
+                        mirroredFacing = 3;
                     } break;
                 case 1:
                     {
-                        lxLength = 2;
+                        mirroredFacing = 2;
                     } break;
                 case 2:
                     {
-                        lxLength = 1;
+                        mirroredFacing = 1;
                     } break;
                 case 3:
                     {
-                        lxLength = 0;
+                        mirroredFacing = 0;
                     } break;
             }
 
@@ -817,7 +817,7 @@ namespace Discovery.SpecialBlocks
             // applied.
             int lowerMetadata = (isOpen) ? 4 + (currByte << 5) : 0 + (currByte << 5);
 
-            type = blockType + ((lxLength + (openByte << 4) + lowerMetadata) << 10);
+            type = blockType + ((mirroredFacing + (openByte << 4) + lowerMetadata) << 10);
 
             return type;
         }
