@@ -750,14 +750,14 @@ namespace Discovery.SpecialBlocks
 
                 foreach (Triangle t in objectMesh)
                 {
-                    float dummy = 0;
-                    bool isIntsec = RayIntersectTriangle(ref ray, t, ref dummy);
+                    float hitDistance = 0;
+                    bool isIntsec = RayIntersectTriangle(ref ray, t, ref hitDistance);
 
                     // The distance can only shrink, so the closest triangle wins whatever order
                     // the triangles come in.
-                    if (isIntsec && dummy >= 0 && dummy < distance)
+                    if (isIntsec && hitDistance >= 0 && hitDistance < distance)
                     {
-                        distance = dummy;
+                        distance = hitDistance;
                         isIntersection = true;
                     }
                 }
