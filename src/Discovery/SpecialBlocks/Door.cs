@@ -408,7 +408,7 @@ namespace Discovery.SpecialBlocks
             int lowByte = nByte >> 14;
 
             int currByte = lowByte >> 1;
-            int open = lowByte & 1;
+            int upperHalf = lowByte & 1;
 
             Chunk targetChunk = cubeTerrain.GetChunkByPosition(hitCubePosInt);
 
@@ -419,22 +419,22 @@ namespace Discovery.SpecialBlocks
 
             // Clicking the upper half moves the target one cell down, so both writes below start
             // at the lower half.
-            if (open == 1)
+            if (upperHalf == 1)
             {
                 posInChunk.y--; //due displacement of x+1 y+1 z+1 vs x y z
             }
 
-            open = 0;
+            upperHalf = 0;
 
             //lower
             targetChunk.mChunkCubeArray[Chunk.get1DIndex((int)(posInChunk.x + 1), (int)(posInChunk.y + 1), (int)(posInChunk.z + 1))] =
-                (nByte & 1023) + ((facing + open + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
+                (nByte & 1023) + ((facing + upperHalf + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
 
             // 16 becomes bit 14 after the shift, which marks the cell above as the upper half.
-            open = 16;//next is high part of door
+            upperHalf = 16;//next is high part of door
 
             targetChunk.mChunkCubeArray[Chunk.get1DIndex((int)(posInChunk.x + 1), (int)(posInChunk.y + 2), (int)(posInChunk.z + 1))] =
-                (nByte & 1023) + ((facing + open + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
+                (nByte & 1023) + ((facing + upperHalf + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
 
             //Don't forget to update
             targetChunk.Rebuild(true);
@@ -789,7 +789,7 @@ namespace Discovery.SpecialBlocks
 
             // This is bit 14, the upper-half flag, and it is written back at bit 14 through the <<
             // 4 below.
-            int openByte = lowByte & 1;
+            int upperHalf = lowByte & 1;
 
             int mirroredFacing = facing;
 
@@ -817,7 +817,7 @@ namespace Discovery.SpecialBlocks
             // applied.
             int lowerMetadata = (isOpen) ? 4 + (currByte << 5) : 0 + (currByte << 5);
 
-            type = blockType + ((mirroredFacing + (openByte << 4) + lowerMetadata) << 10);
+            type = blockType + ((mirroredFacing + (upperHalf << 4) + lowerMetadata) << 10);
 
             return type;
         }
