@@ -141,19 +141,19 @@ namespace Discovery.SpecialBlocks
 			// instead.
 			if (dirDelta.y != 0)
 			{
-				float absx = pickRay.Direction.x;
-				float absz = pickRay.Direction.z;
+				float dx = pickRay.Direction.x;
+				float dz = pickRay.Direction.z;
 				// When |x| equals |z| the z branch wins.
-				if (Math.Abs(absx) > Math.Abs(absz))
+				if (Math.Abs(dx) > Math.Abs(dz))
 				{
-					if (absx < 0)
+					if (dx < 0)
 						rotValue = 1; // +X
 					else
 						rotValue = 2; // -X
 				}
 				else
 				{
-					if (absz > 0)
+					if (dz > 0)
 						rotValue = 4;
 					else
 						rotValue = 0;
