@@ -133,10 +133,10 @@ namespace Discovery.Objects
 			Color midColor = DiffuseColor * 0.75f;
 			
 
-			int mTilesX = 16;
-			int mTilesY = 16;
-			float dX = 1f / mTilesX;
-			float dY = 1f / mTilesY;
+			int tilesX = 16;
+			int tilesY = 16;
+			float dX = 1f / tilesX;
+			float dY = 1f / tilesY;
 			float startTexX = texX * dX;
 			float startTexY = texY * dY;
 			float stopTexX = startTexX + dX;

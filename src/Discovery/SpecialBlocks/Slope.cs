@@ -186,24 +186,24 @@ namespace Discovery.SpecialBlocks
 		public override int MirrorZ(int type)
 		{
 			// The low 10 bits are the block type, and the bits from 10 up are the rotation index.
-			int mTypeOnly = type & 1023; //1023
-			int mRotationIndex = type >> 10;
-			int mNewRot = mRotationIndex;
+			int typeOnly = type & 1023; //1023
+			int rotationIndex = type >> 10;
+			int newRot = rotationIndex;
 			// Mirroring front to back only swaps 0 and 4 (identity and 180 degrees); indices 1, 2
 			// and 3 are returned unchanged.
-			switch (mRotationIndex)
+			switch (rotationIndex)
 			{
 				case 0 :
-					mNewRot = 4;
+					newRot = 4;
 					break;
 				case 4 :
-					mNewRot = 0;
+					newRot = 0;
 					break;
 				default:
 					break;
 			}
 
-			type = (mTypeOnly) + (mNewRot << 10);
+			type = (typeOnly) + (newRot << 10);
 
 			return type;
 		}
