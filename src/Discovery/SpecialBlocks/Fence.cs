@@ -25,16 +25,16 @@ namespace Discovery.SpecialBlocks
 
         public override void CreateCubeGeometry(int xChunk, int y, int zChunk, ref int type,int left,int right, int bottom, int top, int front, int back)
         {
-            int type2 = 0;
+            int plankMask = 0;
             // A side gets a plank when the neighbour is not transparent or its low ten bits equal
             // 85, the value that links fences to each other.
-            if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(front) || (front & 1023) == 85) type2 |= 1;
-            if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(left) || (left & 1023)  == 85) type2 |= 8;
-            if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(back) || (back & 1023)  == 85) type2 |= 4;
-            if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(right) || (right & 1023)  == 85) type2 |= 2;
+            if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(front) || (front & 1023) == 85) plankMask |= 1;
+            if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(left) || (left & 1023)  == 85) plankMask |= 8;
+            if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(back) || (back & 1023)  == 85) plankMask |= 4;
+            if (!mBlockTypeDefinitions.HasBlockTypeTransparancy(right) || (right & 1023)  == 85) plankMask |= 2;
             // Low ten bits keep the block id; bits 10 to 13 record the plank mask. Example: id 85
             // with planks front and back gives 85 + (5 << 10) = 5205.
-            type = (type & 1023) + (type2 << 10);
+            type = (type & 1023) + (plankMask << 10);
 
 
             // Model is shifted down one unit in y, so the post spans y-1 to y like the cube faces
@@ -45,19 +45,19 @@ namespace Discovery.SpecialBlocks
             partsToRender.Add("center");
             // Bit 1 adds plank_front, 2 plank_right, 4 plank_back, 8 plank_left; LightCubeGeometry
             // and Pick rebuild this list in the same order and must stay in step.
-            if ((type2 & 1) == 1)
+            if ((plankMask & 1) == 1)
             {
                 partsToRender.Add("plank_front");
             }
-            if ((type2 & 2) == 2)
+            if ((plankMask & 2) == 2)
             {
                 partsToRender.Add("plank_right");
             }
-            if ((type2 & 4) == 4)
+            if ((plankMask & 4) == 4)
             {
                 partsToRender.Add("plank_back");
             }
-            if ((type2 & 8) == 8)
+            if ((plankMask & 8) == 8)
             {
                 partsToRender.Add("plank_left");
             }
@@ -107,23 +107,23 @@ namespace Discovery.SpecialBlocks
             float maxLight = Mathf.Clamp01(val + lightVal);
             Color col = baseCol * maxLight;
             // Reads the plank mask written into the type by CreateCubeGeometry.
-            int type2 = type>>10;
+            int plankMask = type>>10;
 
             List<string> partsToRender = new List<string>();
             partsToRender.Add("center");
-            if ((type2 & 1) == 1)
+            if ((plankMask & 1) == 1)
             {
                 partsToRender.Add("plank_front");
             }
-            if ((type2 & 2) == 2)
+            if ((plankMask & 2) == 2)
             {
                 partsToRender.Add("plank_right");
             }
-            if ((type2 & 4) == 4)
+            if ((plankMask & 4) == 4)
             {
                 partsToRender.Add("plank_back");
             }
-            if ((type2 & 8) == 8)
+            if ((plankMask & 8) == 8)
             {
                 partsToRender.Add("plank_left");
             }
@@ -152,23 +152,23 @@ namespace Discovery.SpecialBlocks
             float distance = maxDistance;
 
             bool hitSomething = false;
-            int type2 = blockinfo >> 10;
+            int plankMask = blockinfo >> 10;
 
             List<string> partsToRender = new List<string>();
             partsToRender.Add("center");
-            if ((type2 & 1) == 1)
+            if ((plankMask & 1) == 1)
             {
                 partsToRender.Add("plank_front");
             }
-            if ((type2 & 2) == 2)
+            if ((plankMask & 2) == 2)
             {
                 partsToRender.Add("plank_right");
             }
-            if ((type2 & 4) == 4)
+            if ((plankMask & 4) == 4)
             {
                 partsToRender.Add("plank_back");
             }
-            if ((type2 & 8) == 8)
+            if ((plankMask & 8) == 8)
             {
                 partsToRender.Add("plank_left");
             }
