@@ -91,7 +91,7 @@ namespace Discovery.SpecialBlocks
                     // lower half.
                     if (pair.Key.Contains("upper"))
                     {
-                        uvOffset.y += 0.0625f;
+                        uvOffset.y += mDTY;
                     }
 
                     ChangeTextureCoordinates(triple.mB, blockUVCoord + uvOffset);

@@ -33,7 +33,7 @@ namespace Discovery.SpecialBlocks
         /// <summary>
         /// 89 is the id SetToChunk checks to know a light source is being replaced.
         /// </summary>
-        public GlowStone() : base(89)
+        public GlowStone() : base((int)BlockType.BLOCK_TYPE_ART_LAMP)
         {
             mAlphaValue = 0.75f;
         }
@@ -164,7 +164,7 @@ namespace Discovery.SpecialBlocks
 
             // When a glowstone replaces a glowstone its old light is removed first, so the new one
             // is not added on top of it.
-            if (oldType == 89)
+            if (oldType == (int)BlockType.BLOCK_TYPE_ART_LAMP)
             {
                 targetChunk.RemoveLight(posinChunkX, posinChunkY, posinChunkZ);
             }
