@@ -402,13 +402,13 @@ namespace Discovery.SpecialBlocks
             // Bits 10-11 hold the facing, 0-3.
             int facing = (nByte >> 10 & 3);
 
-            // Bit 12 is the current open state. Bit 14 (lowByte & 1) says whether the clicked cell
+            // Bit 12 is the current open state. Bit 14 (highBits & 1) says whether the clicked cell
             // is the upper half. Bit 15 (currByte) is the neighbour flag.
             bool isOpen = ((nByte >> 10 & 4) == 4);
-            int lowByte = nByte >> 14;
+            int highBits = nByte >> 14;
 
-            int currByte = lowByte >> 1;
-            int upperHalf = lowByte & 1;
+            int currByte = highBits >> 1;
+            int upperHalf = highBits & 1;
 
             Chunk targetChunk = cubeTerrain.GetChunkByPosition(hitCubePosInt);
 
@@ -485,9 +485,9 @@ namespace Discovery.SpecialBlocks
             //is this a door that is open ?
             bool isOpen = ((type >> 10 & 4) == 4);
             //in which part of the door are we ?
-            int lowByte = type >> 14;
+            int highBits = type >> 14;
 
-            int currByte = lowByte >> 1;
+            int currByte = highBits >> 1;
             //swap open flag if coming from north and by that invert the direction of how the door is facing
             if (currByte == 1)
             {
@@ -519,7 +519,7 @@ namespace Discovery.SpecialBlocks
             //okay we need to figure out which part of the door we are rendering
             if (isOpen)
             {
-                if ((lowByte & 1) == 1)
+                if ((highBits & 1) == 1)
                 {//upper part
                     objectMeshNames.Add("door_open_upper");
                 }
@@ -530,7 +530,7 @@ namespace Discovery.SpecialBlocks
             }
             else
             {
-                if ((lowByte & 1) == 1)
+                if ((highBits & 1) == 1)
                 {//upper part
                     objectMeshNames.Add("door_closed_upper");
                 }
@@ -580,9 +580,9 @@ namespace Discovery.SpecialBlocks
             //is this a door that is open ?
             bool isOpen = ((type >> 10 & 4) == 4);
             //in which part of the door are we ?
-            int lowByte = type >> 14;
+            int highBits = type >> 14;
 
-            int currByte = lowByte >> 1;
+            int currByte = highBits >> 1;
             //swap open flag if coming from north and by that invert the direction of how the door is facing
             if (currByte == 1)
             {
@@ -612,7 +612,7 @@ namespace Discovery.SpecialBlocks
             int triVerticesOptOffset = 0;
             if (isOpen)
             {
-                if ((lowByte & 1) == 1)
+                if ((highBits & 1) == 1)
                 {//upper part
                     triVerticesOptOffset = 60;
                 }
@@ -623,7 +623,7 @@ namespace Discovery.SpecialBlocks
             }
             else
             {
-                if ((lowByte & 1) == 1)
+                if ((highBits & 1) == 1)
                 {//upper part
                     triVerticesOptOffset = 20;
                 }
@@ -635,7 +635,7 @@ namespace Discovery.SpecialBlocks
 
             // Gives 1 for the upper half and 2 for the lower half, added to index1D to pick the
             // sampled light cell.
-            int off = (2 - (lowByte & 1)); //layering offset
+            int off = (2 - (highBits & 1)); //layering offset
 
             float sunLight = BlockBase.LA_Sun_float[index1D + off];
             float mlLight = BlockBase.LA_Lights_float[index1D + off];
@@ -693,9 +693,9 @@ namespace Discovery.SpecialBlocks
             //is this a door that is open ?
             bool isOpen = ((blockinfo >> 10 & 4) == 4);
             //in which part of the door are we ?
-            int lowByte = blockinfo >> 14;
+            int highBits = blockinfo >> 14;
 
-            int currByte = lowByte >> 1;
+            int currByte = highBits >> 1;
             //swap open flag if coming from north and by that invert the direction of how the door is facing
             if (currByte == 1)
             {
@@ -723,7 +723,7 @@ namespace Discovery.SpecialBlocks
 
             if (isOpen)
             {
-                if ((lowByte & 1) == 1)
+                if ((highBits & 1) == 1)
                 {//upper part
                     objectMeshNames.Add("door_open_upper");
                 }
@@ -734,7 +734,7 @@ namespace Discovery.SpecialBlocks
             }
             else
             {
-                if ((lowByte & 1) == 1)
+                if ((highBits & 1) == 1)
                 {//upper part
                     objectMeshNames.Add("door_closed_upper");
                 }
@@ -782,14 +782,14 @@ namespace Discovery.SpecialBlocks
             //is this a door that is open ?
             bool isOpen = ((type >> 10 & 4) == 4);
             //in which part of the door are we ?
-            int lowByte = type >> 14;
+            int highBits = type >> 14;
 
-            int currByte = lowByte >> 1;
+            int currByte = highBits >> 1;
 
 
             // This is bit 14, the upper-half flag, and it is written back at bit 14 through the <<
             // 4 below.
-            int upperHalf = lowByte & 1;
+            int upperHalf = highBits & 1;
 
             int mirroredFacing = facing;
 
