@@ -403,19 +403,19 @@ namespace Discovery.SpecialBlocks
             int facing = (nByte >> 10 & 3);
 
             // Bit 12 is the current open state. Bit 14 (highBits & 1) says whether the clicked cell
-            // is the upper half. Bit 15 (currByte) is the neighbour flag.
+            // is the upper half. Bit 15 is neighbourFlag.
             bool isOpen = ((nByte >> 10 & 4) == 4);
             int highBits = nByte >> 14;
 
-            int currByte = highBits >> 1;
+            int neighbourFlag = highBits >> 1;
             int upperHalf = highBits & 1;
 
             Chunk targetChunk = cubeTerrain.GetChunkByPosition(hitCubePosInt);
 
             //this is for the lower bit
-            int lowerMetadata = 0 + (currByte << 5);
+            int lowerMetadata = 0 + (neighbourFlag << 5);
             //this is for the upper bit
-            int upperMetadata = 4 + (currByte << 5);
+            int upperMetadata = 4 + (neighbourFlag << 5);
 
             // Clicking the upper half moves the target one cell down, so both writes below start
             // at the lower half.
@@ -487,9 +487,9 @@ namespace Discovery.SpecialBlocks
             //in which part of the door are we ?
             int highBits = type >> 14;
 
-            int currByte = highBits >> 1;
+            int neighbourFlag = highBits >> 1;
             //swap open flag if coming from north and by that invert the direction of how the door is facing
-            if (currByte == 1)
+            if (neighbourFlag == 1)
             {
                 isOpen = (!isOpen);
 
@@ -582,9 +582,9 @@ namespace Discovery.SpecialBlocks
             //in which part of the door are we ?
             int highBits = type >> 14;
 
-            int currByte = highBits >> 1;
+            int neighbourFlag = highBits >> 1;
             //swap open flag if coming from north and by that invert the direction of how the door is facing
-            if (currByte == 1)
+            if (neighbourFlag == 1)
             {
                 isOpen = (!isOpen);
 
@@ -695,9 +695,9 @@ namespace Discovery.SpecialBlocks
             //in which part of the door are we ?
             int highBits = blockinfo >> 14;
 
-            int currByte = highBits >> 1;
+            int neighbourFlag = highBits >> 1;
             //swap open flag if coming from north and by that invert the direction of how the door is facing
-            if (currByte == 1)
+            if (neighbourFlag == 1)
             {
                 isOpen = (!isOpen);
 
@@ -784,7 +784,7 @@ namespace Discovery.SpecialBlocks
             //in which part of the door are we ?
             int highBits = type >> 14;
 
-            int currByte = highBits >> 1;
+            int neighbourFlag = highBits >> 1;
 
 
             // This is bit 14, the upper-half flag, and it is written back at bit 14 through the <<
@@ -813,9 +813,9 @@ namespace Discovery.SpecialBlocks
                     } break;
             }
 
-            // 4 restores bit 12 and currByte << 5 restores bit 15, once the shift by 10 is
+            // 4 restores bit 12 and neighbourFlag << 5 restores bit 15, once the shift by 10 is
             // applied.
-            int lowerMetadata = (isOpen) ? 4 + (currByte << 5) : 0 + (currByte << 5);
+            int lowerMetadata = (isOpen) ? 4 + (neighbourFlag << 5) : 0 + (neighbourFlag << 5);
 
             type = blockType + ((mirroredFacing + (upperHalf << 4) + lowerMetadata) << 10);
 
