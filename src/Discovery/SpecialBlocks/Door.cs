@@ -267,7 +267,7 @@ namespace Discovery.SpecialBlocks
                 }
             }
 
-            bool isOpen = false;
+            bool nextToDoor = false;
 
             // Each facing checks the neighbour on one particular side. A matching door type there
             // sets the flag that later inverts the open state and remaps the facing, so two
@@ -275,30 +275,30 @@ namespace Discovery.SpecialBlocks
             if (metadata == 0)
             {
                 int leftType = targetChunk.mChunkCubeArray[Chunk.get1DIndex(x + 0, y + 1, z + 1)] & 1023;
-                isOpen = leftType == type;
+                nextToDoor = leftType == type;
             }
             if (metadata == 3)
             {
                 int rightType = targetChunk.mChunkCubeArray[Chunk.get1DIndex(x + 2, y + 1, z + 1)] & 1023;
-                isOpen = rightType == type;
+                nextToDoor = rightType == type;
             }
             if (metadata == 2)
             {
                 int frontType = targetChunk.mChunkCubeArray[Chunk.get1DIndex(x + 1, y + 1, z + 2)] & 1023;
-                isOpen = frontType == type;
+                nextToDoor = frontType == type;
             }
             if (metadata == 1)
             {
                 int rearType = targetChunk.mChunkCubeArray[Chunk.get1DIndex(x + 1, y + 1, z + 0)] & 1023;
-                isOpen = rearType == type;
+                nextToDoor = rearType == type;
             }
 
-            //most significand bit needs to be set if we got a door open
-            int openByte = (isOpen) ? 1 : 0;
+            //most significant bit (15) is set when a door of this type stands beside this one
+            int neighbourFlag = (nextToDoor) ? 1 : 0;
             //this is for the lower bit
-            int lowerMetadata = 0 + (openByte << 5);
+            int lowerMetadata = 0 + (neighbourFlag << 5);
             //this is for the upper bit
-            int upperMetadata = 16 + (openByte << 5);
+            int upperMetadata = 16 + (neighbourFlag << 5);
 
             // Lower half value is the block id plus (facing + flags) << 10. The id must fit in the
             // low 10 bits, 0-1023.
