@@ -397,15 +397,15 @@ namespace Discovery.SpecialBlocks
             Vector3 chunkOffset = new Vector3(axc * Terrain.ChunkSize, 0, azc * Terrain.ChunkSize);
             Vector3 posInChunk = hitCubePosInt - chunkOffset;
 
-            int nByte = Game1.Instance.Terrain.GetCubeAt(hitCubePosInt);
+            int cube = Game1.Instance.Terrain.GetCubeAt(hitCubePosInt);
 
             // Bits 10-11 hold the facing, 0-3.
-            int facing = (nByte >> 10 & 3);
+            int facing = (cube >> 10 & 3);
 
             // Bit 12 is the current open state. Bit 14 (highBits & 1) says whether the clicked cell
             // is the upper half. Bit 15 is neighbourFlag.
-            bool isOpen = ((nByte >> 10 & 4) == 4);
-            int highBits = nByte >> 14;
+            bool isOpen = ((cube >> 10 & 4) == 4);
+            int highBits = cube >> 14;
 
             int neighbourFlag = highBits >> 1;
             int upperHalf = highBits & 1;
@@ -428,13 +428,13 @@ namespace Discovery.SpecialBlocks
 
             //lower
             targetChunk.mChunkCubeArray[Chunk.get1DIndex((int)(posInChunk.x + 1), (int)(posInChunk.y + 1), (int)(posInChunk.z + 1))] =
-                (nByte & 1023) + ((facing + upperHalf + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
+                (cube & 1023) + ((facing + upperHalf + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
 
             // 16 becomes bit 14 after the shift, which marks the cell above as the upper half.
             upperHalf = 16;//next is high part of door
 
             targetChunk.mChunkCubeArray[Chunk.get1DIndex((int)(posInChunk.x + 1), (int)(posInChunk.y + 2), (int)(posInChunk.z + 1))] =
-                (nByte & 1023) + ((facing + upperHalf + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
+                (cube & 1023) + ((facing + upperHalf + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
 
             //Don't forget to update
             targetChunk.Rebuild(true);
