@@ -76,8 +76,7 @@ namespace Discovery.Objects
 			{
 				// Strictly greater, so on the frame where mMSec equals mLifetime the fragment is
 				// neither Active nor due for destruction.
-				bool destroyIt = (mMSec > mLifetime);
-				return destroyIt;
+				return mMSec > mLifetime;
 			}
 		}
 
@@ -134,14 +133,12 @@ namespace Discovery.Objects
 			Color midColor = DiffuseColor * 0.75f;
 			
 
-			int mTilesX = 16;
-			int mTilesY = 16;
-			float dX = 1f / (float)mTilesX;
-			float dY = 1f / (float)mTilesY;
-			float activeX = texX;
-			float activeY = texY;
-			float startTexX = activeX * dX;
-			float startTexY = activeY * dY;
+			int tilesX = 16;
+			int tilesY = 16;
+			float dX = 1f / tilesX;
+			float dY = 1f / tilesY;
+			float startTexX = texX * dX;
+			float startTexY = texY * dY;
 			float stopTexX = startTexX + dX;
 			float stopTexY = startTexY + dY;
 			

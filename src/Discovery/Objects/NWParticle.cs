@@ -93,8 +93,7 @@ namespace Discovery.Objects
 		{ 
 			get 
 			{
-				bool destroyIt = (mMSec > mLifetime);
-				return destroyIt;
+				return mMSec > mLifetime;
 			}
 		}
 
@@ -144,8 +143,8 @@ namespace Discovery.Objects
 				mTilesX = 16;
 				mTilesY = 16;
 			}
-			mDX = 1f / (float)mTilesX;
-			mDY = 1f / (float)mTilesY;
+			mDX = 1f / mTilesX;
+			mDY = 1f / mTilesY;
 
 			mActiveX = 0f;
 			mActiveY = 0f;

@@ -185,13 +185,9 @@ namespace Discovery.SpecialBlocks
 
         public virtual bool SetToChunk(Chunk targetChunk, int type, Vector3 posInChunk, Vector3 addpos, Vector3 hitpos, Microsoft.Xna.Framework.Ray pickRay)
         {
-            int thisX = (int)addpos.x;
-            int thisY = (int)addpos.y;
-            int thisZ = (int)addpos.z;
-
-            thisX = (int)posInChunk.x;
-            thisY = (int)posInChunk.y;
-            thisZ = (int)posInChunk.z;
+            int thisX = (int)posInChunk.x;
+            int thisY = (int)posInChunk.y;
+            int thisZ = (int)posInChunk.z;
 
             // The low 10 bits (mask 1023) hold the block type and the bits above hold per-block
             // info such as torch orientation, so only the type part is compared against the lamp
@@ -624,8 +620,7 @@ namespace Discovery.SpecialBlocks
         internal static void LightCrossBillboard(ref Vector4 baseCol, float sunLight, float blockLight)
         {
             Vector4 col1 = baseCol * sunLight;
-            float light = blockLight;
-            Vector4 col2 = Vector4.one * light;
+            Vector4 col2 = Vector4.one * blockLight;
             col1 += col2;
 
             if (col1.x > 1) col1.x = 1;

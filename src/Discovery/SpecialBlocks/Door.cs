@@ -91,7 +91,7 @@ namespace Discovery.SpecialBlocks
                     // lower half.
                     if (pair.Key.Contains("upper"))
                     {
-                        uvOffset.y += 0.0625f;
+                        uvOffset.y += mDTY;
                     }
 
                     ChangeTextureCoordinates(triple.mB, blockUVCoord + uvOffset);
@@ -267,7 +267,7 @@ namespace Discovery.SpecialBlocks
                 }
             }
 
-            bool isOpen = false;
+            bool nextToDoor = false;
 
             // Each facing checks the neighbour on one particular side. A matching door type there
             // sets the flag that later inverts the open state and remaps the facing, so two
@@ -275,30 +275,30 @@ namespace Discovery.SpecialBlocks
             if (metadata == 0)
             {
                 int leftType = targetChunk.mChunkCubeArray[Chunk.get1DIndex(x + 0, y + 1, z + 1)] & 1023;
-                isOpen = leftType == type;
+                nextToDoor = leftType == type;
             }
             if (metadata == 3)
             {
                 int rightType = targetChunk.mChunkCubeArray[Chunk.get1DIndex(x + 2, y + 1, z + 1)] & 1023;
-                isOpen = rightType == type;
+                nextToDoor = rightType == type;
             }
             if (metadata == 2)
             {
                 int frontType = targetChunk.mChunkCubeArray[Chunk.get1DIndex(x + 1, y + 1, z + 2)] & 1023;
-                isOpen = frontType == type;
+                nextToDoor = frontType == type;
             }
             if (metadata == 1)
             {
                 int rearType = targetChunk.mChunkCubeArray[Chunk.get1DIndex(x + 1, y + 1, z + 0)] & 1023;
-                isOpen = rearType == type;
+                nextToDoor = rearType == type;
             }
 
-            //most significand bit needs to be set if we got a door open
-            int openByte = (isOpen) ? 1 : 0;
+            //most significant bit (15) is set when a door of this type stands beside this one
+            int neighbourFlag = (nextToDoor) ? 1 : 0;
             //this is for the lower bit
-            int lowerMetadata = 0 + (openByte << 5);
+            int lowerMetadata = 0 + (neighbourFlag << 5);
             //this is for the upper bit
-            int upperMetadata = 16 + (openByte << 5);
+            int upperMetadata = 16 + (neighbourFlag << 5);
 
             // Lower half value is the block id plus (facing + flags) << 10. The id must fit in the
             // low 10 bits, 0-1023.
@@ -397,44 +397,44 @@ namespace Discovery.SpecialBlocks
             Vector3 chunkOffset = new Vector3(axc * Terrain.ChunkSize, 0, azc * Terrain.ChunkSize);
             Vector3 posInChunk = hitCubePosInt - chunkOffset;
 
-            int nByte = Game1.Instance.Terrain.GetCubeAt(hitCubePosInt);
+            int cube = Game1.Instance.Terrain.GetCubeAt(hitCubePosInt);
 
             // Bits 10-11 hold the facing, 0-3.
-            int xLength = (nByte >> 10 & 3);
+            int facing = (cube >> 10 & 3);
 
-            // Bit 12 is the current open state. Bit 14 (lowByte & 1) says whether the clicked cell
-            // is the upper half. Bit 15 (currByte) is the neighbour flag.
-            bool isOpen = ((nByte >> 10 & 4) == 4);
-            int lowByte = nByte >> 14;
+            // Bit 12 is the current open state. Bit 14 (highBits & 1) says whether the clicked cell
+            // is the upper half. Bit 15 is neighbourFlag.
+            bool isOpen = ((cube >> 10 & 4) == 4);
+            int highBits = cube >> 14;
 
-            int currByte = lowByte >> 1;
-            int open = lowByte & 1;
+            int neighbourFlag = highBits >> 1;
+            int upperHalf = highBits & 1;
 
             Chunk targetChunk = cubeTerrain.GetChunkByPosition(hitCubePosInt);
 
             //this is for the lower bit
-            int lowerMetadata = 0 + (currByte << 5);
+            int lowerMetadata = 0 + (neighbourFlag << 5);
             //this is for the upper bit
-            int upperMetadata = 4 + (currByte << 5);
+            int upperMetadata = 4 + (neighbourFlag << 5);
 
             // Clicking the upper half moves the target one cell down, so both writes below start
             // at the lower half.
-            if (open == 1)
+            if (upperHalf == 1)
             {
                 posInChunk.y--; //due displacement of x+1 y+1 z+1 vs x y z
             }
 
-            open = 0;
+            upperHalf = 0;
 
             //lower
             targetChunk.mChunkCubeArray[Chunk.get1DIndex((int)(posInChunk.x + 1), (int)(posInChunk.y + 1), (int)(posInChunk.z + 1))] =
-                (nByte & 1023) + ((xLength + open + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
+                (cube & 1023) + ((facing + upperHalf + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
 
             // 16 becomes bit 14 after the shift, which marks the cell above as the upper half.
-            open = 16;//next is high part of door
+            upperHalf = 16;//next is high part of door
 
             targetChunk.mChunkCubeArray[Chunk.get1DIndex((int)(posInChunk.x + 1), (int)(posInChunk.y + 2), (int)(posInChunk.z + 1))] =
-                (nByte & 1023) + ((xLength + open + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
+                (cube & 1023) + ((facing + upperHalf + ((isOpen) ? lowerMetadata : upperMetadata)) << 10);//we add an y height for the door connection going down
 
             //Don't forget to update
             targetChunk.Rebuild(true);
@@ -480,36 +480,34 @@ namespace Discovery.SpecialBlocks
         /// </summary>
         public override void CreateCubeGeometry(int xChunk, int y, int zChunk, ref int type, int left, int right, int bottom, int top, int front, int back)
         {
-            int cachedType = type;
-
-            int xLength = (type >> 10 & 3);
+            int facing = (type >> 10 & 3);
 
             //is this a door that is open ?
             bool isOpen = ((type >> 10 & 4) == 4);
             //in which part of the door are we ?
-            int lowByte = type >> 14;
+            int highBits = type >> 14;
 
-            int currByte = lowByte >> 1;
+            int neighbourFlag = highBits >> 1;
             //swap open flag if coming from north and by that invert the direction of how the door is facing
-            if (currByte == 1)
+            if (neighbourFlag == 1)
             {
                 isOpen = (!isOpen);
 
-                if (xLength == 0)
+                if (facing == 0)
                 {
-                    xLength = 1;
+                    facing = 1;
                 }
-                else if (xLength == 1)
+                else if (facing == 1)
                 {
-                    xLength = 3;
+                    facing = 3;
                 }
-                else if (xLength == 2)
+                else if (facing == 2)
                 {
-                    xLength = 0;
+                    facing = 0;
                 }
-                else if (xLength == 3)
+                else if (facing == 3)
                 {
-                    xLength = 2;
+                    facing = 2;
                 }
             }
 
@@ -521,7 +519,7 @@ namespace Discovery.SpecialBlocks
             //okay we need to figure out which part of the door we are rendering
             if (isOpen)
             {
-                if ((lowByte & 1) == 1)
+                if ((highBits & 1) == 1)
                 {//upper part
                     objectMeshNames.Add("door_open_upper");
                 }
@@ -532,7 +530,7 @@ namespace Discovery.SpecialBlocks
             }
             else
             {
-                if ((lowByte & 1) == 1)
+                if ((highBits & 1) == 1)
                 {//upper part
                     objectMeshNames.Add("door_closed_upper");
                 }
@@ -544,8 +542,8 @@ namespace Discovery.SpecialBlocks
 
             foreach (string objName in objectMeshNames)
             {
-                // xLength is 0-3 here, and it selects one of the four rotations built in Init.
-                Triple<Vector3[], Vector2[], int[]> objectMesh = mTriangleData[xLength][objName];
+                // facing is 0-3 here, and it selects one of the four rotations built in Init.
+                Triple<Vector3[], Vector2[], int[]> objectMesh = mTriangleData[facing][objName];
 
                 Vector3[] vertices = objectMesh.mA;
                 Vector2[] texCoords = objectMesh.mB;
@@ -578,33 +576,33 @@ namespace Discovery.SpecialBlocks
         /// </summary>
         public override void LightCubeGeometry(ref UnityEngine.Vector4 baseCol, int type, int index1D)
         {
-            int xLength = (type >> 10 & 3);
+            int facing = (type >> 10 & 3);
             //is this a door that is open ?
             bool isOpen = ((type >> 10 & 4) == 4);
             //in which part of the door are we ?
-            int lowByte = type >> 14;
+            int highBits = type >> 14;
 
-            int currByte = lowByte >> 1;
+            int neighbourFlag = highBits >> 1;
             //swap open flag if coming from north and by that invert the direction of how the door is facing
-            if (currByte == 1)
+            if (neighbourFlag == 1)
             {
                 isOpen = (!isOpen);
 
-                if (xLength == 0)
+                if (facing == 0)
                 {
-                    xLength = 1;
+                    facing = 1;
                 }
-                else if (xLength == 1)
+                else if (facing == 1)
                 {
-                    xLength = 3;
+                    facing = 3;
                 }
-                else if (xLength == 2)
+                else if (facing == 2)
                 {
-                    xLength = 0;
+                    facing = 0;
                 }
-                else if (xLength == 3)
+                else if (facing == 3)
                 {
-                    xLength = 2;
+                    facing = 2;
                 }
             }
 
@@ -614,7 +612,7 @@ namespace Discovery.SpecialBlocks
             int triVerticesOptOffset = 0;
             if (isOpen)
             {
-                if ((lowByte & 1) == 1)
+                if ((highBits & 1) == 1)
                 {//upper part
                     triVerticesOptOffset = 60;
                 }
@@ -625,7 +623,7 @@ namespace Discovery.SpecialBlocks
             }
             else
             {
-                if ((lowByte & 1) == 1)
+                if ((highBits & 1) == 1)
                 {//upper part
                     triVerticesOptOffset = 20;
                 }
@@ -637,7 +635,7 @@ namespace Discovery.SpecialBlocks
 
             // Gives 1 for the upper half and 2 for the lower half, added to index1D to pick the
             // sampled light cell.
-            int off = (2 - (lowByte & 1)); //layering offset
+            int off = (2 - (highBits & 1)); //layering offset
 
             float sunLight = BlockBase.LA_Sun_float[index1D + off];
             float mlLight = BlockBase.LA_Lights_float[index1D + off];
@@ -655,7 +653,7 @@ namespace Discovery.SpecialBlocks
             float finalScale = 1;
 
             //find lightProbes for this mesh
-            List<List<int>> indeces = mLightProbesIndeces[xLength];
+            List<List<int>> indeces = mLightProbesIndeces[facing];
 
             //these triangle vertices are all in the same chunk, so they can all be lit in the same way
             for (int i = triVerticesOptOffset; i < triVerticesOptOffset + 20; ++i)
@@ -691,33 +689,33 @@ namespace Discovery.SpecialBlocks
             float distance = maxDistance;
             bool isIntersection = false;
 
-            int xLength = (blockinfo >> 10 & 3);
+            int facing = (blockinfo >> 10 & 3);
             //is this a door that is open ?
             bool isOpen = ((blockinfo >> 10 & 4) == 4);
             //in which part of the door are we ?
-            int lowByte = blockinfo >> 14;
+            int highBits = blockinfo >> 14;
 
-            int currByte = lowByte >> 1;
+            int neighbourFlag = highBits >> 1;
             //swap open flag if coming from north and by that invert the direction of how the door is facing
-            if (currByte == 1)
+            if (neighbourFlag == 1)
             {
                 isOpen = (!isOpen);
 
-                if (xLength == 0)
+                if (facing == 0)
                 {
-                    xLength = 1;
+                    facing = 1;
                 }
-                else if (xLength == 1)
+                else if (facing == 1)
                 {
-                    xLength = 3;
+                    facing = 3;
                 }
-                else if (xLength == 2)
+                else if (facing == 2)
                 {
-                    xLength = 0;
+                    facing = 0;
                 }
-                else if (xLength == 3)
+                else if (facing == 3)
                 {
-                    xLength = 2;
+                    facing = 2;
                 }
             }
 
@@ -725,7 +723,7 @@ namespace Discovery.SpecialBlocks
 
             if (isOpen)
             {
-                if ((lowByte & 1) == 1)
+                if ((highBits & 1) == 1)
                 {//upper part
                     objectMeshNames.Add("door_open_upper");
                 }
@@ -736,7 +734,7 @@ namespace Discovery.SpecialBlocks
             }
             else
             {
-                if ((lowByte & 1) == 1)
+                if ((highBits & 1) == 1)
                 {//upper part
                     objectMeshNames.Add("door_closed_upper");
                 }
@@ -748,18 +746,18 @@ namespace Discovery.SpecialBlocks
 
             foreach (string meshName in objectMeshNames)
             {
-                List<Triangle> objectMesh = mColliders[xLength][meshName];
+                List<Triangle> objectMesh = mColliders[facing][meshName];
 
                 foreach (Triangle t in objectMesh)
                 {
-                    float dummy = 0;
-                    bool isIntsec = RayIntersectTriangle(ref ray, t, ref dummy);
+                    float hitDistance = 0;
+                    bool isIntsec = RayIntersectTriangle(ref ray, t, ref hitDistance);
 
                     // The distance can only shrink, so the closest triangle wins whatever order
                     // the triangles come in.
-                    if (isIntsec && dummy >= 0 && dummy < distance)
+                    if (isIntsec && hitDistance >= 0 && hitDistance < distance)
                     {
-                        distance = dummy;
+                        distance = hitDistance;
                         isIntersection = true;
                     }
                 }
@@ -780,46 +778,46 @@ namespace Discovery.SpecialBlocks
         {
             int blockType = type & 1023;
             //we need the eval from which direction the block comes from and apply here
-            int xLength = (type >> 10 & 3);
+            int facing = (type >> 10 & 3);
             //is this a door that is open ?
             bool isOpen = ((type >> 10 & 4) == 4);
             //in which part of the door are we ?
-            int lowByte = type >> 14;
+            int highBits = type >> 14;
 
-            int currByte = lowByte >> 1;
+            int neighbourFlag = highBits >> 1;
 
 
             // This is bit 14, the upper-half flag, and it is written back at bit 14 through the <<
             // 4 below.
-            int openByte = lowByte & 1;
+            int upperHalf = highBits & 1;
 
-            int lxLength = xLength;
+            int mirroredFacing = facing;
 
-            switch (xLength)
+            switch (facing)
             {
                 case 0:
                     {
-                        lxLength = 3;
+                        mirroredFacing = 3;
                     } break;
                 case 1:
                     {
-                        lxLength = 2;
+                        mirroredFacing = 2;
                     } break;
                 case 2:
                     {
-                        lxLength = 1;
+                        mirroredFacing = 1;
                     } break;
                 case 3:
                     {
-                        lxLength = 0;
+                        mirroredFacing = 0;
                     } break;
             }
 
-            // 4 restores bit 12 and currByte << 5 restores bit 15, once the shift by 10 is
+            // 4 restores bit 12 and neighbourFlag << 5 restores bit 15, once the shift by 10 is
             // applied.
-            int lowerMetadata = (isOpen) ? 4 + (currByte << 5) : 0 + (currByte << 5);
+            int lowerMetadata = (isOpen) ? 4 + (neighbourFlag << 5) : 0 + (neighbourFlag << 5);
 
-            type = blockType + ((lxLength + (openByte << 4) + lowerMetadata) << 10);
+            type = blockType + ((mirroredFacing + (upperHalf << 4) + lowerMetadata) << 10);
 
             return type;
         }

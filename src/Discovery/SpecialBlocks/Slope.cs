@@ -141,19 +141,19 @@ namespace Discovery.SpecialBlocks
 			// instead.
 			if (dirDelta.y != 0)
 			{
-				float absx = pickRay.Direction.x;
-				float absz = pickRay.Direction.z;
+				float dx = pickRay.Direction.x;
+				float dz = pickRay.Direction.z;
 				// When |x| equals |z| the z branch wins.
-				if (Math.Abs(absx) > Math.Abs(absz))
+				if (Math.Abs(dx) > Math.Abs(dz))
 				{
-					if (absx < 0)
+					if (dx < 0)
 						rotValue = 1; // +X
 					else
 						rotValue = 2; // -X
 				}
 				else
 				{
-					if (absz > 0)
+					if (dz > 0)
 						rotValue = 4;
 					else
 						rotValue = 0;
@@ -186,24 +186,24 @@ namespace Discovery.SpecialBlocks
 		public override int MirrorZ(int type)
 		{
 			// The low 10 bits are the block type, and the bits from 10 up are the rotation index.
-			int mTypeOnly = type & 1023; //1023
-			int mRotationIndex = type >> 10;
-			int mNewRot = mRotationIndex;
+			int typeOnly = type & 1023; //1023
+			int rotationIndex = type >> 10;
+			int newRot = rotationIndex;
 			// Mirroring front to back only swaps 0 and 4 (identity and 180 degrees); indices 1, 2
 			// and 3 are returned unchanged.
-			switch (mRotationIndex)
+			switch (rotationIndex)
 			{
 				case 0 :
-					mNewRot = 4;
+					newRot = 4;
 					break;
 				case 4 :
-					mNewRot = 0;
+					newRot = 0;
 					break;
 				default:
 					break;
 			}
 
-			type = (mTypeOnly) + (mNewRot << 10);
+			type = (typeOnly) + (newRot << 10);
 
 			return type;
 		}
