@@ -640,23 +640,23 @@ namespace Discovery
         /// </summary>
         private bool SatisfyDependency( int dependantChunkIndex, ref Chunk chunkConnectionToBeFilled, int x, int y, ChunkDependency.Direction dir )
         {
-            int width;
+            int waitedForIndex;
             if ( chunkConnectionToBeFilled == null )
             {
-                Chunk north = AddChunkForCompleteDeferredLoading( x, y, false, out width );
+                Chunk neighbour = AddChunkForCompleteDeferredLoading( x, y, false, out waitedForIndex );
 
-                if ( north != null )
+                if ( neighbour != null )
                 {
-                    chunkConnectionToBeFilled = north;
+                    chunkConnectionToBeFilled = neighbour;
                 }
                 else
                 {
-                    if ( !mDependencyMap.ContainsKey( width ) )
+                    if ( !mDependencyMap.ContainsKey( waitedForIndex ) )
                     {
-                        mDependencyMap[width] = new List<ChunkDependency>();
+                        mDependencyMap[waitedForIndex] = new List<ChunkDependency>();
                     }
 
-                    mDependencyMap[width].Add( new ChunkDependency( width, dir, dependantChunkIndex ) );
+                    mDependencyMap[waitedForIndex].Add( new ChunkDependency( waitedForIndex, dir, dependantChunkIndex ) );
                     return false;
                 }
             }
