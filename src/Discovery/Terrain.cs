@@ -1566,29 +1566,29 @@ namespace Discovery
             // height and 16x16 chunks that is 64*16*16*4 + 24 = 65560 bytes. The offset map is
             // built by walking records at that stride; the five header ints read inside the loop
             // do not affect the offset.
-            int chunkSize = (MapHeight * ChunkSize * ChunkSize * 4) + 24;
+            int recordSize = (MapHeight * ChunkSize * ChunkSize * 4) + 24;
 			int fileStartPos = 0;
 
-			WorldDataFileStream.Position = fileStartPos * chunkSize;
+			WorldDataFileStream.Position = fileStartPos * recordSize;
 
 			long filePosIncremental = 0;
 
-			int count = ( int )( WorldDataFileStream.Length / chunkSize );
+			int count = ( int )( WorldDataFileStream.Length / recordSize );
 
 			for ( int i = 0; i < count; i++ )
 			{
-				int version = StreamHelpers.ReadInt32( WorldDataFileStream );
+				int magic = StreamHelpers.ReadInt32( WorldDataFileStream );
 
 				int x = StreamHelpers.ReadInt32( WorldDataFileStream );
 				int z = StreamHelpers.ReadInt32( WorldDataFileStream );
 
-				int chunkIDmin = StreamHelpers.ReadInt32( WorldDataFileStream );
-				int chunkIDmax = StreamHelpers.ReadInt32( WorldDataFileStream );
+				int chunkSize = StreamHelpers.ReadInt32( WorldDataFileStream );
+				int chunkHeight = StreamHelpers.ReadInt32( WorldDataFileStream );
 
 				int chunkIndex = GetIndexByChunkCoord( x, z );
 				mChunkFileOffset[chunkIndex] = ( int )filePosIncremental;
 
-				filePosIncremental += chunkSize;
+				filePosIncremental += recordSize;
 				WorldDataFileStream.Position = filePosIncremental;
 			}
 		}
