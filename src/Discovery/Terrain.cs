@@ -19,7 +19,6 @@ using Vector3 = UnityEngine.Vector3;
 using Ray = Microsoft.Xna.Framework.Ray;
 
 using SystemMath = System.Math;
-using NWVar = System.Double;
 using TemplatesDatabase;
 
 
@@ -303,8 +302,6 @@ namespace Discovery
 			for ( int radius = 0; radius < 13; radius++ )
 			{
 				BinaryArray<float, Vector2> radiusLookupTable = new BinaryArray<float, Vector2>();
-
-				Vector2 center = Vector2.zero;
 
 				for ( int x = -radius; x <= radius; x++ )
 				{
@@ -1436,8 +1433,6 @@ namespace Discovery
                 portals.SetValue("Portal_" + i, portalValues);
             }
 
-            int metaCount = mMetaDataIndexMap.Count;
-
             ValuesDictionary meta = new ValuesDictionary();
             root.SetValue("ChunkMeta", meta); 
 
@@ -1800,7 +1795,6 @@ namespace Discovery
 		internal Chunk GetChunkByPosition( Vector3 pos )
 		{
 			int chx = ( int )Math.Floor( ( double )pos.x );
-			int chy = ( int )Math.Floor( ( double )pos.y );
 			int chz = ( int )Math.Floor( ( double )pos.z );
 
 			int chunkCoordinateX = chx / mChunkSize;
