@@ -1794,8 +1794,8 @@ namespace Discovery
 
 		internal Chunk GetChunkByPosition( Vector3 pos )
 		{
-			int chx = ( int )Math.Floor( ( double )pos.x );
-			int chz = ( int )Math.Floor( ( double )pos.z );
+			int chx = ( int )Math.Floor( pos.x );
+			int chz = ( int )Math.Floor( pos.z );
 
 			int chunkCoordinateX = chx / mChunkSize;
 			int chunkCoordinateZ = chz / mChunkSize;
