@@ -277,8 +277,7 @@ namespace Discovery
             // half the world width. Example with 256 chunks per side: (0,0) becomes 128 + 128*256
             // = 32896, and (-128,-128) becomes 0. Coordinates outside -half..half-1 wrap into a
             // neighbouring row, so callers must stay inside that range.
-            int index = chunkX + mMaxWorldChunkCountPerDimensionHalf + ( chunkY + mMaxWorldChunkCountPerDimensionHalf ) * mMaxWorldChunkCountPerDimension;
-            return index;
+            return chunkX + mMaxWorldChunkCountPerDimensionHalf + ( chunkY + mMaxWorldChunkCountPerDimensionHalf ) * mMaxWorldChunkCountPerDimension;
         }
 
         public void GetChunkCoordByIndex( int index, out int chunkX, out int chunkY )
@@ -1780,16 +1779,14 @@ namespace Discovery
 		{
 			int terrainType = GetTerrainType( x, y, z );
 
-			bool collider = Game1.Instance.mBlockDefinitions.IsBlockTypeCollider( terrainType );
-			return collider;
+			return Game1.Instance.mBlockDefinitions.IsBlockTypeCollider( terrainType );
 		}
 
 		internal int GetTerrainType( int x, int y, int z )
 		{
 			// Only the low 10 bits hold the block type (0..1023); the higher bits of a cube value
 			// carry other per-block data and are dropped here.
-			int cubeAt = GetCubeAt( x, y, z ) & 1023;
-			return cubeAt;
+			return GetCubeAt( x, y, z ) & 1023;
 		}
 
 		internal Chunk GetChunkByPosition( Vector3 pos )
@@ -1820,8 +1817,7 @@ namespace Discovery
 				return null;
 			}
 
-			Chunk targetChunk = mChunkIndexMap[targetIndex];
-			return targetChunk;
+			return mChunkIndexMap[targetIndex];
 		}
 
 		public void GetChunkNormalizedPosition(
