@@ -457,7 +457,7 @@ namespace Discovery
 
         for (int x = 0; x < mChunkSize + 2; x++)
         {
-          mChunkLightArray_Sun[index] = (byte)15;
+          mChunkLightArray_Sun[index] = 15;
           index += xoffset;
         }
       }
@@ -493,7 +493,7 @@ namespace Discovery
               Discovery.SpecialBlocks.BlockBase block = mBlockInfo[blockNumber];
               float alpha = block.mAlphaValue;
 
-              mChunkLightArray_Sun[idx] = (byte)15;
+              mChunkLightArray_Sun[idx] = 15;
 
               int left = mChunkLightArray_Sun[idx + 1];
               bool solidleft = mChunkCubeArray[idx + 1] > 0;
@@ -513,7 +513,7 @@ namespace Discovery
               // the four side cells one layer up loses 3. Example: above = 15 and alpha 1 gives
               // 15; if only a side cell above holds 15, this cell gets 12. The result is then
               // scaled by the block's alpha.
-              mChunkLightArray_Sun[idx] = (byte)((float)alpha * (float)Math.Max(left, Math.Max(top - i, Math.Max(front - i, Math.Max(back - i, bottom - i)))));
+              mChunkLightArray_Sun[idx] = (byte)(alpha * (float)Math.Max(left, Math.Max(top - i, Math.Max(front - i, Math.Max(back - i, bottom - i)))));
             }
             else // cant store light
             {
