@@ -140,8 +140,7 @@ namespace Discovery
     {
       // This uses a different layout (x innermost) from get1DIndex, so its result cannot index the
       // cube or light arrays directly.
-      int index = x + (y * mYStride) + (z * mZStride);
-      return index;
+      return x + (y * mYStride) + (z * mZStride);
     }
 
     /// <summary> With this instance count we know whether we have already instances that can be reused </summary>
@@ -884,7 +883,6 @@ namespace Discovery
       {
         throw new ArgumentNullException("array");
       }
-      int temp;
       int i = 0;
       // Fills the first 4096 entries one by one, then copies that block forward. Buffer.BlockCopy
       // uses byte offsets, which equal indices only for one-byte elements such as bool and byte.
@@ -907,7 +905,6 @@ namespace Discovery
       {
         throw new ArgumentNullException("array");
       }
-      int temp;
       int i = 0;
       int len = Math.Min(4096, array.Length);
       // first copy the values in sequentially
@@ -928,7 +925,6 @@ namespace Discovery
       {
         throw new ArgumentNullException("array");
       }
-      int temp;
       int i = 0;
       int bytevalue = array.Length * 4;
       int len = Math.Min(4096, bytevalue);
