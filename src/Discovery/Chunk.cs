@@ -1665,7 +1665,7 @@ namespace Discovery
 
           // Types 0 and 9 are never reported as hits. Other blocks count only if they are
           // colliders or ignoreNonWalkable is false.
-          if (matType != 0 && matType != 9)
+          if (matType != CubeType.AIR && matType != CubeType.Water)
           {
             if (td || !ignoreNonWalkable)
             {

@@ -133,7 +133,7 @@ namespace Discovery
 			// The block a quarter of the height below the centre decides InWater.
 			int blockXInt = (int)Math.Floor(mPosition.x), blockYInt = (int)Math.Floor(mPosition.y - mHeight * 0.25f + epsilon), blockZInt = (int)Math.Floor(mPosition.z);
 			int id = Game1.Instance.Terrain.GetCubeAt(blockXInt, blockYInt, blockZInt);
-			mInWater = id == 9;
+			mInWater = id == CubeType.Water;
 			BoundingBox shrinker = new BoundingBox(Vector3.one * -.05f, Vector3.one * .05f);
 
 			#region Timility and framerate dependency

@@ -212,7 +212,7 @@ namespace Discovery
                         float footsteps = 1.0f;
                         int type = terrain.GetTerrainType(midx, midy - 1, midz);
                         if (mInWater)
-                            type = 9;
+                            type = CubeType.Water;
                         string sound = Game1.Instance.mBlockDefinitions.GetSoundForBlockType(type);
                         if (sound != null)
                         {
