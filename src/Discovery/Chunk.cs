@@ -1813,7 +1813,7 @@ namespace Discovery
                 // do not pass through this path.
                 if (type == 50 || type == 89) // generate torchlights!
                 {
-                  LightCube lightTorch = new LightCube(new Vector3(x - 1, y - 1, z - 1), 8, new Vector3(mX * mChunkSize, 0, mZ * mChunkSize), (type == 50));
+                  LightCube lightTorch = new LightCube(new Vector3(x - 1, y - 1, z - 1), lightIntensity, new Vector3(mX * mChunkSize, 0, mZ * mChunkSize), (type == 50));
                   mLights.Add(lightTorch);
                 }
                 dataIndex = dataIndex + 1;
