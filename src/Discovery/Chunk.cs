@@ -1774,7 +1774,7 @@ namespace Discovery
         foreach (LightCube light in mLights)
         {
           // Lights update against the player position, or the chunk centre when there is no
-          // player, within a range of 512.
+          // player, within a squared distance of 512 (about 22.6 blocks).
           light.Update(msec, currentPos, 512.0f);
         }
       }
