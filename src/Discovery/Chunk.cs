@@ -1661,13 +1661,13 @@ namespace Discovery
           int matData = mChunkCubeArray[get1DIndex(x + 1, y + 1, z + 1)];
           int matType = matData & 0x3FF;
 
-          var td = Game1.Instance.mBlockDefinitions.IsBlockTypeCollider(matType);
+          var isCollider = Game1.Instance.mBlockDefinitions.IsBlockTypeCollider(matType);
 
           // Types 0 and 9 are never reported as hits. Other blocks count only if they are
           // colliders or ignoreNonWalkable is false.
           if (matType != CubeType.AIR && matType != CubeType.Water)
           {
-            if (td || !ignoreNonWalkable)
+            if (isCollider || !ignoreNonWalkable)
             {
               float? hitDistance = ray.Intersects(cubeBB);
               if (!hitDistance.HasValue || hitDistance.Value > maxDistance)
