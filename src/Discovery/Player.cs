@@ -202,7 +202,7 @@ namespace Discovery
 
                 // A footstep fires each time sin of the bob angle turns positive, which is once
                 // per bob cycle.
-                int curHeadBobSign = (int)Math.Sign(dSin);
+                int curHeadBobSign = Math.Sign(dSin);
 
                 if (curHeadBobSign != mLastHeadBobSign)
                 {
@@ -339,8 +339,8 @@ namespace Discovery
             double apower = 2.4;
             // The exponent 2.4 gives a strong dead-zone feel: half deflection yields about 0.19 of
             // full speed.
-            mProcessedInputVector += direction * (float)Math.Pow(Math.Abs(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.z), apower) * (float)Math.Sign(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.z);
-			mProcessedInputVector += mRight * (float)Math.Pow(Math.Abs(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.x), apower) * (float)Math.Sign(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.x);
+            mProcessedInputVector += direction * (float)Math.Pow(Math.Abs(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.z), apower) * Math.Sign(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.z);
+			mProcessedInputVector += mRight * (float)Math.Pow(Math.Abs(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.x), apower) * Math.Sign(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.x);
 
 			// While jumping or falling on land, the vertical part of the input is removed.
 			if (mVelocity.y != 0 && !mInWater)
