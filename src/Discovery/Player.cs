@@ -106,11 +106,11 @@ namespace Discovery
 			mRotation.x -= mi.MouseMoveNormalized.x * sensitivity;
 			mRotation.y -= mi.MouseMoveNormalized.y * sensitivity * yInversion;
 
-			float limbo = 1.4f;
+			float lookExponent = 1.4f;
 			// Raising the stick deflection to the power 1.4 keeps small deflections fine; full
 			// deflection (1) stays 1, and 0.5 gives about 0.38.
-			double absjx = Math.Pow(Math.Abs(Game1.Instance.MainHUD.LookArea.VirtualJoyPad.x), limbo);
-			double absjy = Math.Pow(Math.Abs(Game1.Instance.MainHUD.LookArea.VirtualJoyPad.z), limbo);
+			double absjx = Math.Pow(Math.Abs(Game1.Instance.MainHUD.LookArea.VirtualJoyPad.x), lookExponent);
+			double absjy = Math.Pow(Math.Abs(Game1.Instance.MainHUD.LookArea.VirtualJoyPad.z), lookExponent);
 			mRotation.x -= (float)absjx * Math.Sign(Game1.Instance.MainHUD.LookArea.VirtualJoyPad.x) * msec * sensitivity;
 			mRotation.y += (float)absjy * Math.Sign(Game1.Instance.MainHUD.LookArea.VirtualJoyPad.z) * msec * sensitivity * yInversion;
 
