@@ -533,7 +533,7 @@ namespace Discovery
 			int cntr = 0;
 			// Buttons are first filled in defined-ID order. The fixed defaults are laid over them
 			// later.
-			int nnCoun = mBlockDefinitions.mDefinedIDs.Length;
+			int definedCount = mBlockDefinitions.mDefinedIDs.Length;
 			for (int j = 0; j < yCount; j++)
 			{
 				for (int i = 0; i < xCount; i++)
@@ -597,7 +597,7 @@ namespace Discovery
 					// Creation stops early once every defined block ID has a button. With fewer
 					// IDs than xCount*yCount, the grid is short, and later fixed-index access such
 					// as ReInitDefaultMaterialSlots up to index 11 would go out of range.
-					if (cntr == nnCoun)
+					if (cntr == definedCount)
 						return;
 
 				}
