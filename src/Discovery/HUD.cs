@@ -1028,13 +1028,13 @@ namespace Discovery
 			xyz = (altimeter + (int)pos.y + " m");
 			InputSimplifier.DrawStringInternal(xyz, new Vector3(x, y + 0.0375f, 0), 0, mTextSize * 0.65f, InputSimplifier.Instance.MainStyle, ColorExt.AntiqueWhite);
 
-			long curMilisec = (long)Game1.Instance.Terrain.MSec;
+			long worldSeconds = (long)Game1.Instance.Terrain.MSec;
 			// This treats MSec as seconds despite the name. For example, 90061 gives 1d 01:01:01.
 			// The string built from it is then replaced by the sky clock below and is never drawn.
-			long days = (curMilisec / (60 * 60 * 24));
-			long hours = (curMilisec / (60 * 60)) % 24;
-			long min = (curMilisec / 60) % 60;
-			long sec = curMilisec % 60;
+			long days = (worldSeconds / (60 * 60 * 24));
+			long hours = (worldSeconds / (60 * 60)) % 24;
+			long min = (worldSeconds / 60) % 60;
+			long sec = worldSeconds % 60;
 
 			xyz = (time + days + "d " + hours.ToString("D2") + ":" + min.ToString("D2") + ":" + sec.ToString("D2") + string.Empty);
 
