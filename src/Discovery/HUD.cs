@@ -83,7 +83,7 @@ namespace Discovery
 			mBlockDefinitions = blockdefs;
 			// This is the screen aspect ratio at construction time. Heights computed as width *
 			// ratio make elements square in pixels.
-			mRatio = (float) Screen.width / (float) Screen.height;
+			mRatio = (float) Screen.width / Screen.height;
 			mAssignedInputLocation = null;
 
 			// This builds a unit quad from (0,0) to (1,1) with v flipped, so texture row 0 is at
