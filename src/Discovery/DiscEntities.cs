@@ -841,14 +841,14 @@ namespace Discovery
                 // calc distance
                 Vector3 playerPos = Game1.Instance.mPlayer.transform.position;
 
-                // This is the plain distance, not the squared distance, so the 16 threshold is in
-                // world units. The value passed to Play scales from 0 to 1 with distance.
-                float sqDist = (this.mPosition - playerPos).magnitude;
-                float dist = sqDist / mSoundDistanceThreshold;
+                // The 16 threshold is in world units. The volume passed to Play scales from 0 to 1
+                // with distance.
+                float distance = (this.mPosition - playerPos).magnitude;
+                float volume = distance / mSoundDistanceThreshold;
 
-                if (sqDist < mSoundDistanceThreshold)
+                if (distance < mSoundDistanceThreshold)
                 {
-                    var go = AudioController.Play(mSheepSound,dist,0,0);
+                    var go = AudioController.Play(mSheepSound,volume,0,0);
                     if (go != null)
                     {
                         // Pitch falls between 0.7 and 1.3.
