@@ -381,9 +381,7 @@ namespace Discovery
             String position = TypeUtilities.ValueStringConverter.ConvertToString(mPosition);
             String rotation = TypeUtilities.ValueStringConverter.ConvertToString(mRotation);
             String typeStr = ((int)mEntityType).ToString();
-            String res = typeStr + "," + position + "," + rotation;
-
-            return res;
+            return typeStr + "," + position + "," + rotation;
         }
 
     }
