@@ -95,7 +95,7 @@ namespace Discovery.AI
         }
 
         /// <summary>
-        /// The queue entry and the cache entry must be the same pair so that a later Remove(aks)
+        /// The queue entry and the cache entry must be the same pair so that a later Remove(queuedEntry)
         /// matches the queued item.
         /// </summary>
         private void AddNodeToOpenList(PathNode node)
@@ -155,7 +155,7 @@ namespace Discovery.AI
 
         private void ExpandNode( PathNode node ) {
               
-            KeyValuePair<float , PathNode> aks = new KeyValuePair<float,PathNode>();
+            KeyValuePair<float , PathNode> queuedEntry = new KeyValuePair<float,PathNode>();
             PathNode newNodeTarget = null;
 
             // Every move must find all of its mOffsetList cells walkable and all of its extra
@@ -206,12 +206,12 @@ namespace Discovery.AI
                 newNodeTarget.mEstimatedCosts = newNodeTarget.mCost + SearchHeuristic.EuclidianDistance( newNodeTarget , EndNode ) * mHeuristicFactor;
                 
                 // if there is a pathnode in open nodes with the same coordinates as newNodeTarget
-                if ( mNodeAccessCache.TryGetValue( newNodeTarget , out aks ) ) {
+                if ( mNodeAccessCache.TryGetValue( newNodeTarget , out queuedEntry ) ) {
                     // An entry is replaced only when its path cost is strictly lower. Equal costs
                     // keep the entry that was queued first.
-                    if ( newNodeTarget.mCost < aks.Value.mCost ) {
+                    if ( newNodeTarget.mCost < queuedEntry.Value.mCost ) {
                         // update data in queue is not possible
-                        mOpenNodes.Remove( aks );
+                        mOpenNodes.Remove( queuedEntry );
                         AddNodeToOpenList( newNodeTarget );
                     }
                 }
