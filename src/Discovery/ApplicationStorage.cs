@@ -82,8 +82,7 @@ namespace Discovery {
 				Directory.CreateDirectory ( dir );
 			}
 			
-			Stream fallbackResult = new FileStream(fileNameWithPath,fmode,faccess);
-            return fallbackResult;
+			return new FileStream(fileNameWithPath,fmode,faccess);
 		}
 
         public static void Close ( Stream s ) {
@@ -225,8 +224,7 @@ namespace Discovery {
         public long GetFileSize( string filename ) {
             try {
                 using ( Stream str = GetFile( filename, FileMode.Open, FileAccess.Read ) ) {
-                    long size = str.Length;
-                    return size;
+                    return str.Length;
                 }
             }
             catch (Exception e) {
