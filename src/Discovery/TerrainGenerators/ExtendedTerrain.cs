@@ -108,8 +108,7 @@ namespace Discovery.TerrainGenerators
 			int[] ores = new int[(chunksize+2)* (chunksize + 2)];
 			for (int i = 0; i < ores.Length; i++)
 			{
-                int tempOre = random.Next(0, 1024);
-				ores[i] = tempOre;
+				ores[i] = random.Next(0, 1024);
 			}
 			for (int zz = 1; zz < chunksize + 1; zz++)
 			{
