@@ -85,7 +85,7 @@ namespace Discovery
 
             Color enabled = Color.white;
             Color disabled = Color.red;
-            // Disabled buttons tint the shared block material red. Line 469 restores it.
+            // Disabled buttons tint the shared block material red. The end of Draw restores it.
             Game1.Instance.ItemBlockMaterial.color = (mEnabled) ? enabled : disabled;
 
             // Type ranges: below 256 is a block, 256 to 511 uses the tools material, and 512 and
@@ -217,7 +217,7 @@ namespace Discovery
             // center from -Width to +Width.
             mBoundingBox = new Microsoft.Xna.Framework.BoundingBox(new Vector3(-Width,-Height,-1),new Vector3(Width,Height,1));
 
-            // The same out-order must match GetTitleSafe-free calls elsewhere. The left, right,
+            // GetTexCoordsForBlockType returns the tiles through out values. The left, right,
             // front, back, top, bottom order is fixed by this signature.
             mBlockTypeDefinitions.GetTexCoordsForBlockType(mMaterialType,
             out leftX, out leftY,
