@@ -65,9 +65,9 @@ namespace Discovery
             {
                 // Next(int.MaxValue) is below 2^31, so dividing by 2^30 and subtracting 1 gives a
                 // component in [-1, 1).
-                mGradientX[i] = (float)mRNG.Next(int.MaxValue) / (float)(1 << 30) - 1.0f;
-                mGradientY[i] = (float)mRNG.Next(int.MaxValue) / (float)(1 << 30) - 1.0f;
-                mGradientZ[i] = (float)mRNG.Next(int.MaxValue) / (float)(1 << 30) - 1.0f;
+                mGradientX[i] = (float)mRNG.Next(int.MaxValue) / (1 << 30) - 1.0f;
+                mGradientY[i] = (float)mRNG.Next(int.MaxValue) / (1 << 30) - 1.0f;
+                mGradientZ[i] = (float)mRNG.Next(int.MaxValue) / (1 << 30) - 1.0f;
             }
         }
 
