@@ -156,7 +156,7 @@ namespace Discovery
             var curSize = mInstanceArray.Length;
             // Grows by 10%, with at least one more: 10 gives 11, and 5 gives 5.5, cut to 5, so it
             // becomes 6.
-            var newSize = (int)((float)curSize * 1.1f);
+            var newSize = (int)(curSize * 1.1f);
             if (newSize <= curSize)
             {
                 newSize = curSize + 1;
