@@ -140,8 +140,7 @@ namespace Discovery
     {
       // This uses a different layout (x innermost) from get1DIndex, so its result cannot index the
       // cube or light arrays directly.
-      int index = x + (y * mYStride) + (z * mZStride);
-      return index;
+      return x + (y * mYStride) + (z * mZStride);
     }
 
     /// <summary> With this instance count we know whether we have already instances that can be reused </summary>
@@ -457,7 +456,7 @@ namespace Discovery
 
         for (int x = 0; x < mChunkSize + 2; x++)
         {
-          mChunkLightArray_Sun[index] = (byte)15;
+          mChunkLightArray_Sun[index] = 15;
           index += xoffset;
         }
       }
@@ -493,7 +492,7 @@ namespace Discovery
               Discovery.SpecialBlocks.BlockBase block = mBlockInfo[blockNumber];
               float alpha = block.mAlphaValue;
 
-              mChunkLightArray_Sun[idx] = (byte)15;
+              mChunkLightArray_Sun[idx] = 15;
 
               int left = mChunkLightArray_Sun[idx + 1];
               bool solidleft = mChunkCubeArray[idx + 1] > 0;
@@ -513,7 +512,7 @@ namespace Discovery
               // the four side cells one layer up loses 3. Example: above = 15 and alpha 1 gives
               // 15; if only a side cell above holds 15, this cell gets 12. The result is then
               // scaled by the block's alpha.
-              mChunkLightArray_Sun[idx] = (byte)((float)alpha * (float)Math.Max(left, Math.Max(top - i, Math.Max(front - i, Math.Max(back - i, bottom - i)))));
+              mChunkLightArray_Sun[idx] = (byte)(alpha * (float)Math.Max(left, Math.Max(top - i, Math.Max(front - i, Math.Max(back - i, bottom - i)))));
             }
             else // cant store light
             {
@@ -884,7 +883,6 @@ namespace Discovery
       {
         throw new ArgumentNullException("array");
       }
-      int temp;
       int i = 0;
       // Fills the first 4096 entries one by one, then copies that block forward. Buffer.BlockCopy
       // uses byte offsets, which equal indices only for one-byte elements such as bool and byte.
@@ -907,7 +905,6 @@ namespace Discovery
       {
         throw new ArgumentNullException("array");
       }
-      int temp;
       int i = 0;
       int len = Math.Min(4096, array.Length);
       // first copy the values in sequentially
@@ -928,7 +925,6 @@ namespace Discovery
       {
         throw new ArgumentNullException("array");
       }
-      int temp;
       int i = 0;
       int bytevalue = array.Length * 4;
       int len = Math.Min(4096, bytevalue);
@@ -1665,13 +1661,13 @@ namespace Discovery
           int matData = mChunkCubeArray[get1DIndex(x + 1, y + 1, z + 1)];
           int matType = matData & 0x3FF;
 
-          var td = Game1.Instance.mBlockDefinitions.IsBlockTypeCollider(matType);
+          var isCollider = Game1.Instance.mBlockDefinitions.IsBlockTypeCollider(matType);
 
           // Types 0 and 9 are never reported as hits. Other blocks count only if they are
           // colliders or ignoreNonWalkable is false.
-          if (matType != 0 && matType != 9)
+          if (matType != CubeType.AIR && matType != CubeType.Water)
           {
-            if (td || !ignoreNonWalkable)
+            if (isCollider || !ignoreNonWalkable)
             {
               float? hitDistance = ray.Intersects(cubeBB);
               if (!hitDistance.HasValue || hitDistance.Value > maxDistance)
@@ -1778,7 +1774,7 @@ namespace Discovery
         foreach (LightCube light in mLights)
         {
           // Lights update against the player position, or the chunk centre when there is no
-          // player, within a range of 512.
+          // player, within a squared distance of 512 (about 22.6 blocks).
           light.Update(msec, currentPos, 512.0f);
         }
       }
@@ -1817,7 +1813,7 @@ namespace Discovery
                 // do not pass through this path.
                 if (type == 50 || type == 89) // generate torchlights!
                 {
-                  LightCube lightTorch = new LightCube(new Vector3(x - 1, y - 1, z - 1), 8, new Vector3(mX * mChunkSize, 0, mZ * mChunkSize), (type == 50));
+                  LightCube lightTorch = new LightCube(new Vector3(x - 1, y - 1, z - 1), lightIntensity, new Vector3(mX * mChunkSize, 0, mZ * mChunkSize), (type == 50));
                   mLights.Add(lightTorch);
                 }
                 dataIndex = dataIndex + 1;

@@ -83,7 +83,7 @@ namespace Discovery
 			mBlockDefinitions = blockdefs;
 			// This is the screen aspect ratio at construction time. Heights computed as width *
 			// ratio make elements square in pixels.
-			mRatio = (float) Screen.width / (float) Screen.height;
+			mRatio = (float) Screen.width / Screen.height;
 			mAssignedInputLocation = null;
 
 			// This builds a unit quad from (0,0) to (1,1) with v flipped, so texture row 0 is at
@@ -533,7 +533,7 @@ namespace Discovery
 			int cntr = 0;
 			// Buttons are first filled in defined-ID order. The fixed defaults are laid over them
 			// later.
-			int nnCoun = mBlockDefinitions.mDefinedIDs.Length;
+			int definedCount = mBlockDefinitions.mDefinedIDs.Length;
 			for (int j = 0; j < yCount; j++)
 			{
 				for (int i = 0; i < xCount; i++)
@@ -597,7 +597,7 @@ namespace Discovery
 					// Creation stops early once every defined block ID has a button. With fewer
 					// IDs than xCount*yCount, the grid is short, and later fixed-index access such
 					// as ReInitDefaultMaterialSlots up to index 11 would go out of range.
-					if (cntr == nnCoun)
+					if (cntr == definedCount)
 						return;
 
 				}
@@ -1028,13 +1028,13 @@ namespace Discovery
 			xyz = (altimeter + (int)pos.y + " m");
 			InputSimplifier.DrawStringInternal(xyz, new Vector3(x, y + 0.0375f, 0), 0, mTextSize * 0.65f, InputSimplifier.Instance.MainStyle, ColorExt.AntiqueWhite);
 
-			long curMilisec = (long)Game1.Instance.Terrain.MSec;
+			long worldSeconds = (long)Game1.Instance.Terrain.MSec;
 			// This treats MSec as seconds despite the name. For example, 90061 gives 1d 01:01:01.
 			// The string built from it is then replaced by the sky clock below and is never drawn.
-			long days = (curMilisec / (60 * 60 * 24));
-			long hours = (curMilisec / (60 * 60)) % 24;
-			long min = (curMilisec / 60) % 60;
-			long sec = curMilisec % 60;
+			long days = (worldSeconds / (60 * 60 * 24));
+			long hours = (worldSeconds / (60 * 60)) % 24;
+			long min = (worldSeconds / 60) % 60;
+			long sec = worldSeconds % 60;
 
 			xyz = (time + days + "d " + hours.ToString("D2") + ":" + min.ToString("D2") + ":" + sec.ToString("D2") + string.Empty);
 

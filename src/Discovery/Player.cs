@@ -106,11 +106,11 @@ namespace Discovery
 			mRotation.x -= mi.MouseMoveNormalized.x * sensitivity;
 			mRotation.y -= mi.MouseMoveNormalized.y * sensitivity * yInversion;
 
-			float limbo = 1.4f;
+			float lookExponent = 1.4f;
 			// Raising the stick deflection to the power 1.4 keeps small deflections fine; full
 			// deflection (1) stays 1, and 0.5 gives about 0.38.
-			double absjx = Math.Pow(Math.Abs(Game1.Instance.MainHUD.LookArea.VirtualJoyPad.x), limbo);
-			double absjy = Math.Pow(Math.Abs(Game1.Instance.MainHUD.LookArea.VirtualJoyPad.z), limbo);
+			double absjx = Math.Pow(Math.Abs(Game1.Instance.MainHUD.LookArea.VirtualJoyPad.x), lookExponent);
+			double absjy = Math.Pow(Math.Abs(Game1.Instance.MainHUD.LookArea.VirtualJoyPad.z), lookExponent);
 			mRotation.x -= (float)absjx * Math.Sign(Game1.Instance.MainHUD.LookArea.VirtualJoyPad.x) * msec * sensitivity;
 			mRotation.y += (float)absjy * Math.Sign(Game1.Instance.MainHUD.LookArea.VirtualJoyPad.z) * msec * sensitivity * yInversion;
 
@@ -202,7 +202,7 @@ namespace Discovery
 
                 // A footstep fires each time sin of the bob angle turns positive, which is once
                 // per bob cycle.
-                int curHeadBobSign = (int)Math.Sign(dSin);
+                int curHeadBobSign = Math.Sign(dSin);
 
                 if (curHeadBobSign != mLastHeadBobSign)
                 {
@@ -212,7 +212,7 @@ namespace Discovery
                         float footsteps = 1.0f;
                         int type = terrain.GetTerrainType(midx, midy - 1, midz);
                         if (mInWater)
-                            type = 9;
+                            type = CubeType.Water;
                         string sound = Game1.Instance.mBlockDefinitions.GetSoundForBlockType(type);
                         if (sound != null)
                         {
@@ -339,8 +339,8 @@ namespace Discovery
             double apower = 2.4;
             // The exponent 2.4 gives a strong dead-zone feel: half deflection yields about 0.19 of
             // full speed.
-            mProcessedInputVector += direction * (float)Math.Pow(Math.Abs(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.z), apower) * (float)Math.Sign(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.z);
-			mProcessedInputVector += mRight * (float)Math.Pow(Math.Abs(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.x), apower) * (float)Math.Sign(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.x);
+            mProcessedInputVector += direction * (float)Math.Pow(Math.Abs(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.z), apower) * Math.Sign(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.z);
+			mProcessedInputVector += mRight * (float)Math.Pow(Math.Abs(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.x), apower) * Math.Sign(Game1.Instance.MainHUD.MoveArea.VirtualJoyPad.x);
 
 			// While jumping or falling on land, the vertical part of the input is removed.
 			if (mVelocity.y != 0 && !mInWater)

@@ -19,7 +19,6 @@ using Vector3 = UnityEngine.Vector3;
 using Ray = Microsoft.Xna.Framework.Ray;
 
 using SystemMath = System.Math;
-using NWVar = System.Double;
 using TemplatesDatabase;
 
 
@@ -278,8 +277,7 @@ namespace Discovery
             // half the world width. Example with 256 chunks per side: (0,0) becomes 128 + 128*256
             // = 32896, and (-128,-128) becomes 0. Coordinates outside -half..half-1 wrap into a
             // neighbouring row, so callers must stay inside that range.
-            int index = chunkX + mMaxWorldChunkCountPerDimensionHalf + ( chunkY + mMaxWorldChunkCountPerDimensionHalf ) * mMaxWorldChunkCountPerDimension;
-            return index;
+            return chunkX + mMaxWorldChunkCountPerDimensionHalf + ( chunkY + mMaxWorldChunkCountPerDimensionHalf ) * mMaxWorldChunkCountPerDimension;
         }
 
         public void GetChunkCoordByIndex( int index, out int chunkX, out int chunkY )
@@ -303,8 +301,6 @@ namespace Discovery
 			for ( int radius = 0; radius < 13; radius++ )
 			{
 				BinaryArray<float, Vector2> radiusLookupTable = new BinaryArray<float, Vector2>();
-
-				Vector2 center = Vector2.zero;
 
 				for ( int x = -radius; x <= radius; x++ )
 				{
@@ -640,23 +636,23 @@ namespace Discovery
         /// </summary>
         private bool SatisfyDependency( int dependantChunkIndex, ref Chunk chunkConnectionToBeFilled, int x, int y, ChunkDependency.Direction dir )
         {
-            int width;
+            int waitedForIndex;
             if ( chunkConnectionToBeFilled == null )
             {
-                Chunk north = AddChunkForCompleteDeferredLoading( x, y, false, out width );
+                Chunk neighbour = AddChunkForCompleteDeferredLoading( x, y, false, out waitedForIndex );
 
-                if ( north != null )
+                if ( neighbour != null )
                 {
-                    chunkConnectionToBeFilled = north;
+                    chunkConnectionToBeFilled = neighbour;
                 }
                 else
                 {
-                    if ( !mDependencyMap.ContainsKey( width ) )
+                    if ( !mDependencyMap.ContainsKey( waitedForIndex ) )
                     {
-                        mDependencyMap[width] = new List<ChunkDependency>();
+                        mDependencyMap[waitedForIndex] = new List<ChunkDependency>();
                     }
 
-                    mDependencyMap[width].Add( new ChunkDependency( width, dir, dependantChunkIndex ) );
+                    mDependencyMap[waitedForIndex].Add( new ChunkDependency( waitedForIndex, dir, dependantChunkIndex ) );
                     return false;
                 }
             }
@@ -1436,8 +1432,6 @@ namespace Discovery
                 portals.SetValue("Portal_" + i, portalValues);
             }
 
-            int metaCount = mMetaDataIndexMap.Count;
-
             ValuesDictionary meta = new ValuesDictionary();
             root.SetValue("ChunkMeta", meta); 
 
@@ -1566,29 +1560,29 @@ namespace Discovery
             // height and 16x16 chunks that is 64*16*16*4 + 24 = 65560 bytes. The offset map is
             // built by walking records at that stride; the five header ints read inside the loop
             // do not affect the offset.
-            int chunkSize = (MapHeight * ChunkSize * ChunkSize * 4) + 24;
+            int recordSize = (MapHeight * ChunkSize * ChunkSize * 4) + 24;
 			int fileStartPos = 0;
 
-			WorldDataFileStream.Position = fileStartPos * chunkSize;
+			WorldDataFileStream.Position = fileStartPos * recordSize;
 
 			long filePosIncremental = 0;
 
-			int count = ( int )( WorldDataFileStream.Length / chunkSize );
+			int count = ( int )( WorldDataFileStream.Length / recordSize );
 
 			for ( int i = 0; i < count; i++ )
 			{
-				int version = StreamHelpers.ReadInt32( WorldDataFileStream );
+				int magic = StreamHelpers.ReadInt32( WorldDataFileStream );
 
 				int x = StreamHelpers.ReadInt32( WorldDataFileStream );
 				int z = StreamHelpers.ReadInt32( WorldDataFileStream );
 
-				int chunkIDmin = StreamHelpers.ReadInt32( WorldDataFileStream );
-				int chunkIDmax = StreamHelpers.ReadInt32( WorldDataFileStream );
+				int chunkSize = StreamHelpers.ReadInt32( WorldDataFileStream );
+				int chunkHeight = StreamHelpers.ReadInt32( WorldDataFileStream );
 
 				int chunkIndex = GetIndexByChunkCoord( x, z );
 				mChunkFileOffset[chunkIndex] = ( int )filePosIncremental;
 
-				filePosIncremental += chunkSize;
+				filePosIncremental += recordSize;
 				WorldDataFileStream.Position = filePosIncremental;
 			}
 		}
@@ -1785,23 +1779,20 @@ namespace Discovery
 		{
 			int terrainType = GetTerrainType( x, y, z );
 
-			bool collider = Game1.Instance.mBlockDefinitions.IsBlockTypeCollider( terrainType );
-			return collider;
+			return Game1.Instance.mBlockDefinitions.IsBlockTypeCollider( terrainType );
 		}
 
 		internal int GetTerrainType( int x, int y, int z )
 		{
 			// Only the low 10 bits hold the block type (0..1023); the higher bits of a cube value
 			// carry other per-block data and are dropped here.
-			int cubeAt = GetCubeAt( x, y, z ) & 1023;
-			return cubeAt;
+			return GetCubeAt( x, y, z ) & 1023;
 		}
 
 		internal Chunk GetChunkByPosition( Vector3 pos )
 		{
-			int chx = ( int )Math.Floor( ( double )pos.x );
-			int chy = ( int )Math.Floor( ( double )pos.y );
-			int chz = ( int )Math.Floor( ( double )pos.z );
+			int chx = ( int )Math.Floor( pos.x );
+			int chz = ( int )Math.Floor( pos.z );
 
 			int chunkCoordinateX = chx / mChunkSize;
 			int chunkCoordinateZ = chz / mChunkSize;
@@ -1826,8 +1817,7 @@ namespace Discovery
 				return null;
 			}
 
-			Chunk targetChunk = mChunkIndexMap[targetIndex];
-			return targetChunk;
+			return mChunkIndexMap[targetIndex];
 		}
 
 		public void GetChunkNormalizedPosition(
